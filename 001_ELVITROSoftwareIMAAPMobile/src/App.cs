@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using System.Threading.Tasks;
 using System.IO;
 using XF.Material.Forms;
-using XF.Material.Forms.Resources;
 using ELVITRO.Software.IMAAPMobile.Views;
 using ELVITRO.Software.IMAAPMobile.Services;
 using ELVITRO.Software.IMAAPMobile.Resources;
@@ -17,7 +16,6 @@ using ELVITRO.Software.IMAAPMobile.Models;
 using SelviVik.Xamarin;
 using SelviVik.Xamarin.Services;
 using ELVITRO.Software.IMAAPMobile.Data;
-using static ELVITRO.Software.IMAAPMobile.Helpers.EnumHelper;
 using ELVITRO.Software.IMAAPMobile.Shared;
 
 namespace ELVITRO.Software.IMAAPMobile
@@ -159,7 +157,7 @@ namespace ELVITRO.Software.IMAAPMobile
                     // the error page is shown, with privileges loaded locally.
                     if (GetConnectivity.IsConnected && idService.IsIDServiceAvailable())
                     {
-                        MainPage = new LoginPage(hasSessionExpired: false);
+                        MainPage = new LoginPage(showExpiredInfo: false);
                     }
                     else
                     {
@@ -252,7 +250,7 @@ namespace ELVITRO.Software.IMAAPMobile
                     await UIThreadService.GetRootPage().DisplayAlert(ImaapMobile.Update, ImaapMobile.AppSettingsUpdated, ImaapMobile.Ok);
                 });
                 await AuthSvc.ClearToken();
-                UIThreadService.SetMainPage(new LoginPage(hasSessionExpired: false));
+                UIThreadService.SetMainPage(new LoginPage(showExpiredInfo: false));
             });
         }
 

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ELVITRO.Software.IMAAPMobile.Reports;
 using ELVITRO.Software.IMAAPMobile.Models;
 using ELVITRO.Software.IMAAPMobile.Services;
 using ELVITRO.Software.IMAAPMobile.Controls;

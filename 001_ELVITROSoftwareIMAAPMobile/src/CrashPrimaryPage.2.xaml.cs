@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ELVITRO.Software.IMAAPMobile.Controls;
 using ELVITRO.Software.IMAAPMobile.Converters;
-using ELVITRO.Software.IMAAPMobile.DataModel;
-using ELVITRO.Software.IMAAPMobile.Model;
 using ELVITRO.Software.IMAAPMobile.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -3,7 +3,6 @@ using Naxam.Controls.Forms;
 using System.Collections.Generic;
 using ELVITRO.Software.IMAAPMobile.Controls;
 using ELVITRO.Software.IMAAPMobile.Converters;
-using ELVITRO.Software.IMAAPMobile.Entities;
 using ELVITRO.Software.IMAAPMobile.Models;
 using ELVITRO.Software.IMAAPMobile.Resources;
 using ELVITRO.Software.IMAAPMobile.ViewModels;

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using FFImageLoading.Svg.Forms;
 using Rg.Plugins.Popup.Pages;
 using Serilog;
 using ELVITRO.Software.IMAAPMobile.ViewModels;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ELVITRO.Software.IMAAPMobile.Auth;
 using ELVITRO.Software.IMAAPMobile.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -9,8 +8,6 @@ using System.Collections.ObjectModel;
 using ELVITRO.Software.IMAAPMobile.Views;
 using ELVITRO.Software.IMAAPMobile.Models;
 using ELVITRO.Software.IMAAPMobile.Data;
-using ELVITRO.Software.IMAAPMobile.Bundle.IMAAPMobile;
-using ELVITRO.Software.IMAAPMobile.Bundle.UserMasterMaintenance;
 using ELVITRO.Software.IMAAPMobile.Converters;
 using ELVITRO.Software.IMAAPMobile.Resources;
 

@@ -2,7 +2,6 @@ using Naxam.Controls.Forms;
 
 using Serilog;
 
-using ELVITRO.Software.IMAAPMobile.Common;
 using ELVITRO.Software.IMAAPMobile.Models;
 using ELVITRO.Software.IMAAPMobile.Services;
 using ELVITRO.Software.IMAAPMobile.ViewModels;

@@ -8,7 +8,6 @@ using ELVITRO.Software.IMAAPMobile.Resources;
 using ELVITRO.Software.IMAAPMobile.Interfaces;
 using ELVITRO.Software.IMAAPMobile.Models.ViewTypes;
 using ELVITRO.Software.IMAAPMobile.ViewModels;
-using ELVITRO.Software.IMAAPMobile.Extensions;
 using ELVITRO.Software.IMAAPMobile.Helpers;
 
 namespace ELVITRO.Software.IMAAPMobile.Components

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ELVITRO.Software.IMAAPMobile.Messages;
 using ELVITRO.Software.IMAAPMobile.Models.ViewTypes;
 using ELVITRO.Software.IMAAPMobile.ViewModels;
 using Xamarin.Forms;

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ELVITRO.Software.IMAAPMobile.Helpers;
-using ELVITRO.Software.IMAAPMobile.Helpers.Localisation;
 using ELVITRO.Software.IMAAPMobile.Models;
 using ELVITRO.Software.IMAAPMobile.Services.Models;
 using Xamarin.Forms;

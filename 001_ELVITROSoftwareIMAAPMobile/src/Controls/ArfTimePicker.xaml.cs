@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using ELVITRO.Software.IMAAPMobile.Helpers;
 using ELVITRO.Software.IMAAPMobile.Models;
-using ELVITRO.Software.IMAAPMobile.Translations;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

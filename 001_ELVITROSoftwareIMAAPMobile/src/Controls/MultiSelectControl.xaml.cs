@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Collections.Generic;
-using ELVITRO.Software.IMAAPMobile.ViewModels.CreateSubmissionPage;
 using ELVITRO.Software.IMAAPMobile.ViewModels;
 using ELVITRO.Software.IMAAPMobile.Models;
 using Xamarin.Forms;

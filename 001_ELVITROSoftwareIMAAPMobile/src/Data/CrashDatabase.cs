@@ -874,7 +874,7 @@ namespace ELVITRO.Software.IMAAPMobile.Data
             database.InsertAll(Store.Components.Select(x => new ComponentPrivileges(x)), true);
         }
 
-        private void SetDependentFormFieldVisibiltyDetails(List<DependentFormFieldDetailViewType> dependentFieldDetails)
+        private void SetDependentFormFieldVisibiltyDetails(List<DependentFormFieldsVisibility> dependentFieldDetails)
         {
             var dependentFieldDetailsList = new List<DependentFormFieldsVisibility>();
             foreach (var dependentField in dependentFieldDetails)
@@ -883,7 +883,7 @@ namespace ELVITRO.Software.IMAAPMobile.Data
                 {
                     ParentFormFieldId = dependentField.ParentFormFieldId,
                     ChildFormFieldId = dependentField.ChildFormFieldId,
-                    LookupDetailId = dependentField.LookupDetailid,
+                    LookupDetailId = dependentField.LookupDetailId,
                     IsVisible = dependentField.IsVisible
                 });
             }

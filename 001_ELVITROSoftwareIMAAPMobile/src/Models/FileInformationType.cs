@@ -2,7 +2,6 @@ namespace ELVITRO.Software.IMAAPMobile.Models
 {
     using System.Runtime.CompilerServices;
 
-    using SkiaSharp.Views.Forms;
 
     using ELVITRO.Software.Data.Shared;
 

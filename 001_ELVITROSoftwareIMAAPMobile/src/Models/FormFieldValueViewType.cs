@@ -68,7 +68,7 @@ namespace ELVITRO.Software.IMAAPMobile.Models
         /// <summary>
         /// Gets or sets the form field names from all the languages.
         /// </summary>
-        public List<FormFieldNameViewType> FieldNames { get; set; }
+        public List<FormFieldName> FieldNames { get; set; }
 
         /// <summary>
         /// Gets or sets the field value.

@@ -81,7 +81,7 @@ namespace ELVITRO.Software.IMAAPMobile.Models
         /// Gets or sets details about dependent form fields 
         /// </summary>
         [OneToMany]
-        public List<DependentFormFieldDetailViewType> DependentFormFieldDetails { get; set; }
+        public List<DependentFormFieldsVisibility> DependentFormFieldDetails { get; set; }
 
         /// <summary>
         /// Gets or sets mobile components.

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using ELVITRO.Software.Data.Shared;
 using ELVITRO.Software.IMAAPMobile.Models;
-using ELVITRO.Software.IMAAPMobile.Models.Enumerations;
-using ELVITRO.Software.IMAAPMobile.Models.Enumerations.Forms;
 
 namespace ELVITRO.Software.IMAAPMobile.Services
 {

@@ -24,11 +24,11 @@ namespace ELVITRO.Software.IMAAPMobile.Services
         {
             if (_imaapSyncService.IsMandatoryFieldsFilled(crashData))
             {
-                crashData.Status = CrashRecordStatus.Pending;
+                crashData.Status = (short)CrashRecordStatus.Pending;
             }
             else
             {
-                crashData.Status = CrashRecordStatus.Incomplete;
+                crashData.Status = (short)CrashRecordStatus.Incomplete;
             }
 
 
@@ -155,5 +155,12 @@ namespace ELVITRO.Software.IMAAPMobile.Services
             });
         }
 
+        /// <summary>
+        /// Stakeholders can only be notified through the server, so the device notifies no one.
+        /// </summary>
+        public Task<ResponseDto<bool>> SendNotificationsToStakeHolders(ArfType crashDetails)
+        {
+            return Task.FromResult(new ResponseDto<bool> { Data = false });
+        }
     }
 }

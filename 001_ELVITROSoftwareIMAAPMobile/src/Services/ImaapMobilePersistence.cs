@@ -263,5 +263,10 @@ namespace ELVITRO.Software.IMAAPMobile.Services
             }
             return Task.FromResult(new ResponseDto<List<RouteRiskData>>());
         }
+
+        public Task<ResponseDto<bool>> SendNotificationsToStakeHolders(ArfType crashDetails)
+        {
+            return _connectivity.IsConnected ? _remotePersistance.SendNotificationsToStakeHolders(crashDetails) : _localPersistence.SendNotificationsToStakeHolders(crashDetails);
+        }
     }
 }

@@ -69,5 +69,10 @@ namespace ELVITRO.Software.IMAAPMobile.Services
             var result = await _client.ProcessGetRequest<ResponseDto<List<RouteRiskData>>>(Store.Config.CrashApiUrl + "/api/routerisk/data");
             return result;
         }
+
+        public Task<ResponseDto<bool>> SendNotificationsToStakeHolders(ArfType crashDetails)
+        {
+            return _client.ProcessPostRequest<ResponseDto<bool>>(Store.Config.CrashApiUrl + "/api/crashes/notify", crashDetails);
+        }
     }
 }

@@ -16,7 +16,6 @@ namespace ELVITRO.Software.IMAAPMobile.Services
     using ELVITRO.Software.IMAAPMobile.Resources;
     using Xamarin.Essentials;
     using Xamarin.Forms;
-    using static ELVITRO.Software.IMAAPMobile.Extensions.Converters;
 
     /// <summary>
     /// Uploads offline crash records, attachments and route risk points once the device is

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using SelviVik.Xamarin.Services;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using ELVITRO.Software.IMAAPMobile.Extensions;
 using ELVITRO.Software.IMAAPMobile.Helpers;
 using ELVITRO.Software.IMAAPMobile.Resources;
 using ELVITRO.Software.IMAAPMobile.Views;

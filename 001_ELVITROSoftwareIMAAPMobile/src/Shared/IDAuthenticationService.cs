@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Net.Http;
 using ELVITRO.Software.IMAAPMobile.Resources;
-using IMAAP.BusinessLogic;
 using Xamarin.Forms;
 using System.Net;
 

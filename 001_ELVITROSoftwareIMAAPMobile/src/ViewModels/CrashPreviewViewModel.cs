@@ -1,7 +1,6 @@
 using SelviVik.Xamarin;
 using SelviVik.Xamarin.ViewModels;
 using SkiaSharp;
-using FFImageLoading.Svg.Forms;
 using FFImageLoading.Forms;
 using System;
 using System.Collections.Generic;

@@ -329,7 +329,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             }
             // The listing entry is marked Saved and takes the counts and severity from the crash
             // fields; values that do not parse are stored as 0.
-            crash.Status = SurveyStatus.Saved;
+            crash.Status = (short)CrashRecordStatus.InProgress;
             crash.NumberOfVehicles = noOfVehicles;
             crash.NumberOfCasualties = noOfCasualties;
             crash.CrashSeverityId = severityId;

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ELVITRO.Software.Data.Shared;
-using ELVITRO.Software.IMAAPMobile.Community;
 using ELVITRO.Software.IMAAPMobile.Models;
 using ELVITRO.Software.IMAAPMobile.Resources;
 using ELVITRO.Software.IMAAPMobile.Services;
@@ -161,7 +160,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         /// <summary>
         /// CONSTRUCTOR
         /// </summary>
-        public VehicleViewModel(IUIThreadService uiService, AlneniaSystems.Xamarin.IConnectivity connectivity, ILogger logger, IMessagingCenter messagingCenter,
+        public VehicleViewModel(IUIThreadService uiService, SelviVik.Xamarin.IConnectivity connectivity, ILogger logger, IMessagingCenter messagingCenter,
             IRemoteService remoteService, ILocalDataProvider localDataProvider, IImaapPersistence imaapMobilePersistence,
             long crashRecordId = 0, long vehicleIndex = 0, bool isEditMode = false, bool isNavigationFromPreview = false)
             : base(uiService, connectivity, logger, messagingCenter, remoteService, localDataProvider)
@@ -553,7 +552,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     };
                 }
                 // Any save from this screen marks the listing entry as Saved.
-                crash.Status = (int)ArfStatus.Saved;
+                crash.Status = (int)CrashRecordStatus.InProgress;
                 crash.NumberOfVehicles = numberOfVehicles;
                 crash.NumberOfCasualties = numberOfCasualties;
                 crash.CrashSeverityId = crashSeverityId;

@@ -1,9 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using ELVITRO.Software.IMAAPMobile.Models.Pest;
-using ELVITRO.Software.IMAAPMobile.Models.Observation;
-using ELVITRO.Software.IMAAPMobile.Models.Survey;
 
 namespace ELVITRO.Software.IMAAPMobile.Views
 {

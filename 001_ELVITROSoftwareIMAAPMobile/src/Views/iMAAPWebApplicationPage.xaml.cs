@@ -4,7 +4,6 @@ using Serilog;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using ELVITRO.Software.IMAAPMobile.Helper;
 using IdentityModel.Client;
 
 namespace ELVITRO.Software.IMAAPMobile.Views
