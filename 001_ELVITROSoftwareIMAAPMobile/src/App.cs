@@ -188,11 +188,7 @@ namespace ELVITRO.Software.IMAAPMobile
         {
             Task.Run(async () =>
             {
-                // Unix seconds are appended to the key, so the encrypted key changes every second.
-                // For example, unixTime 1000 makes the key end in "1000".
-                long unixTime = ((DateTimeOffset)DateTime.UtcNow).ToUnixTimeSeconds();
-                var key = $"<TENANT_APP_KEY>{unixTime}";
-                var encryptedKey = key.Encrypt(EncryptionAlgorithmExtensions.EncryptionType.AES);
+                var encryptedKey = TenantAuthorizationKey();
                 var payLoad = new
                 {
                     tenantDetails.EmailId,
@@ -215,7 +211,29 @@ namespace ELVITRO.Software.IMAAPMobile
             });
         }
 
+        /// <summary>
+        /// The tenant service's authorization header value.
+        /// </summary>
+        public static string TenantAuthorizationKey()
+        {
+            // Unix seconds are appended to the key, so the encrypted key changes every second.
+            // For example, unixTime 1000 makes the key end in "1000".
+            long unixTime = ((DateTimeOffset)DateTime.UtcNow).ToUnixTimeSeconds();
+            var key = $"<TENANT_APP_KEY>{unixTime}";
+            return key.Encrypt(EncryptionAlgorithmExtensions.EncryptionType.AES);
+        }
+
         private void ResetApplicationConfig(RegisterationResponseType latestConfig, string emailId, string tenantCode)
+        {
+            StoreApplicationConfig(latestConfig, emailId, tenantCode);
+            NavigateToLoginPage();
+        }
+
+        /// <summary>
+        /// Keeps the organisation's settings: its addresses in Store.Config and on the device, and
+        /// its label texts.
+        /// </summary>
+        public static void StoreApplicationConfig(RegisterationResponseType latestConfig, string emailId, string tenantCode)
         {
             var newTenantDetails = new ConfigurationData();
             // Each URL is written both to the live Store.Config and to the record that is saved.
@@ -236,7 +254,6 @@ namespace ELVITRO.Software.IMAAPMobile
             // Cleared after the new resources are saved, so the previous in-memory set is not
             // kept.
             Store.StringConstants = null;
-            NavigateToLoginPage();
         }
 
         private void NavigateToLoginPage()

@@ -5,13 +5,10 @@ namespace Plugin.LatestVersion.Abstractions
 {
     using System.Threading.Tasks;
 
+    /// <summary>ViewModels/DashboardViewModel.RequestForAppUpdate: IsUsingLatestVersion, then OpenAppInStore.</summary>
     public interface ILatestVersion
     {
-        string InstalledVersionNumber { get; }
-
         Task<bool> IsUsingLatestVersion();
-
-        Task<string> GetLatestVersionNumber();
 
         Task OpenAppInStore();
     }
@@ -20,6 +17,8 @@ namespace Plugin.LatestVersion.Abstractions
 namespace Plugin.LatestVersion
 {
     using System;
+    using System.Linq;
+    using System.Reflection;
     using System.Threading.Tasks;
     using Plugin.LatestVersion.Abstractions;
 
@@ -27,8 +26,17 @@ namespace Plugin.LatestVersion
     {
         public static ILatestVersion Current { get; } = new StoreCheck();
 
-        /// <summary>The version reported as installed.</summary>
-        public static string InstalledVersion { get; set; } = "1.0.0";
+        /// <summary>
+        /// The version reported as installed: when not set, the loaded app assembly's version (as the device
+        /// stand-in's AppInfo gives it), else "1.0.0".
+        /// </summary>
+        public static string InstalledVersion
+        {
+            get => installedVersion ?? AppAssemblyVersion() ?? "1.0.0";
+            set => installedVersion = value;
+        }
+
+        private static string installedVersion;
 
         /// <summary>The version "in the store". Null (the default) means the installed one: no update.</summary>
         public static string StoreVersion { get; set; }
@@ -36,12 +44,16 @@ namespace Plugin.LatestVersion
         /// <summary>How many times the app asked to open its store page.</summary>
         public static int StoreOpenedCount { get; set; }
 
+        private static string AppAssemblyVersion()
+        {
+            var app = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "ELVITRO.Software.IMAAPMobile");
+            var text = (app?.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion
+                ?? app?.GetName().Version?.ToString())?.Split('+')[0];
+            return Version.TryParse(text, out _) ? text : null;
+        }
+
         private sealed class StoreCheck : ILatestVersion
         {
-            public string InstalledVersionNumber => InstalledVersion;
-
-            public Task<string> GetLatestVersionNumber() => Task.FromResult(StoreVersion ?? InstalledVersion);
-
             public Task<bool> IsUsingLatestVersion()
             {
                 var latest = StoreVersion ?? InstalledVersion;

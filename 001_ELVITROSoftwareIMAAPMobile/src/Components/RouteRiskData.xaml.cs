@@ -24,7 +24,7 @@ namespace ELVITRO.Software.IMAAPMobile.Components
             get
             {
                 // Shown only when the privilege's enum name appears in Store.Components.
-                return Store.Components.Contains(AppContants.ComponentPrivilege.ListRouteRiskData.ToString());
+                return Store.Components.Contains(ComponentPrivilege.ListRouteRiskData.ToString());
             }
         }
 

@@ -6,7 +6,7 @@ using Xamarin.Forms;
 namespace ELVITRO.Software.IMAAPMobile.Converters
 {
     /// <summary>
-    /// A base64 image, or an image file name, as an image source.
+    /// A base64 image, or an image file name, as an image source; an image source passes as it is.
     /// </summary>
     public class Base64ToImageConverter : IValueConverter
     {
@@ -14,6 +14,8 @@ namespace ELVITRO.Software.IMAAPMobile.Converters
         {
             switch (value)
             {
+                case ImageSource source:
+                    return source;
                 case byte[] bytes:
                     return ImageSource.FromStream(() => new MemoryStream(bytes));
                 case string text when !string.IsNullOrWhiteSpace(text):

@@ -1,0 +1,106 @@
+// Xamarin.Forms platform stand-in for this project: the start program. It starts the app as a phone would, prints what
+// the screen shows, and takes from standard input, one a line, what a user would do by touch.
+#nullable disable
+using System;
+using System.Globalization;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+
+namespace Host
+{
+    public static class Program
+    {
+        const string Help = "commands: tap <text> | type <field> = <text> | pick <field> = <value> | answer <button> | back"
+            + " | net off | net on | position <lat> <long> | media <file path> | show | quit";
+
+        public static int Main()
+        {
+            // The app keeps its data under LocalApplicationData, which is $XDG_DATA_HOME here, taken as given.
+            Console.WriteLine($"data folder: {Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)}");
+            StandIn.Init();
+            StandIn.AnswerAlert = null; // dialogs wait for the user's answer
+            StandIn.AnswerSheet = null;
+            StandIn.AnswerPrompt = null;
+            try
+            {
+                StandIn.Run(Session, Timeout.InfiniteTimeSpan);
+                return 0;
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine($"The app crashed: {e}");
+                return 1;
+            }
+        }
+
+        static async Task Session()
+        {
+            // Hook for the popup stand-in: set StandIn.Popups and StandIn.PopPopup from Rg.Plugins.Popup's
+            // PopupNavigation.Instance (and call StandIn.Refresh on its push and pop) once that stand-in exists.
+            StandIn.Start(new ELVITRO.Software.IMAAPMobile.App());
+            await Show();
+            Console.WriteLine(Help);
+            while (true)
+            {
+                var line = await Task.Run(Console.ReadLine); // the main loop keeps running while the user thinks
+                if (line == null || line.Trim() == "quit")
+                    Environment.Exit(0);
+                line = line.Trim();
+                if (line.Length == 0)
+                    continue;
+                Console.WriteLine($"> {line}");
+                try
+                {
+                    if (!Do(line))
+                        Console.WriteLine(Help);
+                }
+                catch (ScreenException e)
+                {
+                    Console.WriteLine($"?? {e.Message}");
+                }
+
+                await Show();
+            }
+        }
+
+        static bool Do(string line)
+        {
+            var space = line.IndexOf(' ');
+            var verb = space < 0 ? line : line.Substring(0, space);
+            var rest = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
+            var equals = rest.IndexOf('=');
+            var field = equals < 0 ? null : rest.Substring(0, equals).Trim();
+            var value = equals < 0 ? null : rest.Substring(equals + 1).Trim();
+            switch (verb)
+            {
+                case "tap" when rest.Length > 0: Screen.Tap(rest); return true;
+                case "type" when field != null: Screen.Type(field, value); return true;
+                case "pick" when field != null: Screen.Pick(field, value); return true;
+                case "answer" when rest.Length > 0: Screen.Answer(rest); return true;
+                case "back":
+                    if (!Screen.Back())
+                        Console.WriteLine("(nothing handled back: on a phone the app would close)");
+                    return true;
+                case "net" when rest == "off" || rest == "on": StandInDevice.SetNetwork(rest == "on"); return true;
+                case "media" when rest.Length > 0: StandInDevice.NextMediaFile = rest; return true;
+                case "show": return true;
+                case "position":
+                    var parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (parts.Length != 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
+                        || !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lon))
+                        return false;
+                    StandInDevice.Position = new Location(lat, lon);
+                    return true;
+                default: return false;
+            }
+        }
+
+        static async Task Show()
+        {
+            if (!await StandIn.Idle(TimeSpan.FromSeconds(10)))
+                Console.WriteLine("(the app is still busy)");
+            Console.Write(Screen.Describe());
+        }
+    }
+}
