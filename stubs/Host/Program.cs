@@ -36,8 +36,6 @@ namespace Host
 
         static async Task Session()
         {
-            // Hook for the popup stand-in: set StandIn.Popups and StandIn.PopPopup from Rg.Plugins.Popup's
-            // PopupNavigation.Instance (and call StandIn.Refresh on its push and pop) once that stand-in exists.
             StandIn.Start(new ELVITRO.Software.IMAAPMobile.App());
             await Show();
             Console.WriteLine(Help);

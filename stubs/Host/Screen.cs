@@ -44,6 +44,7 @@ namespace Host
         /// <summary>The pages whose content is on screen: an open flyout (menu) first, then the current page.</summary>
         static List<Page> Pages()
         {
+            StandIn.CheckPopups();
             var pages = new List<Page>();
             var popup = StandIn.Popups?.Invoke()?.LastOrDefault();
             var modals = StandIn.App?.MainPage?.Navigation.ModalStack;

@@ -15,6 +15,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -65,7 +66,8 @@ namespace Host
         /// <summary>The web view's answer to EvaluateJavaScriptAsync(script); null by default.</summary>
         public static Func<string, string> AnswerJavaScript;
 
-        /// <summary>Hook for the popup stand-in: the open popup pages, bottom to top, and how to close the top one.</summary>
+        /// <summary>The open popup pages, bottom to top, and how to close the top one (Init points them at the
+        /// Rg.Plugins.Popup stand-in; the popups are shown over the page and found by Screen).</summary>
         public static Func<IEnumerable<Page>> Popups;
         public static Func<Task> PopPopup;
 
@@ -76,6 +78,7 @@ namespace Host
         static readonly Dictionary<WebView, string> WebUrls = new Dictionary<WebView, string>();
         static readonly Dictionary<WebView, int> WebLoads = new Dictionary<WebView, int>();
         static List<Page> shown = new List<Page>();
+        static Page[] popupsSeen = new Page[0];
         static CookieContainer cookies = new CookieContainer();
         static VisualElement focused;
 
@@ -85,6 +88,7 @@ namespace Host
             Loop = new MainLoop();
             App = null;
             shown = new List<Page>();
+            popupsSeen = new Page[0];
             cookies = new CookieContainer();
             focused = null;
             Dialogs.Clear();
@@ -96,8 +100,6 @@ namespace Host
             AnswerSheet = s => s.Cancel;
             AnswerPrompt = p => null;
             AnswerJavaScript = s => null;
-            Popups = null;
-            PopPopup = null;
             Application.ClearCurrent();
             Device.PlatformServices = new Services(platform);
             Device.Info = new Info();
@@ -106,6 +108,10 @@ namespace Host
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new Resources());
             DependencyService.RegisterSingleton<IDeserializer>(new MemoryProperties());
             StandInDevice.Reset();
+            while (PopupNavigation.Instance.PopupStack.Count > 0) // left open by an earlier run
+                PopupNavigation.Instance.PopAsync();
+            Popups = () => PopupNavigation.Instance.PopupStack;
+            PopPopup = () => PopupNavigation.Instance.PopAsync();
 
             MessagingCenter.Unsubscribe<Page, AlertArguments>(Subscriber, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(Subscriber, Page.ActionSheetSignalName);
@@ -174,7 +180,8 @@ namespace Host
             var top = modals?.Count > 0 ? modals.Last() : App.MainPage;
             var now = new List<Page>();
             Collect(top, now);
-            foreach (var popup in Popups?.Invoke() ?? Enumerable.Empty<Page>())
+            popupsSeen = Popups?.Invoke()?.ToArray() ?? new Page[0];
+            foreach (var popup in popupsSeen)
             {
                 AttachTree(popup);
                 Collect(popup, now);
@@ -197,6 +204,13 @@ namespace Host
                 else
                     page.ForceLayout();
             }
+        }
+
+        /// <summary>Refreshes when a popup was opened or closed since the last look.</summary>
+        internal static void CheckPopups()
+        {
+            if (App != null && !(Popups?.Invoke() ?? Enumerable.Empty<Page>()).SequenceEqual(popupsSeen))
+                Refresh();
         }
 
         static void Collect(Page page, List<Page> into)
@@ -329,7 +343,10 @@ namespace Host
                     if (limit != Timeout.InfiniteTimeSpan && watch.Elapsed > limit)
                         throw new TimeoutException($"StandIn.Run did not finish in {limit.TotalSeconds} s: {loop.Count} queued, {loop.Operations} async handlers running, {Pending.Count} dialogs pending.");
                     if (loop.TryTake(100, out var work))
+                    {
                         work();
+                        CheckPopups();
+                    }
                 }
 
                 task.GetAwaiter().GetResult();
@@ -488,7 +505,8 @@ namespace Host
                 return new MemoryStream(await http.GetByteArrayAsync(uri));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStore();
+        public IIsolatedStorageFile GetUserStoreForApplication() =>
+            throw new NotSupportedException("Only image renderers use it, and there are none here.");
 
         public void OpenUriAction(Uri uri) => StandIn.OpenedUris.Add(uri);
 
@@ -586,31 +604,6 @@ namespace Host
         {
             saved = new Dictionary<string, object>(properties);
             return Task.CompletedTask;
-        }
-    }
-
-    sealed class FolderStore : IIsolatedStorageFile
-    {
-        static readonly string Root = Path.Combine(Path.GetTempPath(), "xf-standin-store");
-
-        static string At(string path) => Path.Combine(Root, path.TrimStart('/'));
-
-        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(At(path)));
-
-        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(At(path)));
-
-        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(At(path)));
-
-        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) =>
-            Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(At(path))));
-
-        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) =>
-            OpenFileAsync(path, mode, access, FileShare.None);
-
-        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(At(path)));
-            return Task.FromResult<Stream>(new FileStream(At(path), mode, access, share));
         }
     }
 }

@@ -92,7 +92,7 @@ public static class ServerHost
 
     static Message Info(string text, string key = null, MessageType type = MessageType.Information) => new()
     {
-        MessageType = type, MessageText = text, MessageKey = key, MessageValueType = key == null ? MessageValueType.VALUE : MessageValueType.KEY
+        MessageType = type, MessageText = text, MessageKey = key, MessageValueType = MessageValueType.VALUE
     };
 
     static ResponseDto<T> Ok<T>(T data, string message = null) =>
@@ -194,8 +194,9 @@ public static class ServerHost
             return Json(Ok(Answer(ctx.Request)));
         }
 
-        app.MapPost("/tenant/api/tenant/register", async (HttpContext ctx) => await Handle(ctx, false));
-        app.MapPost("/tenant/api/tenant/latest", async (HttpContext ctx) => await Handle(ctx, true));
+        // Block bodies: an expression lambda on HttpContext would bind as a RequestDelegate and drop the IResult.
+        app.MapPost("/tenant/api/tenant/register", async (HttpContext ctx) => { return await Handle(ctx, false); });
+        app.MapPost("/tenant/api/tenant/latest", async (HttpContext ctx) => { return await Handle(ctx, true); });
     }
 
     // ------------------------------------------------------------------ sign-in stand-in
@@ -228,10 +229,11 @@ public static class ServerHost
             return Results.Redirect(redirect_uri + "#" + fragment);
         });
 
-        app.MapGet("/id/connect/endsession", (HttpRequest r) => r.Query["post_logout_redirect_uri"].FirstOrDefault() is not { Length: > 0 } post_logout_redirect_uri
-            ? Html("Signed out", "<p>You are signed out.</p>") : Results.Redirect(post_logout_redirect_uri));
-        _ = (Func<string, IResult>)(post_logout_redirect_uri =>
-            string.IsNullOrEmpty(post_logout_redirect_uri) ? Html("Signed out", "<p>You are signed out.</p>") : Results.Redirect(post_logout_redirect_uri));
+        app.MapGet("/id/connect/endsession", (HttpRequest r) =>
+        {
+            var back = r.Query["post_logout_redirect_uri"].FirstOrDefault();
+            return string.IsNullOrEmpty(back) ? Html("Signed out", "<p>You are signed out.</p>") : Results.Redirect(back);
+        });
 
         app.MapGet("/id/Identity/Account/Logout", () => Html("Signed out", "<h1>Signed out</h1><p>You are signed out of the organisation's server.</p>"));
     }

@@ -344,11 +344,33 @@ namespace ImaapServer
                 u.Email ??= u.Login + "@" + data.Tenant.Domain;
             var login = signInUser ?? data.SignInUser;
             SignInUser = FindUser(login) ?? throw new ArgumentException($"user '{login}' is not in the data file");
+            Check();
             foreach (var r in data.RouteRisks)
             {
                 r.RowVersion = Math.Max(r.RowVersion, 1);
                 RouteRisks[r.Id] = r;
             }
+        }
+
+        /// <summary>Fails at start on a data file the app could not use (unknown names, a property name on two forms).</summary>
+        void Check()
+        {
+            void Need(bool ok, string what) { if (!ok) throw new InvalidDataException("data file: " + what); }
+            foreach (var u in Data.Users)
+                foreach (var k in u.Privileges)
+                    Need(ComponentKeys.Contains(k), $"user {u.Login}: unknown privilege '{k}'");
+            foreach (var f in Data.Fields)
+            {
+                Need(Data.Forms.Any(x => x.Id == f.Form), $"field {f.Id}: unknown form {f.Form}");
+                Need(Data.FieldTypes.Any(t => t.Name == f.Type), $"field {f.Id}: unknown type '{f.Type}'");
+                Need(f.Lookup == null || Lookup(f.Lookup) != null, $"field {f.Id}: unknown lookup '{f.Lookup}'");
+                Need(f.Child == null || Field(f.Child, f.Form) != null, $"field {f.Id}: unknown child '{f.Child}'");
+                Need(f.Property == "VehicleReferenceNumber" || Data.Fields.Count(x => x.Property == f.Property) == 1,
+                     $"property '{f.Property}' is on more than one form");
+            }
+            foreach (var d in Data.DependentFields) Need(Field(d.Parent) != null && Field(d.Child) != null, $"dependent field {d.Parent}→{d.Child}");
+            foreach (var r in Data.AutoPopulateRules) Need(Field(r.Parent) != null && Field(r.Child) != null, $"auto-populate rule {r.Parent}→{r.Child}");
+            Need(Data.RouteRiskMasters.Select(m => m.FeatureId).Distinct().Count() == Data.RouteRiskMasters.Count, "two route-risk masters share a feature");
         }
 
         public UserInfo FindUser(string login) =>
