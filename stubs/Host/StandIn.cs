@@ -107,6 +107,9 @@ namespace Host
             Ticker.SetDefault(null);
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new Resources());
             DependencyService.RegisterSingleton<IDeserializer>(new MemoryProperties());
+            DependencyService.RegisterSingleton<ELVITRO.Software.IMAAPMobile.Interfaces.IPermissionService>(new PermissionService());
+            DependencyService.RegisterSingleton<ELVITRO.Software.IMAAPMobile.Interfaces.IAttachmentLoader>(new AttachmentViewer());
+            AttachmentViewer.Opened.Clear();
             StandInDevice.Reset();
             while (PopupNavigation.Instance.PopupStack.Count > 0) // left open by an earlier run
                 PopupNavigation.Instance.PopAsync();

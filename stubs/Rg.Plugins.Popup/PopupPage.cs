@@ -13,5 +13,8 @@ namespace Rg.Plugins.Popup.Pages
 
         /// <summary>Kept as data; the host decides what a background tap does.</summary>
         public bool CloseWhenBackgroundIsClicked { get; set; } = true;
+
+        /// <summary>Back is not handled by the popup itself, so the platform closes it.</summary>
+        protected override bool OnBackButtonPressed() => false;
     }
 }
