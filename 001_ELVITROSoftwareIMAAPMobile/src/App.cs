@@ -370,5 +370,11 @@ namespace ELVITRO.Software.IMAAPMobile
             Store.Config.MobileRedirectUrl = tenantDetails.MobileRedirectUrl;
             Store.Config.CollisionSketchUrl = tenantDetails.CollisionSketchUrl;
         }
+
+        public static Page GetRootPage() => UIThreadService!.GetRootPage();
+        public static void ShowNormalAlert(string title, string message, Page mainPage) => UIThreadService!.ShowNormalAlert(title, message, mainPage);
+        public static Task ShowSnackbar(string message, int duration = 5000) => UIThreadService!.ShowSnackbar(message, duration);
+        public static INavigation GetCurrentNavigation(bool fromRoot = true) => UIThreadService!.GetCurrentNavigation(fromRoot);
+        public static void RunAnonymousMethod(Action action) => UIThreadService!.RunAnonymousMethod(action);
     }
 }

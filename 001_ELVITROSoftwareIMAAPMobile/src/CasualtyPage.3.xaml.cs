@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ELVITRO.Software.IMAAPMobile
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CasualtyPage : ContentPage
     {
         private DataTemplate CreateNonMandatoryFieldTemplate()
@@ -35,17 +34,6 @@ namespace ELVITRO.Software.IMAAPMobile
                 layout.Children.Add(control);
                 return layout;
             });
-        }
-
-        /// <summary>
-        /// Page resources win over application resources; a key missing from both throws from the
-        /// application dictionary.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
         }
     }
 }

@@ -168,10 +168,7 @@ namespace ELVITRO.Software.IMAAPMobile
 
             mandatoryFieldsRepeater = new StackLayout();
             mandatoryFieldsRepeater.SetBinding(BindableLayout.ItemsSourceProperty, "FormFieldsMandatory");
-            var mandatoryFieldLoader = new MandatoryFieldTemplateLoader { root = this };
-            var mandatoryFieldTemplate = new DataTemplate(mandatoryFieldLoader.LoadDataTemplate);
-            mandatoryFieldLoader.parentValues = new object[] { mandatoryFieldTemplate, mandatoryFieldsRepeater, contentLayout, svMain, mainLayout, rootLayout, this };
-            BindableLayout.SetItemTemplate(mandatoryFieldsRepeater, mandatoryFieldTemplate);
+            BindableLayout.SetItemTemplate(mandatoryFieldsRepeater, CreateMandatoryFieldTemplate());
             contentLayout.Children.Add(mandatoryFieldsRepeater);
 
             var moreDetailsToggle = new StackLayout { Margin = new Thickness(0, 45, 0, 0), Padding = new Thickness(0) };
@@ -225,10 +222,7 @@ namespace ELVITRO.Software.IMAAPMobile
 
             nonMandatoryFields = new StackLayout();
             nonMandatoryFields.SetBinding(BindableLayout.ItemsSourceProperty, "FormFieldsNotMandatory");
-            var nonMandatoryFieldLoader = new NonMandatoryFieldTemplateLoader { root = this };
-            var nonMandatoryFieldTemplate = new DataTemplate(nonMandatoryFieldLoader.LoadDataTemplate);
-            nonMandatoryFieldLoader.parentValues = new object[] { nonMandatoryFieldTemplate, nonMandatoryFields, slMoreDetails, contentLayout, svMain, mainLayout, rootLayout, this };
-            BindableLayout.SetItemTemplate(nonMandatoryFields, nonMandatoryFieldTemplate);
+            BindableLayout.SetItemTemplate(nonMandatoryFields, CreateNonMandatoryFieldTemplate());
             slMoreDetails.Children.Add(nonMandatoryFields);
             contentLayout.Children.Add(slMoreDetails);
 
@@ -358,46 +352,6 @@ namespace ELVITRO.Software.IMAAPMobile
             nameScope.RegisterName("lblMoreDetails", lblMoreDetails);
             nameScope.RegisterName("slMoreDetails", slMoreDetails);
             nameScope.RegisterName("nonMandatoryFields", nonMandatoryFields);
-        }
-        #endregion
-
-        #region EventHandler
-        /// <summary>
-        /// Called when [selected index changed].
-        /// </summary>
-        /// <param name="sender">The sender.</param>
-        /// <param name="e">The e.</param>
-        private void OnSelectedIndexChanged(object sender, EventArgs e)
-        {
-            // Guards the picker event raised before a binding context is set; a context of another
-            // type would still fail on the cast.
-            if (BindingContext != null)
-            {
-                (BindingContext as CasualtyViewModel).ClearIsErrorVisible();
-            }
-        }
-
-        /// <summary>
-        /// Called when [more details clicked].
-        /// </summary>
-        /// <param name="sender">The sender.</param>
-        /// <param name="e">The e.</param>
-        private void OnMoreDetailsClicked(object sender, EventArgs e)
-        {
-            // Offsets the expanded section, then scrolls the "more details" label to the top with
-            // animation.
-            slMoreDetails.TranslationX = 10;
-            svMain.ScrollToAsync(lblMoreDetails, ScrollToPosition.Start, true);
-        }
-
-        protected override bool OnBackButtonPressed()
-        {
-            base.OnBackButtonPressed();
-            (BindingContext as CasualtyViewModel).ShowWarningOnBackCommand.Execute(null);
-            // Returning true consumes the hardware back press, so the page is never popped here;
-            // leaving goes only through the view model's back-warning command, matching the title
-            // bar back button.
-            return true;
         }
         #endregion
     }

@@ -13,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ELVITRO.Software.IMAAPMobile;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class CrashPrimaryPage : ContentPage
 {
     private CrashPrimaryPage page;
@@ -97,7 +96,7 @@ public partial class CrashPrimaryPage : ContentPage
         Map.SetBinding(MapView.AnnotationsProperty, "Annotations");
         Map.SetBinding(MapView.ZoomLevelProperty, "ZoomLevel");
         Map.SetBinding(MapView.DidTapOnMapCommandProperty, "DidTapOnMapCommand");
-        Map.SetValue(MapView.InfoWindowTemplateProperty, new DataTemplate(CreateInfoWindowView));
+        Map.SetValue(MapView.InfoWindowTemplateProperty, CreateIncidentLocationTemplate());
         mapGrid.Children.Add(Map);
 
         var currentLocationButton = new ImageButton
@@ -400,19 +399,23 @@ public partial class CrashPrimaryPage : ContentPage
     }
 
     /// <summary>
-    /// Same pattern for the date picker.
+    /// Builds a white, shadowed card whose label always reads "Incident Location", whatever
+    /// data it is bound to.
     /// </summary>
-    private async void OpenDatePicker(object sender, EventArgs e)
+    private static DataTemplate CreateIncidentLocationTemplate()
     {
-        crashDatePicker.Focus();
-    }
-
-    /// <summary>
-    /// The time picker is shrunk and transparent under a label bound to SelectedCrashTime; tapping
-    /// the field focuses it so the native time dialog opens.
-    /// </summary>
-    private async void OpenTimePicker(object sender, EventArgs e)
-    {
-        crashTimePicker.Focus();
+        return new DataTemplate(() => new Frame
+        {
+            Padding = new Thickness(24),
+            HasShadow = true,
+            CornerRadius = 5,
+            BorderColor = Color.Black,
+            BackgroundColor = Color.White,
+            Content = new Label
+            {
+                Text = "Incident Location",
+                TextColor = Color.Black
+            }
+        });
     }
 }

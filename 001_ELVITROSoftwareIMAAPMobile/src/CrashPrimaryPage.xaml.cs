@@ -1,4 +1,3 @@
-using Rg.Plugins.Popup.Extensions;
 using Serilog;
 using System;
 using System.Threading.Tasks;

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ELVITRO.Software.IMAAPMobile
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CasualtyPage : ContentPage
     {
         public bool IsNewRecord { get; set; } = true;

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ELVITRO.Software.IMAAPMobile
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class VehiclePage : ContentPage
 	{
 		/// <summary>
@@ -16,7 +15,7 @@ namespace ELVITRO.Software.IMAAPMobile
 			{
 				var stackPanel = new StackLayout
 				{
-					Margin = (Thickness)Application.Current.Resources["verticalMargin"],
+					Margin = (Thickness)FindStaticResource("verticalMargin"),
 				};
 
 				// Binding visibility on the wrapper hides the margin too, so hidden fields leave
@@ -25,7 +24,7 @@ namespace ELVITRO.Software.IMAAPMobile
 
 				var dynamicControl = new Controls.DynamicControl
 				{
-					BackgroundShade = (Color)Application.Current.Resources["fieldShade"],
+					BackgroundShade = (Color)FindStaticResource("fieldShade"),
 				};
 
 				dynamicControl.SetBinding(Controls.DynamicControl.ValueProperty, "Value");

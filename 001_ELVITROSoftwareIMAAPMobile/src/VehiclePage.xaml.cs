@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 namespace ELVITRO.Software.IMAAPMobile
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\VehiclePage.xaml")]
     public partial class VehiclePage : ContentPage
     {
       public bool IsNewRecord { get; set; } = true;
@@ -18,6 +17,8 @@ namespace ELVITRO.Software.IMAAPMobile
        bool isEditMode = false,bool isNavigationFromPreview = false)
       {
           InitializeComponent();
+          BindableLayout.SetItemTemplate(mandatoryFieldsRepeater, CreateMandatoryFieldTemplate());
+          BindableLayout.SetItemTemplate(nonMandatoryFields, LoadDataTemplate());
           BindingContext = new VehicleViewModel(App.UIThreadService,App.GetConnectivity,
           Log.Logger,MessagingCenter.Instance,App.RemoteService,App.Database,App.ImaapMobilePersistence,
           crashRecordId,vehicleIndex,isEditMode,isNavigationFromPreview);

@@ -141,7 +141,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 			// FormFieldValueViewType must be set before focus leaves, since its id is read without
 			// a null check. Text that does not parse as a long is left as typed. Only values above
 			// the maximum are capped: with a maximum of 10, "12" becomes "10" and "10" stays.
-			if (Store.FromFormFieldInternalName(nameof(FormFieldName.NumberOfVehicles)) == FormFieldValueViewType.FormFieldId && long.TryParse(value, out long valueToNumber))
+			if (Store.FromFormFieldInternalName("NumberOfVehicles") == FormFieldValueViewType.FormFieldId && long.TryParse(value, out long valueToNumber))
 				if (Store.FromAppSettingKey("MAX_NO_OF_VEHICLES") < valueToNumber)
 				{
                     // Writes the cap to both the visible text and the bound model's Value.
@@ -149,7 +149,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 					// A vehicle-count field is never also checked as a casualty count.
 					return;
 				}
-            if (Store.FromFormFieldInternalName(nameof(FormFieldName.NumberOfCasualties)) == FormFieldValueViewType.FormFieldId && long.TryParse(value, out long valueToNumber2))
+            if (Store.FromFormFieldInternalName("NumberOfCasualties") == FormFieldValueViewType.FormFieldId && long.TryParse(value, out long valueToNumber2))
                 if (Store.FromAppSettingKey("MAX_NO_OF_CASUALTIES") < valueToNumber2)
                     input.Text = (this.BindingContext as FormFieldValueViewType).Value = Store.FromAppSettingKey("MAX_NO_OF_CASUALTIES").ToString();
         }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ELVITRO.Software.IMAAPMobile.Helpers;
 using ELVITRO.Software.IMAAPMobile.Models;
-using ELVITRO.Software.IMAAPMobile.Services.Models;
+using ELVITRO.Software.IMAAPMobile.Services.Models.Crash;
 using Xamarin.Forms;
 using Xamarin.Forms.MultiSelectListView;
 using Xamarin.Forms.Xaml;
@@ -22,7 +22,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
         public static readonly BindableProperty IsReadOnlyProperty = BindableProperty.Create(nameof(IsReadOnly), typeof(bool), typeof(ArfSingleselectImage), defaultValue: false, defaultBindingMode: BindingMode.OneWay);
         public static readonly BindableProperty BackgroundShadeProperty = BindableProperty.Create(nameof(BackgroundShade), typeof(Color), typeof(ArfSingleselectImage), defaultValue: Color.FromHex("181a2b"), defaultBindingMode: BindingMode.OneTime);
         public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(object), typeof(ArfSingleselectImage), defaultValue: string.Empty, defaultBindingMode: BindingMode.TwoWay);
-        public static readonly BindableProperty GlobalFormDataProperty = BindableProperty.Create(nameof(GlobalFormData), typeof(Crash.ReturnStringFunc), typeof(ArfSingleselectImage), defaultValue: null, defaultBindingMode: BindingMode.OneWay);
+        public static readonly BindableProperty GlobalFormDataProperty = BindableProperty.Create(nameof(GlobalFormData), typeof(ReturnStringFunc), typeof(ArfSingleselectImage), defaultValue: null, defaultBindingMode: BindingMode.OneWay);
 
         public object Value
         {
@@ -49,9 +49,9 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
         }
 
 
-        public Crash.ReturnStringFunc GlobalFormData
+        public ReturnStringFunc GlobalFormData
         {
-            get { return (Crash.ReturnStringFunc)GetValue(GlobalFormDataProperty); }
+            get { return (ReturnStringFunc)GetValue(GlobalFormDataProperty); }
             set { SetValue(GlobalFormDataProperty, value); }
         }
 

@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 using ELVITRO.Software.IMAAPMobile.Resources;
 using Xamarin.Forms.MultiSelectListView;
 using Rg.Plugins.Popup.Services;
-using ELVITRO.Software.IMAAPMobile.Models.MobileResponse.FormModels;
 
 namespace ELVITRO.Software.IMAAPMobile.Controls
 {
@@ -32,13 +31,13 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
                 new List<LookupDetail>(), BindingMode.TwoWay, propertyChanged: OnSelectedItemsChanged);
 
         public static readonly BindableProperty TitleProperty =
-            BindableProperty.Create(nameof(Title), typeof(string), typeof(MultiSelectControl), String.Empty, BindingMode.OneTimeToDefined);
+            BindableProperty.Create(nameof(Title), typeof(string), typeof(MultiSelectControl), String.Empty, BindingMode.OneTime);
 
         public static readonly BindableProperty DescriptionProperty =
-            BindableProperty.Create(nameof(Description), typeof(string), typeof(MultiSelectControl), String.Empty, BindingMode.OneTimeToDefined);
+            BindableProperty.Create(nameof(Description), typeof(string), typeof(MultiSelectControl), String.Empty, BindingMode.OneTime);
 
         public static readonly BindableProperty ControlIdProperty =
-            BindableProperty.Create(nameof(ControlId), typeof(string), typeof(MultiSelectControl), string.Empty, BindingMode.OneTimeToDefined);
+            BindableProperty.Create(nameof(ControlId), typeof(string), typeof(MultiSelectControl), string.Empty, BindingMode.OneTime);
 
         private static void OnItemSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {

@@ -912,8 +912,8 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             listingCrash.TestBedId = SelectedTestBedArea != null ? SelectedTestBedArea.LookupDetailValues.First().LookupDetailId : 0;
 
             var id = _localDataProvider.SaveCrash(listingCrash);
-            // A new record takes the id returned by the save. An existing id is kept.
-            CrashRecordId = CrashRecordId == 0 ? id : CrashRecordId;
+            // A new record takes the id of the crash record just saved. An existing id is kept.
+            CrashRecordId = CrashRecordId == 0 ? crashRecordId : CrashRecordId;
         }
 
         private void DisplayAlert(string message)

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using ELVITRO.Software.Data.Shared;
 using ELVITRO.Software.IMAAPMobile.Helpers;
 using ELVITRO.Software.IMAAPMobile.Models;
 using ELVITRO.Software.IMAAPMobile.Resources;
@@ -249,7 +250,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     }
                     // Each new vehicle is a deep clone of the first vehicle of the default record
                     // (id 0), so edits to it do not change that default.
-                    var vehicleDetails = crashDefaultTemplate.CrashDetails.Vehicles.FirstOrDefault().DeepClone();
+                    var vehicleDetails = crashDefaultTemplate.CrashDetails.Vehicles.FirstOrDefault().DeepClone<DataViewType>();
                     vehicleDetails.FieldValues.Where(f => f.FormFieldId == vehicleReferenceNumberFieldId).ToList().ForEach(f => f.Value = referenceNumberValue);
                     arfTemplate.Vehicles.Add(vehicleDetails);
                 }
@@ -293,7 +294,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     long.TryParse(arfTemplate.Casualties[i - 1].FieldValues.FirstOrDefault(f => f.FormFieldId == casualtyReferenceNumberFieldId).Value, out long referenceNumber);
                     referenceNumberValue = (++referenceNumber).ToString();
                 }
-                var casualtyDetails = crashTemplate.CrashDetails.Casualties.FirstOrDefault().DeepClone();
+                var casualtyDetails = crashTemplate.CrashDetails.Casualties.FirstOrDefault().DeepClone<DataViewType>();
                 casualtyDetails.FieldValues.Where(f => f.FormFieldId == casualtyReferenceNumberFieldId).ToList().ForEach(f => f.Value = referenceNumberValue);
                 // The casualty form's own VehicleReferenceNumber field (form 3) differs from the
                 // vehicle form's field (form 2), so the value is copied across by field id.
@@ -429,7 +430,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     // id before re-binding.
                     if (SavedRecord?.Status == ResponseStatus.Question)
                     {
-                        if (await ((RootPage)Application.Current.MainPage).GetRootPage().DisplayAlert("", SavedRecord.ResponseMessages.FirstOrDefault().MessageText, ImaapMobile.ConfirmationText, ImaapMobile.No))
+                        if (await RootPage.GetRootPage().DisplayAlert("", SavedRecord.ResponseMessages.FirstOrDefault().MessageText, ImaapMobile.ConfirmationText, ImaapMobile.No))
                         {
                             await SaveCrashFormFields(GetBindedFormFields(),true);
                             if (SavedRecord.Status == default(ResponseStatus))
@@ -438,7 +439,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                             }
                             else if (SavedRecord.Status == ResponseStatus.Error)
                             {
-                                ((RootPage)Application.Current.MainPage).ShowNormalAlert("", SavedRecord.ResponseMessages.FirstOrDefault().MessageText, ((RootPage)Application.Current.MainPage).GetRootPage());
+                                RootPage.ShowNormalAlert("", SavedRecord.ResponseMessages.FirstOrDefault().MessageText, RootPage.GetRootPage());
                             }
                             else
                             {
@@ -453,7 +454,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     }
                     if (SavedRecord?.Status == ResponseStatus.Error)
                     {
-                        ((RootPage)Application.Current.MainPage).ShowNormalAlert("", SavedRecord.ResponseMessages.FirstOrDefault().MessageText, ((RootPage)Application.Current.MainPage).GetRootPage());
+                        RootPage.ShowNormalAlert("", SavedRecord.ResponseMessages.FirstOrDefault().MessageText, RootPage.GetRootPage());
                         IsBusy = false;
                         return;
                     }
@@ -469,19 +470,19 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                         // Ordering by Order keeps this snapshot comparable to the one taken when
                         // the fields were bound.
                         SavedFormFieldDetails = Newtonsoft.Json.JsonConvert.SerializeObject(GetBindedFormFields().OrderBy(x => x.Order));
-                        ((RootPage)Application.Current.MainPage).RunAnonymousMethod(async () =>
+                        RootPage.RunAnonymousMethod(async () =>
                         {
-                            await ((RootPage)Application.Current.MainPage).ShowSnackbar(ImaapMobile.Message_RecordSavedSuccessfully, 5000);
+                            await RootPage.ShowSnackbar(ImaapMobile.Message_RecordSavedSuccessfully, 5000);
                         });
-                        ((RootPage)Application.Current.MainPage).RunAnonymousMethod(async () =>
+                        RootPage.RunAnonymousMethod(async () =>
                         {
-                            await ((RootPage)Application.Current.MainPage).GetRootPage().Navigation.PopAsync();
+                            await RootPage.GetRootPage().Navigation.PopAsync();
                         });
                     }
                 }
                 else
                 {
-                    await ((RootPage)Application.Current.MainPage).GetRootPage().Navigation.PushAsync(new VehiclePage(ArfBaseViewModel.CrashRecordId, 1, false, false));
+                    await RootPage.GetRootPage().Navigation.PushAsync(new VehiclePage(ArfBaseViewModel.CrashRecordId, 1, false, false));
                 }
             }
             catch (Exception ex)
@@ -505,19 +506,19 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
 
             if (ShowAlertOnExit && !string.IsNullOrEmpty(SavedFormFieldDetails))
             {
-                if (await ((RootPage)Application.Current.MainPage).GetRootPage().DisplayAlert(ImaapMobile.ArfExitAlertTitle,
+                if (await RootPage.GetRootPage().DisplayAlert(ImaapMobile.ArfExitAlertTitle,
                 ImaapMobile.ArfExitMessage, ImaapMobile.ConfirmationText, ImaapMobile.CancelText))
                 {
                     // RefreshData is set before leaving so the fields are bound again the next
                     // time this page appears.
                     RefreshData = true;
-                    await ((RootPage)Application.Current.MainPage).GetCurrentNavigation(true).PopAsync();
+                    await RootPage.GetCurrentNavigation(true).PopAsync();
                 }
             }
             else
             {
                 RefreshData = true;
-                await ((RootPage)Application.Current.MainPage).GetCurrentNavigation(true).PopAsync();
+                await RootPage.GetCurrentNavigation(true).PopAsync();
             }
         }
 
@@ -560,7 +561,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             // without previewing.
             if (ShowAlertOnExit && !string.IsNullOrEmpty(SavedFormFieldDetails))
             {
-                if (await ((RootPage)Application.Current.MainPage).GetRootPage().DisplayAlert(ImaapMobile.ArfExitAlertTitle,
+                if (await RootPage.GetRootPage().DisplayAlert(ImaapMobile.ArfExitAlertTitle,
                   ImaapMobile.SaveToPreviewMessage, ImaapMobile.OkText, ImaapMobile.CancelText))
                 {
                     IsBusy = true;
@@ -571,18 +572,18 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     // stack.
                     if (SavedRecord.Status == ResponseStatus.Error)
                     {
-                        ((RootPage)Application.Current.MainPage).ShowNormalAlert("", SavedRecord.ResponseMessages.FirstOrDefault().MessageText, ((RootPage)Application.Current.MainPage).GetRootPage());
+                        RootPage.ShowNormalAlert("", SavedRecord.ResponseMessages.FirstOrDefault().MessageText, RootPage.GetRootPage());
                     }
                     else
                     {
-                        ((RootPage)Application.Current.MainPage).SetAsRootPage(new CrashPreviewPage(ArfBaseViewModel.CrashRecordId));
+                        RootPage.SetAsRootPage(new CrashPreviewPage(ArfBaseViewModel.CrashRecordId));
                     }
                 }
             }
             else
             {
                 RefreshData = true;
-                ((RootPage)Application.Current.MainPage).SetAsRootPage(new CrashPreviewPage(ArfBaseViewModel.CrashRecordId));
+                RootPage.SetAsRootPage(new CrashPreviewPage(ArfBaseViewModel.CrashRecordId));
             }
         }
 

@@ -775,7 +775,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             {
                 declarationPopup = PopupNavigation.Instance;
 
-                await declarationPopup.PushAsync(new DeclarationPage(ArfType.VEHICLE_PAGE, ArfContext.PAGE, 0), true);
+                await declarationPopup.PushAsync(new DeclarationPage(2, 0, 0), true);
             }
             //check the popup is there or not, if not continue the PreviewCrash
             if ((declarationPopup is null || declarationPopup.PopupStack.Count == 0))

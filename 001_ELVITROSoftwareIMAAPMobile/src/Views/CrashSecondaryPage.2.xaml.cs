@@ -229,11 +229,7 @@ namespace ELVITRO.Software.IMAAPMobile.Views
 			rootLayout.Children.Add(mainLayout);
 
 			// Item templates
-			var mandatoryFieldLoader = new MandatoryFieldItemTemplate();
-			var mandatoryFieldTemplate = new DataTemplate(mandatoryFieldLoader.LoadDataTemplate);
-			mandatoryFieldLoader.parentValues = new object[] { mandatoryFieldTemplate, mandatoryFieldsRepeater, contentLayout, svMain, mainLayout, rootLayout, this };
-			mandatoryFieldLoader.root = this;
-			BindableLayout.SetItemTemplate(mandatoryFieldsRepeater, mandatoryFieldTemplate);
+			BindableLayout.SetItemTemplate(mandatoryFieldsRepeater, CreateMandatoryFieldTemplate());
 
 			var nonMandatoryFieldLoader = new NonMandatoryFieldItemTemplate();
 			var nonMandatoryFieldTemplate = new DataTemplate(nonMandatoryFieldLoader.LoadDataTemplate);
@@ -370,24 +366,5 @@ namespace ELVITRO.Software.IMAAPMobile.Views
 		{
 			
 		}
-
-		protected override void OnAppearing()
-		{
-
-		}
-
-		protected override void OnDisappearing()
-		{
-
-		}
-
-		void OnMoreDetailsClicked(object sender, EventArgs e)
-		{
-			// The tap also runs the bound ShowMoreDetailsCommand, so both the command and this
-			// handler fire on one tap.
-			viewModel.OnMoreDetailsClickCommand();
-			
-		}
-
 	}
 }

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ELVITRO.Software.IMAAPMobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CrashSecondaryPage : ContentPage
     {
         /// <summary>

@@ -6,8 +6,11 @@ namespace ELVITRO.Software.IMAAPMobile.Views
 {
     public partial class CrashSecondaryPage : ContentPage
     {
-        private sealed partial class ce
+        private sealed partial class NonMandatoryFieldItemTemplate
         {
+            internal object[] parentValues;
+            internal CrashSecondaryPage root;
+
             internal object LoadDataTemplate()
             {
                 var mainStackLayout = new StackLayout { Margin = (Thickness)FindResource("verticalMargin") };

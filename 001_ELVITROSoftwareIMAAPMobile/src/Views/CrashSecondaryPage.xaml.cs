@@ -17,7 +17,7 @@ namespace ELVITRO.Software.IMAAPMobile.Views
 			InitializeComponent();
 			// The title shows edit or add wording depending on isEditMode.
 			BindingContext = new CrashSecondaryViewModel(App.UIThreadService, App.GetConnectivity, Serilog.Log.Logger, Xamarin.Forms.MessagingCenter.Instance, App.RemoteService, App.Database, App.ImaapMobilePersistence, crashRecordId, isEditMode)
-			{ Title = isEditMode ? Resources.ImaapMobile.EditCrashSecondaryPageTitle : Resources.ImaapMobile.AddCrashSecondaryPageTitle };
+			{ Title = isEditMode ? IMAAPMobile.Resources.ImaapMobile.EditCrashSecondaryPageTitle : IMAAPMobile.Resources.ImaapMobile.AddCrashSecondaryPageTitle };
 		}
 
 		protected override void OnAppearing()
