@@ -56,7 +56,7 @@ namespace ELVITRO.Software.IMAAPMobile
             Xamarin.Forms.Internals.INameScope nameScope = new Xamarin.Forms.Internals.NameScope();
             Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
 
-            var mediumFont = (string)Application.Current.Resources["SF_MediumFont"];
+            var mediumFont = (string)(OnPlatform<string>)Application.Current.Resources["SF_MediumFont"];
             var boldFont = Application.Current.Resources["SF_BoldFont"];
             var inverseBooleanConverter = (IValueConverter)Application.Current.Resources["InverseBooleanConverter"];
 

@@ -21,11 +21,13 @@ public partial class CrashPrimaryPage : ContentPage
     private TimePicker crashTimePicker;
 
     /// <summary>
-    /// Throws if the key is absent from application resources or holds another type.
+    /// Throws if the key is absent from application resources or holds another type; an
+    /// OnPlatform font gives its value for this platform.
     /// </summary>
     private static T AppResource<T>(string key)
     {
-        return (T)Application.Current.Resources[key];
+        var value = Application.Current.Resources[key];
+        return value is OnPlatform<string> onPlatform ? (T)(object)(string)onPlatform : (T)value;
     }
 
     private void InitializeComponent()

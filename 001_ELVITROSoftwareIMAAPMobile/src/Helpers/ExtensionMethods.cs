@@ -78,11 +78,11 @@ namespace ELVITRO.Software.IMAAPMobile.Helpers
 
         /// <summary>
         /// Ids are matched as strings against a comma-separated list. Items are only ever selected
-        /// here, never deselected. Split always returns at least one element.
+        /// here, never deselected. An empty field (null) selects nothing.
         /// </summary>
         public static void HightlightSelectedItems(this MultiSelectObservableCollection<LookupDetail> itemSource, string value)
         {
-            string[] ids = value.Split(',');
+            string[] ids = (value ?? string.Empty).Split(',');
             if (ids.Length > 0)
             {
                 itemSource.ForEach(x => {

@@ -152,10 +152,12 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         }
 
         /// <summary>
-        /// Creates both lists anew so the rows are rendered again with the changed fields.
+        /// Applies the dependent-field rules to the changed values and creates both lists anew, so
+        /// the rows are rendered again.
         /// </summary>
         private void RefreshFormFields()
         {
+            SetInitialFieldVisibility(GetBindedFormFields());
             FormFieldsMandatory = new ObservableCollection<FormFieldValueViewType>(FormFieldsMandatory);
             FormFieldsNotMandatory = new ObservableCollection<FormFieldValueViewType>(FormFieldsNotMandatory);
         }
@@ -249,11 +251,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         {
             MessagingCenter.Subscribe<object, KeyValuePair<long, string>>(this, "EVENT_AUTOPOPULATE_CHILD_FORM_FIELD", (sender, arg) => AutoPopulateChildFormField(arg));
             MessagingCenter.Subscribe<object, FormFieldValueViewType>(this, "EVENT_AUTOPOPULATE_FIELDS", async (sender, arg) => await AutoPopulateFormFields(arg));
-            MessagingCenter.Subscribe<object, DependentFormFieldsVisibility>(this, "EVENT_REBIND_FORM_FIELD_VISIBILITY", (sender, arg) =>
-            {
-                SetInitialFieldVisibility(GetBindedFormFields());
-                RefreshFormFields();
-            });
+            MessagingCenter.Subscribe<object, DependentFormFieldsVisibility>(this, "EVENT_REBIND_FORM_FIELD_VISIBILITY", (sender, arg) => RefreshFormFields());
             MessagingCenter.Subscribe<object, KeyValuePair<long, long>>(this, "EVENT_REBIND_CHILD_FORM_FIELD_LOOKUPDETAILS", (sender, arg) => RebindChildLookupDetails(arg));
         }
 

@@ -358,8 +358,10 @@ namespace ELVITRO.Software.IMAAPMobile.Views
 			{
 				return value;
 			}
-			// Throws KeyNotFoundException when the key exists in neither dictionary.
-			return Application.Current.Resources[key];
+			// Throws KeyNotFoundException when the key exists in neither dictionary; an
+			// OnPlatform font gives its value for this platform.
+			value = Application.Current.Resources[key];
+			return value is OnPlatform<string> onPlatform ? (string)onPlatform : value;
 		}
 
 		private void CrashSecondaryPage_BindingContextChanged(object sender, EventArgs e)
