@@ -32,7 +32,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
                 if (_connectivity.IsConnected && firstItem != null && firstItem.RowVersion >= 0)
                 {
                     response = await _remotePersistance.DeleteCrashRecords(deleteRequestParams, false);
-                    if (response.Status == Status.Success)
+                    if (response.Status == ResponseStatus.Success)
                     {
                         await _localPersistence.DeleteCrashRecords(deleteRequestParams, false);
                     }
