@@ -79,6 +79,7 @@ namespace ELVITRO.Software.IMAAPMobile
                 attachment.AttachmentType = Convert.ToInt32(Enums.AttachmentType.CollisionSketch);
                 attachment.CrashRecordId = CrashRecordId;
                 attachment.IsSynced = 1;
+                attachment.IsSaved = true;
                 _localDataProvider.SaveAttachment(attachment);
                 // Navigation runs only after the attachment is saved, so a failed save keeps the
                 // page open.

@@ -12,6 +12,8 @@ namespace ELVITRO.Software.IMAAPMobile
     public partial class CrashPreviewPage : ContentPage { 
         private sealed partial class ContextMenuCell
         {
+            internal CrashPreviewPage root;
+
             internal object LoadDataTemplate()
             {
                 var deleteAction = 
@@ -87,7 +89,7 @@ namespace ELVITRO.Software.IMAAPMobile
                     {
                         TextColor = Color.FromHex("#EBEBEB"),
                         FontSize = 15,
-                        FontFamily = (string)FindResource("SF_MediumFont")
+                        FontFamily = (OnPlatform<string>)FindResource("SF_MediumFont")
                     };
                 numberLabel.SetBinding(Label.TextProperty, nameof(CasualtiesViewType.CasualtyNumber));
 
@@ -96,7 +98,7 @@ namespace ELVITRO.Software.IMAAPMobile
                     {
                         TextColor = Color.FromHex("#EBEBEB"),
                         FontSize = 12,
-                        FontFamily = (string)FindResource("SF_MediumFont")
+                        FontFamily = (OnPlatform<string>)FindResource("SF_MediumFont")
                     };
                 classLabel.SetBinding(Label.TextProperty, nameof(CasualtiesViewType.CasualtyClass));
 
@@ -107,7 +109,7 @@ namespace ELVITRO.Software.IMAAPMobile
                         TextColor = Color
                             .FromHex("#EBEBEB"),
                         FontSize = 12,
-                        FontFamily = (string)FindResource("SF_MediumFont")
+                        FontFamily = (OnPlatform<string>)FindResource("SF_MediumFont")
                     };
                 // The " • " separator only appears when IsAllCasualtyDataAvailable is true, so a
                 // missing class or severity does not leave a dangling bullet.
@@ -118,7 +120,7 @@ namespace ELVITRO.Software.IMAAPMobile
                     {
                         TextColor = Color.FromHex("#EBEBEB"),
                         FontSize = 12,
-                        FontFamily = (string)FindResource("SF_MediumFont")
+                        FontFamily = (OnPlatform<string>)FindResource("SF_MediumFont")
                     };
                 severityLabel.SetBinding(Label.TextProperty, nameof(CasualtiesViewType.CasualtySeverity));
 
@@ -194,7 +196,7 @@ namespace ELVITRO.Software.IMAAPMobile
                     new Binding("BindingContext", source: casualties));
                 casualties.GestureRecognizers.Add(selectTap);
 
-                var root = 
+                var cell = 
                 new ViewCell
                 {
                     View = 
@@ -231,7 +233,7 @@ namespace ELVITRO.Software.IMAAPMobile
                 // within this row. Each row registers its own pair, so no clash arises across
                 // rows.
                 INameScope nameScope = new NameScope();
-                NameScope.SetNameScope(root, nameScope);
+                NameScope.SetNameScope(cell, nameScope);
                 nameScope.RegisterName("menu", menu);
                 // StyleId is set only when unset, so an existing value is kept.
                 if (menu.StyleId == null)
@@ -245,7 +247,7 @@ namespace ELVITRO.Software.IMAAPMobile
                     casualties.StyleId = "casualties";
                 }
 
-                return root;
+                return cell;
             }
 
             /// <summary>

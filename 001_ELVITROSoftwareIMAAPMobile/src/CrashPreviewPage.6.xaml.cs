@@ -9,6 +9,8 @@ namespace ELVITRO.Software.IMAAPMobile
     {
         private sealed partial class ap
         {
+            internal CrashPreviewPage root;
+
             /// <summary>
             /// Builds one list cell: a card whose content row starts with the delete menu and then
             /// the attachment row, so swiping must shift the row to reveal the menu on its left.
@@ -16,7 +18,7 @@ namespace ELVITRO.Software.IMAAPMobile
             internal object LoadDataTemplate()
             {
                 var viewCell = new ViewCell();
-                var nameScope = new NameScope();
+                INameScope nameScope = new NameScope();
                 NameScope.SetNameScope(viewCell, nameScope);
 
                 var card = new Frame
@@ -189,8 +191,7 @@ namespace ELVITRO.Software.IMAAPMobile
                 fileNameLabel.Margin = new Thickness(20, 10, 10, 10);
                 fileNameLabel.TextColor = Color.FromRgb(235, 235, 235);
                 fileNameLabel.FontSize = 15;
-                // A missing key yields null, which keeps the default font.
-                fileNameLabel.FontFamily = (string)FindResource("SF_MediumFont");
+                fileNameLabel.FontFamily = (OnPlatform<string>)FindResource("SF_MediumFont");
                 fileNameLabel.LineBreakMode = LineBreakMode.TailTruncation;
                 // A fixed width is needed for tail truncation to apply to long file names.
                 fileNameLabel.WidthRequest = 200;

@@ -35,13 +35,23 @@ namespace ELVITRO.Software.IMAAPMobile
             slideWidth = (this.BindingContext as CrashPreviewViewModel).SlideWidth;
             Resources.Add(contextMenuWidthStatic, slideWidth);
             Resources.Add(contextMenuMarginStatic, new Thickness(-1 * slideWidth, 0, 0, 0));
+            vehicleList.ItemTemplate = new DataTemplate(() => new VehicleCellTemplate { root = this }.LoadDataTemplate());
+            casualtyList.ItemTemplate = new DataTemplate(() => new ContextMenuCell { root = this }.LoadDataTemplate());
+            attachmentList.ItemTemplate = new DataTemplate(() => new ap { root = this }.LoadDataTemplate());
 
             _logger = Log.Logger;
 
+            Disappearing += Page_OnDisappearing;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            RenderComponents();
+
             // Each delete command reports its outcome as a bool on these messages: true shows the
-            // success text, false the failure text. The subscriptions are made in the constructor
-            // but removed on Disappearing, so a page shown again after disappearing no longer
-            // shows these alerts.
+            // success text, false the failure text. The subscriptions are made on Appearing and
+            // removed on Disappearing, so a page shown again after another page shows them again.
             MessagingCenter.Subscribe<object, bool>(this, "EVENT_LAUNCH_CASUALTY_DELETE", (sender, arg) =>
             {
                 if (arg)
@@ -84,14 +94,6 @@ namespace ELVITRO.Software.IMAAPMobile
                 DisplayAlert(ImaapMobile.AlertTitle, arg, ImaapMobile.Ok);
             });
 
-            Disappearing += Page_OnDisappearing;
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            RenderComponents();
-
             // Master data is loaded before the crash details are bound, and both run off the UI
             // thread so the page can show first.
             _ = Task.Run(async () =>
@@ -118,10 +120,6 @@ namespace ELVITRO.Software.IMAAPMobile
             MessagingCenter.Unsubscribe<object, bool>(this, "EVENT_LAUNCH_CASUALTY_DELETE");
             MessagingCenter.Unsubscribe<object, bool>(this, "EVENT_LAUNCH_ATTACHMENT_DELETE");
             MessagingCenter.Unsubscribe<object, string>(this, "EVENT_UNHANDLED_EXCEPTION");
-
-            // The handler detaches itself, so the unsubscribe runs only on the first
-            // disappearance.
-            Disappearing -= Page_OnDisappearing;
         }
 
         void SwipeGestureRecognizerSwipedFromVehicleList(Object sender, SwipedEventArgs args)

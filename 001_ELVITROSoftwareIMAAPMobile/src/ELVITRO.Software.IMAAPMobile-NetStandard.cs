@@ -6,12 +6,12 @@ using Xamarin.Forms.Xaml;
 
 namespace ELVITRO.Software.IMAAPMobile
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[XamlFilePath("Views\\CrashPreviewPage.xaml")]
 	public partial class CrashPreviewPage : ContentPage
 	{
 		private sealed partial class VehicleCellTemplate
 		{
+			internal CrashPreviewPage root;
+
 			internal object LoadDataTemplate()
 			{
 				var textColor = new Color(0.9215686321258545, 0.9215686321258545, 0.9215686321258545, 1.0);
@@ -64,7 +64,7 @@ namespace ELVITRO.Software.IMAAPMobile
 				};
 				// Resolved when the template loads, not at each render; a missing key throws here,
 				// so the cell cannot be built without it in the page or application resources.
-				content.Margin = (Thickness)FindStaticResource("contextMenuMarginStatic");
+				content.Margin = (Thickness)FindStaticResource(contextMenuMarginStatic);
 				content.WidthRequest = 86.0;
 				content.HeightRequest = 80.0;
 
@@ -164,7 +164,7 @@ namespace ELVITRO.Software.IMAAPMobile
 					FontSize = 15.0
 				};
 				vehicleNumberLabel.SetBinding(Label.TextProperty, nameof(VehiclesViewType.VehicleNumber));
-				vehicleNumberLabel.FontFamily = (string)FindStaticResource("SF_MediumFont");
+				vehicleNumberLabel.FontFamily = (OnPlatform<string>)FindStaticResource("SF_MediumFont");
 				details.Children.Add(vehicleNumberLabel);
 
 				var plateAndType = new StackLayout
@@ -178,7 +178,7 @@ namespace ELVITRO.Software.IMAAPMobile
 					FontSize = 12.0
 				};
 				vehiclePlateNumberLabel.SetBinding(Label.TextProperty, nameof(VehiclesViewType.VehiclePlateNumber));
-				vehiclePlateNumberLabel.FontFamily = (string)FindStaticResource("SF_MediumFont");
+				vehiclePlateNumberLabel.FontFamily = (OnPlatform<string>)FindStaticResource("SF_MediumFont");
 				plateAndType.Children.Add(vehiclePlateNumberLabel);
 
 				var separatorLabel = new Label
@@ -187,7 +187,7 @@ namespace ELVITRO.Software.IMAAPMobile
 					TextColor = textColor,
 					FontSize = 12.0
 				};
-				separatorLabel.FontFamily = (string)FindStaticResource("SF_MediumFont");
+				separatorLabel.FontFamily = (OnPlatform<string>)FindStaticResource("SF_MediumFont");
 				// The bullet shows only when plate and type are both present, so a lone value is
 				// not followed by a dangling separator.
 				separatorLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(VehiclesViewType.IsAllVehicleDataAvailable));
@@ -199,7 +199,7 @@ namespace ELVITRO.Software.IMAAPMobile
 					FontSize = 12.0
 				};
 				vehicleTypeLabel.SetBinding(Label.TextProperty, nameof(VehiclesViewType.VehicleType));
-				vehicleTypeLabel.FontFamily = (string)FindStaticResource("SF_MediumFont");
+				vehicleTypeLabel.FontFamily = (OnPlatform<string>)FindStaticResource("SF_MediumFont");
 				plateAndType.Children.Add(vehicleTypeLabel);
 
 				details.Children.Add(plateAndType);

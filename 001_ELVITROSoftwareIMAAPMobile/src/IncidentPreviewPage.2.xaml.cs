@@ -81,7 +81,7 @@ namespace ELVITRO.Software.IMAAPMobile
                 { "textPaleGrey", Color.FromRgb(249, 247, 249) },
                 { "CountToTextConverter", new CountToTextConverter() },
                 { "InverseBoolConverter", ((IMarkupExtension)new InverseBoolConverter()).ProvideValue(null) },
-                { "Base64Converter", new AttachmentImageConverter() }
+                { "Base64Converter", new Base64ToImageConverter() }
             };
 
             this.StyleClass = new List<string> { "app-page-bg" };

@@ -6,7 +6,7 @@ using Xamarin.Forms;
 namespace ELVITRO.Software.IMAAPMobile.Converters
 {
     /// <summary>
-    /// A base64 image, or an image file name, as an image source.
+    /// A base64 image, or an image file name or URL, as an image source.
     /// </summary>
     public class Base64ToImageConverter : IValueConverter
     {
@@ -24,7 +24,7 @@ namespace ELVITRO.Software.IMAAPMobile.Converters
                     }
                     catch (FormatException)
                     {
-                        return ImageSource.FromFile(text);
+                        return (ImageSource)text;
                     }
                 default:
                     return null;

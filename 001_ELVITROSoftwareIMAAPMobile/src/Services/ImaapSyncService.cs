@@ -66,10 +66,10 @@ namespace ELVITRO.Software.IMAAPMobile.Services
 
         private void SyncPendingRecords()
         {
-            // A new crash sync starts only if none has run yet or the last one ran to completion,
-            // so connectivity events and sync messages arriving close together do not start
+            // A new crash sync starts only if none has run yet or the last one has finished, so
+            // connectivity events and sync messages arriving close together do not start
             // overlapping uploads.
-            if (this.syncTask == null || this.syncTask.Status == TaskStatus.RanToCompletion)
+            if (this.syncTask == null || this.syncTask.IsCompleted)
             {
                 if (App.AuthSvc.IsValid)
                 {
@@ -82,7 +82,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
 
             // Route risk sync has its own task and guard, so it can run alongside the crash sync
             // but never alongside itself.
-            if (this.syncTaskForRouteRisk == null || this.syncTaskForRouteRisk.Status == TaskStatus.RanToCompletion)
+            if (this.syncTaskForRouteRisk == null || this.syncTaskForRouteRisk.IsCompleted)
             {
                 if (App.AuthSvc.IsValid)
                 {
@@ -168,7 +168,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
                                         {
                                             var attachment = new Attachment()
                                             {
-                                                CrashId = long.Parse(item.Id),
+                                                CrashId = crashDetail.Crash.Id,
                                                 AttachmentReferenceURL = item.FileUrl,
                                                 FileName = item.FileName,
                                                 IsSynced = 3,
@@ -201,6 +201,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
 
                                     var crashRecord = new CrashRecord
                                     {
+                                        Id = updatedCrashRecord?.Id ?? 0,
                                         CrashId = crashDetail?.Crash?.Id ?? 0,
                                         CrashDetailsJsonString = JsonConvert.SerializeObject(crashDetail),
                                     };
@@ -220,7 +221,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
                                         {
                                             var attachment = new Attachment()
                                             {
-                                                CrashId = long.Parse(item.Id),
+                                                CrashId = crashDetail.Crash.Id,
                                                 AttachmentReferenceURL = item.FileUrl,
                                                 FileName = item.FileName,
                                                 IsSynced = 3,
@@ -279,7 +280,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
                     {
                         await this.SaveCrash(crash);
 
-                        var pendingAttachements = this._dataProvider.GetPendingCrashAttachmentRecords(crash.CrashId);
+                        var pendingAttachements = this._dataProvider.GetAttachmentsOfCrash(crash.Id).Where(x => x.IsSynced == 1).ToList();
                         var imageExtensions = App.Database.GetApplicationSettingByKey("IMAGE_EXTENSIONS").Result.Split(',');
 
                         foreach (var item in pendingAttachements)
@@ -505,7 +506,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
                 {
                     var attachment = new Attachment()
                     {
-                        CrashId = long.Parse(item.Id),
+                        CrashId = crashId,
                         FilePath = item.FileUrl,
                         FileName = item.FileName,
                         IsSynced = 3,
@@ -604,6 +605,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
             }
             catch (Exception ex)
             {
+                attachments.Status = ResponseStatus.Error;
                 Log.Error($"Message : {ex.Message} Stack Trace : {ex.StackTrace}");
             }
 

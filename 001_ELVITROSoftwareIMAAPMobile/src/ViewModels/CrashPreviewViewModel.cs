@@ -785,7 +785,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             {
                 if (crashRecord.ValidationDetails?.VehicleValidationResults != null)
                 {
-                    showValidation = CheckForValidationInVehicleCasualty(crashRecord.ValidationDetails);
+                    showValidation = CheckForValidationInVehicleCasualty(crashRecord.ValidationDetails.VehicleValidationResults);
                 }
             }
             CrashDetails.IsValidationVisibleForVehicles = showValidation;
@@ -798,7 +798,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             {
                 if (crashRecord.ValidationDetails?.CasualtyValidationResults != null)
                 {
-                    showValidation = CheckForValidationInVehicleCasualty(crashRecord.ValidationDetails);
+                    showValidation = CheckForValidationInVehicleCasualty(crashRecord.ValidationDetails.CasualtyValidationResults);
                 }
             }
             CrashDetails.IsValidationVisibleForCasualties = showValidation;
@@ -913,7 +913,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 IsBusy = true;
                 CrashRecord crashRecord = _localDataProvider.GetCrashRecordById(_crashRecordId);
                 bool isDeleted = false;
-                var attachmentDetails = _localDataProvider.GetAttachmentsOfCrashById(crashRecord.CrashId);
+                var attachmentDetails = _localDataProvider.GetAttachmentsOfCrash(_crashRecordId);
                 if (attachmentDetails.Any())
                 {
                     // FirstOrDefault can return null if the id is not found. The null then throws
@@ -1134,15 +1134,15 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         }
 
         /// <summary>
-        /// This returns true as soon as any vehicle validation result has at least one detail.
-        /// Entries whose ValidationDetails is null or empty are skipped, and an empty results list
-        /// gives false.
+        /// This returns true as soon as any of the given vehicle or casualty validation results has
+        /// at least one detail. Entries whose ValidationDetails is null or empty are skipped, and an
+        /// empty results list gives false.
         /// </summary>
-        private bool CheckForValidationInVehicleCasualty(CrashRecordValidationDetailViewType validation)
+        private bool CheckForValidationInVehicleCasualty(List<RecordValidationResultViewType> validationResults)
         {
-            for(int i = 0; i < validation.VehicleValidationResults.Count; i++)
+            for(int i = 0; i < validationResults.Count; i++)
             {
-                if(validation.VehicleValidationResults[i].ValidationDetails != null && validation.VehicleValidationResults[i].ValidationDetails.Any())
+                if(validationResults[i].ValidationDetails != null && validationResults[i].ValidationDetails.Any())
                 {
                     return true;
                 }

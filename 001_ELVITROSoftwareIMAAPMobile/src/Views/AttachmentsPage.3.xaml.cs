@@ -8,18 +8,9 @@ using Xamarin.Forms.Xaml;
 
 namespace ELVITRO.Software.IMAAPMobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AttachmentsPage : ContentPage
     {
         public AttachmentsViewModel viewModel;
-
-        public AttachmentsPage()
-        {
-            InitializeComponent();
-            // The template is set in code after InitializeComponent, because it needs
-            // PhotosListView, which exists only once the XAML is loaded.
-            PhotosListView.ItemTemplate = CreatePhotoTemplate();
-        }
 
         private DataTemplate CreatePhotoTemplate()
         {

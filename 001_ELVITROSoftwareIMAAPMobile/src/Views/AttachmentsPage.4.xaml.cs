@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ELVITRO.Software.IMAAPMobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AttachmentsPage : ContentPage
     {
-        public AttachmentsPage()
-        {
-            InitializeComponent();
-        }
-
         // Item template of the videos list: a thumbnail that opens the video and a close icon that deletes it.
         private DataTemplate CreateVideoItemTemplate()
         {

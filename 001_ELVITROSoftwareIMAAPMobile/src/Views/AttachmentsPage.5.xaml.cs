@@ -72,14 +72,5 @@ namespace ELVITRO.Software.IMAAPMobile.Views
                 return new ViewCell { View = frame };
             });
         }
-
-        private IValueConverter FindConverter(string key)
-        {
-            // A page-level converter wins; otherwise the application resource must exist, or the
-            // lookup throws.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return (IValueConverter)value;
-            return (IValueConverter)Application.Current.Resources[key];
-        }
     }
 }

@@ -4,10 +4,9 @@ using Xamarin.Forms.Xaml;
 
 namespace ELVITRO.Software.IMAAPMobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AttachmentsPage : ContentPage
     {
-        private DataTemplate CreateVideoItemTemplate()
+        private DataTemplate CreateSelectedVideoTemplate()
         {
             return new DataTemplate(() =>
             {

@@ -7,8 +7,6 @@ using ELVITRO.Software.IMAAPMobile.Models;
 
 namespace ELVITRO.Software.IMAAPMobile.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-
     /// <summary>
     /// Define the <see cref="AttachmentsPage" />
     /// </summary>

@@ -13,6 +13,11 @@ namespace ELVITRO.Software.IMAAPMobile.Views
 		public AttachmentsPage(long crashId = 0, bool previewMode = false)
 		{
 			InitializeComponent();
+			PhotosListView.ItemTemplate = CreatePhotoTemplate();
+			VideosListView.ItemTemplate = CreateVideoItemTemplate();
+			SelectedPhotosListView.ItemTemplate = CreateSelectedPhotoTemplate();
+			VideoListView.ItemTemplate = CreateSelectedVideoTemplate();
+			SketchListView.ItemTemplate = CreateSketchItemTemplate();
 			BindingContext = new AttachmentsViewModel(App.UIThreadService, App.GetConnectivity, Serilog.Log.Logger, MessagingCenter.Instance, App.RemoteService, App.ImaapMobilePersistence, App.Database, crashId, previewMode);
 
 			if (previewMode)
