@@ -6,7 +6,8 @@ using Xamarin.Forms;
 namespace ELVITRO.Software.IMAAPMobile.Converters
 {
     /// <summary>
-    /// A base64 image, or an image file name, as an image source; an image source passes as it is.
+    /// A base64 image, or an image file name or URL, as an image source; an image source passes
+    /// as it is.
     /// </summary>
     public class Base64ToImageConverter : IValueConverter
     {
@@ -26,7 +27,7 @@ namespace ELVITRO.Software.IMAAPMobile.Converters
                     }
                     catch (FormatException)
                     {
-                        return ImageSource.FromFile(text);
+                        return (ImageSource)text;
                     }
                 default:
                     return null;
