@@ -32,6 +32,8 @@ namespace ELVITRO.Software.IMAAPMobile
         public CrashRecordsPage(bool isUnsynced = false, int selectedTabIndex = 1)
         {
             InitializeComponent();
+            // Read when the binding context arrives, so it is set first.
+            tabs.SelectedTabIndex = selectedTabIndex;
             // The unsynced-only list hides the search icon.
             if(isUnsynced)
             {
@@ -56,6 +58,21 @@ namespace ELVITRO.Software.IMAAPMobile
 
             SetBarBackgroundColour();
 
+            Disappearing += Page_OnDisappearing;
+        }
+
+        private void OnInitPopulateCrashData()
+        {
+            Task.Run(async () =>
+            {
+                await (BindingContext as CrashRecordsViewModel).OnInitPopulateCrashData();
+            });
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // Subscribed while the page shows, as Page_OnDisappearing unsubscribes.
             // Only Success, Question and Error are handled; any other status shows nothing. A
             // Question reloads the list only when the user confirms.
             MessagingCenter.Subscribe<object, ResponseDto<List<long>>>(this, "EVENT_LAUNCH_CRASH_DELETE", async (sender, arg) =>
@@ -84,21 +101,11 @@ namespace ELVITRO.Software.IMAAPMobile
                     ImaapMobile.Ok);
                 }
             });
-
-            Disappearing += Page_OnDisappearing;
-        }
-
-        private void OnInitPopulateCrashData()
-        {
-            Task.Run(async () =>
+            MessagingCenter.Subscribe<object>(this, App.EVENT_LAUNCH_SEARCH_PAGE, (sender) => OnInitPopulateCrashData());
+            if (routeRisks.Show)
             {
-                await (BindingContext as CrashRecordsViewModel).OnInitPopulateCrashData();
-            });
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
+                routeRisks.OnAppearning(this);
+            }
             // The pending-crash sync is requested before the reload, so every appearance of the
             // page asks for both.
             MessagingCenter.Send<object>(this, "EVENT_SYNC_PENDING_CRASHES");
@@ -112,7 +119,8 @@ namespace ELVITRO.Software.IMAAPMobile
 
         protected void Page_OnDisappearing(object sender, EventArgs e)
         {
-            MessagingCenter.Unsubscribe<object, ResponseDto<List<long>>>(BindingContext, "EVENT_LAUNCH_CRASH_DELETE");
+            MessagingCenter.Unsubscribe<object, ResponseDto<List<long>>>(this, "EVENT_LAUNCH_CRASH_DELETE");
+            MessagingCenter.Unsubscribe<object>(this, App.EVENT_LAUNCH_SEARCH_PAGE);
         }
 
         protected override bool OnBackButtonPressed()

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ELVITRO.Software.IMAAPMobile
 {
-    [XamlFilePath("Views\\IncidentPreviewPage.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class IncidentPreviewPage : ContentPage
     {

@@ -1,4 +1,3 @@
-using Naxam.Mapbox.Models;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using System;

@@ -107,8 +107,8 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             set
             {
                 SetProperty(ref _selectedRouteRiskFeature, value);
-                // Any assignment, including null, marks the form valid and so enables SaveCommand.
-                IsValid = true;
+                // Only a picked feature type marks the form valid and so enables SaveCommand.
+                IsValid = value != null;
             }
         }
 
