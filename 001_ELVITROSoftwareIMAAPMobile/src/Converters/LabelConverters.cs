@@ -34,7 +34,7 @@ namespace ELVITRO.Software.IMAAPMobile.Converters
     }
 
     /// <summary>
-    /// A count as text with its noun; parameter 0 counts casualties, 1 vehicles.
+    /// The noun for a count, singular or plural; parameter 0 counts casualties, 1 vehicles.
     /// </summary>
     public class CountToTextConverter : IValueConverter
     {
@@ -42,9 +42,8 @@ namespace ELVITRO.Software.IMAAPMobile.Converters
         {
             var count = System.Convert.ToInt32(value ?? 0);
             var isVehicle = parameter?.ToString() == "1";
-            var noun = isVehicle ? (count == 1 ? ImaapMobile.VehicleLabel : ImaapMobile.Label_Vehicles)
-                                 : (count == 1 ? ImaapMobile.Label_Casualty : ImaapMobile.Label_Casualties);
-            return $"{count} {noun}";
+            return isVehicle ? (count == 1 ? ImaapMobile.VehicleLabel : ImaapMobile.Label_Vehicles)
+                             : (count == 1 ? ImaapMobile.Label_Casualty : ImaapMobile.Label_Casualties);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
