@@ -28,7 +28,7 @@ namespace ELVITRO.Software.IMAAPMobile
         {
             InitializeComponent();
             BindingContext = new LoginErrorViewModel(App.UIThreadService, App.GetConnectivity, Log.Logger, MessagingCenter.Instance,App.RemoteService,App.AuthSvc);
-            lblServerError.Text = Resources.ImaapMobile.Message_ServerError;
+            lblServerError.Text = IMAAPMobile.Resources.ImaapMobile.Message_ServerError;
             // The button is visible by default in the markup, so it is hidden here when no earlier
             // sign-in is stored.
             if (!CanGoOffline)

@@ -33,16 +33,16 @@ namespace ELVITRO.Software.IMAAPMobile
                     // background task.
                     App.UIThreadService.RunAnonymousMethod(async () =>
                     {
-                        await DisplayAlert(Resources.ImaapMobile.TitleServerError, Resources.ImaapMobile.Message_ServerError, Resources.ImaapMobile.Ok);
-                        App.UIThreadService.ResetAndGetMasterDetailPage(new Views.Dashboard());
+                        await DisplayAlert(IMAAPMobile.Resources.ImaapMobile.TitleServerError, IMAAPMobile.Resources.ImaapMobile.Message_ServerError, IMAAPMobile.Resources.ImaapMobile.Ok);
+                        App.UIThreadService.ResetAndGetMasterDetailPage(new Dashboard());
                         // Marks Dashboard as the selected menu entry.
                         MessagingCenter.Send<object, MasterPageItem>(this, "PAGE_SELECTED", new MasterPageItem
                         {
-                            Title = Resources.ImaapMobile.TitleDashboard,
-                            IconSource = Resources.ImaapMobile.IconDashboard,
-                            Selected_IconSource = Resources.ImaapMobile.IconDashboard_Selected,
+                            Title = IMAAPMobile.Resources.ImaapMobile.TitleDashboard,
+                            IconSource = IMAAPMobile.Resources.ImaapMobile.IconDashboard,
+                            Selected_IconSource = IMAAPMobile.Resources.ImaapMobile.IconDashboard_Selected,
                             IsSelected = true,
-                            TargetType = typeof(Views.Dashboard)
+                            TargetType = typeof(Dashboard)
                         });
                     });
                 }
@@ -109,7 +109,7 @@ namespace ELVITRO.Software.IMAAPMobile
         {
             if (e.Result == WebNavigationResult.Timeout || e.Result == WebNavigationResult.Failure)
             {
-                await DisplayAlert(Resources.ImaapMobile.TitleServerError, Resources.ImaapMobile.Message_ServerError, Resources.ImaapMobile.Ok);
+                await DisplayAlert(IMAAPMobile.Resources.ImaapMobile.TitleServerError, IMAAPMobile.Resources.ImaapMobile.Message_ServerError, IMAAPMobile.Resources.ImaapMobile.Ok);
                 return;
             }
 

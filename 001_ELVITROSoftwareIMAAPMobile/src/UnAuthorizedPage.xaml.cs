@@ -15,7 +15,7 @@ namespace ELVITRO.Software.IMAAPMobile
             // before this page is constructed; the XAML bindings to IsBusy resolve against this
             // context.
             BindingContext = new UnAuthorizedViewModel(
-                                        uiThreadService: App.UIThreadService,
+                                        uiService: App.UIThreadService,
                                         connectivity: App.GetConnectivity,
                                         logger: Serilog.Log.Logger,
                                         messagingCenter: MessagingCenter.Instance,

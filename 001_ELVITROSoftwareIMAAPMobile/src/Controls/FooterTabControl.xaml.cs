@@ -11,6 +11,17 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class FooterTabControl : StackLayout
     {
+        /// <summary>
+        /// The tab of the page the footer sits on.
+        /// </summary>
+        public enum Page
+        {
+            None,
+            Home,
+            NewCrash,
+            CrashRecords
+        }
+
         IUIThreadService uiService = new UIThreadService();
         public static readonly BindableProperty ActivePageProperty = BindableProperty.Create(nameof(ActivePage), typeof(Page), typeof(FooterTabControl), Page.None, BindingMode.OneWay);
         public Page ActivePage { get => (Page)GetValue(ActivePageProperty); set => SetValue(ActivePageProperty, value); }
