@@ -120,14 +120,25 @@ namespace ELVITRO.Software.IMAAPMobile
 
             var registrationData = Database.GetTenantRegistrationData();
 
-            // Unregistered devices stop here. The message subscriptions at the end of this method
-            // are only made once registration data exists.
+            // Unregistered devices stop here. Registration goes on with StartRegistered, which
+            // makes the message subscriptions once registration data exists.
             if (registrationData == null)
             {
                 MainPage = new RegistrationScreen();
                 return;
             }
             else
+            {
+                StartRegistered(registrationData);
+            }
+        }
+
+        /// <summary>
+        /// The start of a registered device: its settings, the first page and the app's message
+        /// subscriptions.
+        /// </summary>
+        public void StartRegistered(ConfigurationData registrationData)
+        {
             {
                 // Loads the saved tenant URLs into Store.Config before any page is chosen.
                 InitAppConfig(registrationData);
@@ -144,7 +155,7 @@ namespace ELVITRO.Software.IMAAPMobile
                 {
                     // Component privileges come from the local store, so the main page works
                     // without a network call.
-                    Store.Components = localDataProvider.GetComponentPrivileges();
+                    Store.Components = Database.GetComponentPrivileges();
                     RootPage = new MainPage(null);
                     MainPage = RootPage;
                 }
@@ -161,7 +172,7 @@ namespace ELVITRO.Software.IMAAPMobile
                     }
                     else
                     {
-                        Store.Components = localDataProvider.GetComponentPrivileges();
+                        Store.Components = Database.GetComponentPrivileges();
                         MainPage = new LoginErrorPage();
                     }
                 }

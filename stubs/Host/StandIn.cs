@@ -102,6 +102,8 @@ namespace Host
             AnswerJavaScript = s => null;
             Application.ClearCurrent();
             Device.PlatformServices = new Services(platform);
+            // Loaded before DependencyService looks for services: it holds the loader of XAML style sheets.
+            AppDomain.CurrentDomain.Load(typeof(Xamarin.Forms.Xaml.Extensions).Assembly.GetName());
             Device.Info = new Info();
             Device.SetIdiom(TargetIdiom.Phone);
             Ticker.SetDefault(null);

@@ -46,8 +46,8 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 if (response.Status == ResponseStatus.Success && response.Data != null)
                 {
                     App.StoreApplicationConfig(response.Data, EmailId, TenantCode);
-                    // Starts again as a registered device: sign-in, or its error page.
-                    ((App)Application.Current).Initialise();
+                    // Goes on as a registered device starts: sign-in, or its error page.
+                    ((App)Application.Current).StartRegistered(App.Database.GetTenantRegistrationData());
                     return;
                 }
 
