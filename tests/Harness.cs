@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using ELVITRO.Software.IMAAPMobile.Data;
+using ELVITRO.Software.IMAAPMobile.Models;
+using Host;
+using IdentityModel.Client;
+using ImaapServer;
+using Microsoft.AspNetCore.Builder;
+using Xamarin.Essentials;
+
+namespace ELVITRO.Software.IMAAPMobile.Tests
+{
+    /// <summary>
+    /// Runs the app as the host does, on a data folder of the test's own, against the server
+    /// stand-in on the address of the app's settings.
+    /// </summary>
+    public abstract class Harness : IDisposable
+    {
+        protected const string Base = "http://127.0.0.1:5080/";
+        protected readonly string Folder;
+        private WebApplication server;
+
+        protected Harness()
+        {
+            StandIn.Init();
+            Folder = TestData.NewFolder();
+        }
+
+        /// <summary>
+        /// Starts the organisation's server; the given user is the one who signs in.
+        /// </summary>
+        protected void StartServer(string user = "admin")
+        {
+            server?.StopAsync().GetAwaiter().GetResult();
+            server = ServerHost.Create(new[] { "--urls", Base.TrimEnd('/'), "--user", user });
+            server.StartAsync().GetAwaiter().GetResult();
+        }
+
+        protected T ServerState<T>() => (T)server.Services.GetService(typeof(T));
+
+        /// <summary>
+        /// Puts data on the device as an earlier run left it.
+        /// </summary>
+        protected void OnDevice(Action<CrashDatabase> arrange)
+        {
+            var database = new CrashDatabase(Path.Combine(Folder, "iMaapCrashDB_3.17.db3"), null);
+            arrange(database);
+            database.CloseConnection();
+        }
+
+        /// <summary>
+        /// The device as registration leaves it, with the organisation's addresses on this server.
+        /// </summary>
+        protected void Registered() => OnDevice(db => db.SaveTenantData(new ConfigurationData
+        {
+            CommonApiUrl = Base + "common/",
+            CrashApiUrl = Base + "crash",
+            IdServerUrl = Base + "id/",
+            CollisionSketchUrl = Base + "sketch/",
+            ImaapWebApplicationUrl = Base + "web/",
+            MobileRedirectUrl = "https://app.example/AuthRedirect.html",
+            EmailId = "jane@example.org",
+            DateTime = new DateTime(2024, 6, 1, 0, 0, 0, DateTimeKind.Utc)
+        }));
+
+        /// <summary>
+        /// A token from an earlier sign-in, expiring after the given time from now.
+        /// </summary>
+        protected static AuthorizeResponse Token(TimeSpan expiresIn)
+        {
+            string Part(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            var exp = DateTimeOffset.UtcNow.Add(expiresIn).ToUnixTimeSeconds();
+            var jwt = $"{Part("{\"alg\":\"none\",\"typ\":\"JWT\"}")}.{Part($"{{\"sub\":\"admin\",\"name\":\"Ada Admin\",\"exp\":{exp}}}")}.";
+            return new AuthorizeResponse($"https://app.example/AuthRedirect.html#access_token={jwt}&state=s");
+        }
+
+        /// <summary>
+        /// Starts the app as the platform does and waits until it is idle.
+        /// </summary>
+        protected static async Task<App> Launch()
+        {
+            var app = new App();
+            StandIn.Start(app);
+            await StandIn.Idle();
+            return app;
+        }
+
+        protected static async Task Do(Action action)
+        {
+            action();
+            await StandIn.Idle();
+        }
+
+        protected static void Network(bool on) => StandInDevice.SetNetwork(on);
+
+        public void Dispose()
+        {
+            server?.StopAsync().GetAwaiter().GetResult();
+            server?.DisposeAsync().AsTask().GetAwaiter().GetResult();
+        }
+    }
+}
