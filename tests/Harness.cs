@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
@@ -9,6 +10,8 @@ using IdentityModel.Client;
 using ImaapServer;
 using Microsoft.AspNetCore.Builder;
 using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
 
 namespace ELVITRO.Software.IMAAPMobile.Tests
 {
@@ -21,6 +24,11 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         protected const string Base = "http://127.0.0.1:5080/";
         protected readonly string Folder;
         private WebApplication server;
+
+        /// <summary>
+        /// Every page that appeared since the app started, in order.
+        /// </summary>
+        protected readonly List<Page> Appeared = new List<Page>();
 
         protected Harness()
         {
@@ -79,12 +87,27 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         /// <summary>
         /// Starts the app as the platform does and waits until it is idle.
         /// </summary>
-        protected static async Task<App> Launch()
+        protected async Task<App> Launch()
         {
             var app = new App();
+            app.PageAppearing += (sender, page) => Appeared.Add(page);
             StandIn.Start(app);
             await StandIn.Idle();
             return app;
+        }
+
+        /// <summary>
+        /// Waits, while the app runs, for work it started in the background.
+        /// </summary>
+        protected static async Task Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+            {
+                await Task.Delay(50);
+                await StandIn.Idle();
+            }
+
+            Assert.True(condition());
         }
 
         protected static async Task Do(Action action)
