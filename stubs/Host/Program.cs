@@ -3,6 +3,7 @@
 #nullable disable
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -12,7 +13,8 @@ namespace Host
     public static class Program
     {
         const string Help = "commands: tap <text> | type <field> = <text> | pick <field> = <value> | answer <button> | back"
-            + " | net off | net on | position <lat> <long> | media <file path> | show | quit";
+            + " | net off | net on | position <lat> <long> | media <file path> | map tap <lat> <long> | map marker <n>"
+            + " | map move <lat> <long> [zoom] | show | quit";
 
         public static int Main()
         {
@@ -83,6 +85,17 @@ namespace Host
                 case "net" when rest == "off" || rest == "on": StandInDevice.SetNetwork(rest == "on"); return true;
                 case "media" when rest.Length > 0: StandInDevice.NextMediaFile = rest; return true;
                 case "show": return true;
+                case "map" when rest.StartsWith("marker "): Screen.Map.TapMarker(rest.Substring(7).Trim()); return true;
+                case "map":
+                    var words = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    var numbers = words.Skip(1).Select(w => double.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out var n) ? n : double.NaN).ToList();
+                    if (numbers.Count < 2 || numbers.Any(double.IsNaN) || (words[0] != "tap" && words[0] != "move"))
+                        return false;
+                    if (words[0] == "tap")
+                        Screen.Map.TapMap(new Naxam.Mapbox.LatLng(numbers[0], numbers[1]));
+                    else
+                        Screen.Map.MoveCamera(new Naxam.Mapbox.LatLng(numbers[0], numbers[1]), numbers.Count > 2 ? numbers[2] : (double?)null);
+                    return true;
                 case "position":
                     var parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     if (parts.Length != 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)

@@ -103,8 +103,14 @@ namespace Host
                 return;
             }
 
+            // "Add #2": the second thing showing "Add", where the screen shows it more than once.
+            var hash = text.LastIndexOf(" #", StringComparison.Ordinal);
+            if (hash > 0 && int.TryParse(text.Substring(hash + 2), out var nth) && nth > 0)
+                text = text.Substring(0, hash);
+            else
+                nth = 1;
             var items = AllItems().Where(i => i.Tap != null).ToList();
-            var item = items.FirstOrDefault(i => Same(i.Text, text)) ?? items.FirstOrDefault(i => Has(i.Text, text))
+            var item = items.Where(i => Same(i.Text, text)).Skip(nth - 1).FirstOrDefault() ?? items.FirstOrDefault(i => Has(i.Text, text))
                 ?? throw new ScreenException($"Nothing to tap shows \"{text}\".");
             if (item.Element is VisualElement visual && !visual.IsEnabled)
                 throw new ScreenException($"\"{text}\" is disabled.");
@@ -158,6 +164,10 @@ namespace Host
 
         /// <summary>Answers the open dialog with this button (a prompt: with this text).</summary>
         public static void Answer(string button) => StandIn.Answer(button);
+
+        /// <summary>The map on screen (a finger taps it, taps a marker or moves the camera through its host calls).</summary>
+        public static Naxam.Controls.Forms.MapView Map =>
+            AllItems().Select(i => i.Element).OfType<Naxam.Controls.Forms.MapView>().FirstOrDefault() ?? throw new ScreenException("No map is on screen.");
 
         /// <summary>The back button: closes a dialog or popup, else goes to the top page (modal pages are popped if it
         /// does not handle it). False when nothing handled it (on a phone the app would close).</summary>
@@ -226,6 +236,9 @@ namespace Host
                     items.Add(new Item { Element = tool, Line = $"toolbar [{tool.Text}]", Text = tool.Text, Tap = ((IMenuItemController)tool).Activate });
             }
 
+            // The title bar: the page's title view, drawn by the platform's navigation bar.
+            if (NavigationPage.GetTitleView(page) is View titleView)
+                Walk(titleView, items, null);
             Walk(page, items, null);
             return items;
         }
@@ -289,6 +302,11 @@ namespace Host
                     return;
                 case WebView web:
                     Add(items, web, $"web: {StandIn.UrlOf(web)}", null, null);
+                    return;
+                case Naxam.Controls.Forms.MapView map:
+                    var markers = (map.Annotations ?? Enumerable.Empty<Naxam.Mapbox.Annotations.Annotation>()).OfType<Naxam.Mapbox.Annotations.SymbolAnnotation>()
+                        .Select((m, i) => $"{i}: {m.IconImage} at {m.Coordinates}");
+                    Add(items, map, $"map: centre {map.Center} zoom {map.ZoomLevel:0.#}; markers: {string.Join("; ", markers)}", "map", null);
                     return;
                 case ListView list:
                     Rows(list, items);

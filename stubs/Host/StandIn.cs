@@ -202,6 +202,9 @@ namespace Host
                     page.SendAppearing();
             }
 
+            // A flyout page's renderer gives the menu and the detail their area: here the whole screen.
+            foreach (IFlyoutPageController flyout in now.OfType<FlyoutPage>())
+                flyout.FlyoutBounds = flyout.DetailBounds = new Rectangle(Point.Zero, ScreenBounds.Size);
             foreach (var page in now.Where(p => p == top || p.Parent == null || p.Parent is Application))
             {
                 if (page.Bounds != ScreenBounds)
@@ -277,6 +280,14 @@ namespace Host
             element.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, args.Focus);
             focused = args.Focus ? element : focused == element ? null : focused;
             args.Result = true;
+            // A hidden picker focused from code (a tap on the row over it): the platform shows its list as a dialog.
+            if (args.Focus && element is Picker picker && !picker.IsVisible)
+                Open(new Dialog("picker", picker.Title, null, "Cancel", picker.Items.Concat(new[] { "Cancel" }), b =>
+                {
+                    if (b != "Cancel")
+                        picker.SelectedIndex = picker.Items.IndexOf(b);
+                    picker.Unfocus();
+                }), null);
         }
 
         /// <summary>The URL the web view is at (null before it loaded anything).</summary>
@@ -510,8 +521,8 @@ namespace Host
                 return new MemoryStream(await http.GetByteArrayAsync(uri));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() =>
-            throw new NotSupportedException("Only image renderers use it, and there are none here.");
+        /// <summary>The image cache of UriImageSource (its type initializer asks for it), in a folder under the temp folder.</summary>
+        public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStore();
 
         public void OpenUriAction(Uri uri) => StandIn.OpenedUris.Add(uri);
 
@@ -596,6 +607,27 @@ namespace Host
             Add(Device.Styles.ListItemDetailTextStyleKey, 14);
             return resources;
         }
+    }
+
+    sealed class FolderStore : IIsolatedStorageFile
+    {
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "xf-standin-store");
+
+        static string Full(string path) => Path.Combine(Root, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     sealed class MemoryProperties : IDeserializer

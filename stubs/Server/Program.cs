@@ -55,6 +55,7 @@ public static class ServerHost
         MapTenant(app, state);
         MapIdentity(app, state);
         MapPages(app, state);
+        MapPlaces(app, state);
 
         var common = app.MapGroup("/common/api/mobile").AddEndpointFilter(RequireToken(state));
         MapCommon(common, state);
@@ -270,6 +271,28 @@ public static class ServerHost
             };
             return Results.File(a.Data ?? Array.Empty<byte>(), type, a.FileName);
         });
+    }
+
+    // ------------------------------------------------------------------ map service (/map): place search and styles
+
+    static void MapPlaces(WebApplication app, ServerState state)
+    {
+        // Geocoding as Mapbox answers it: the places of the data file whose name holds the text (none: an empty list).
+        app.MapGet("/map/geocoding/v5/mapbox.places/{text}.json", (string text) => Json(new
+        {
+            type = "FeatureCollection",
+            query = text.ToLowerInvariant().Split(' ', StringSplitOptions.RemoveEmptyEntries),
+            features = state.Data.Places.Where(p => p.Name.Contains(text.Trim(), StringComparison.OrdinalIgnoreCase)).Select(p => new
+            {
+                id = "place." + (state.Data.Places.IndexOf(p) + 1), type = "Feature", text = p.Name, place_name = p.Name + ", " + state.Data.Tenant.Name,
+                bbox = new[] { p.Long - 0.01, p.Lat - 0.01, p.Long + 0.01, p.Lat + 0.01 }, center = new[] { p.Long, p.Lat }
+            }).ToList()
+        }));
+
+        var styles = new[] { new { id = "streets", name = "Streets", owner = "demo" } };
+        app.MapGet("/map/styles/v1", () => Json(styles));
+        app.MapGet("/map/styles/v1/{**path}", (string path) =>
+            styles.FirstOrDefault(x => x.id == path.Split('/').Last()) is { } style ? Json(style) : Results.NotFound());
     }
 
     // ------------------------------------------------------------------ common API (/common/api/mobile)

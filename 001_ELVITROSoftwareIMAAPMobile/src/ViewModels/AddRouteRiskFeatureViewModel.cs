@@ -644,9 +644,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             var userDetail = App.Database.GetAllUserDetails();
             if (userDetail.PreferredMapCentreLat.HasValue && userDetail.PreferredMapCentreLon.HasValue)
             {
-                // The preferred centre is passed as (lon, lat) into LatLng, whose constructor
-                // takes latitude first elsewhere in this class.
-                CenterLocation = new LatLng((double)userDetail.PreferredMapCentreLon, (double)userDetail.PreferredMapCentreLat);
+                CenterLocation = new LatLng((double)userDetail.PreferredMapCentreLat, (double)userDetail.PreferredMapCentreLon);
                 ZoomLevel = Convert.ToDouble(userDetail.PreferredMapZoomLevel);
             }
             else
