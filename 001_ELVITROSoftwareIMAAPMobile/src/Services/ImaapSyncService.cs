@@ -400,12 +400,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
                 if (response.Status == ResponseStatus.Success)
                 {
                     this.crashSuccessSyncCount++;
-                    // CrashId 0 means the server did not know this crash yet. Its attachments are
-                    // then uploaded under the id the server just returned.
-                    if (crashDetails.CrashId == 0)
-                    {
-                        await this.SaveNewCrashAttachment(crashDetails.Id, response.Data.CrashId);
-                    }
+                    var isNewCrash = crashDetails.CrashId == 0;
 
                     if (this.IsMandatoryFieldsFilled(crashDetails))
                     {
@@ -413,10 +408,18 @@ namespace ELVITRO.Software.IMAAPMobile.Services
                     }
 
                     // On success the local copy takes the server's version of the details, id and
-                    // validation results.
+                    // validation results, before the attachment upload, so a failure there cannot
+                    // lose the server id (the next save would then create the crash again).
                     crashDetails.CrashDetailsJsonString = JsonConvert.SerializeObject(response.Data.CrashDetails);
                     crashDetails.CrashId = response.Data.CrashId;
                     crashDetails.ValidationAsJsonString = JsonConvert.SerializeObject(response.Data.CrashRecordValidationDetails);
+
+                    // CrashId 0 meant the server did not know this crash yet. Its attachments are
+                    // then uploaded under the id the server just returned.
+                    if (isNewCrash)
+                    {
+                        await this.SaveNewCrashAttachment(crashDetails.Id, response.Data.CrashId);
+                    }
                 }
                 else
                 {
