@@ -248,7 +248,8 @@ namespace Host
                         Add(items, label, tap != null && tap != rowTap ? $"<{text}>" : text, text, tap);
                     return;
                 case Button button:
-                    Add(items, button, $"[{button.Text}]" + (button.IsEnabled ? string.Empty : " (disabled)"), button.Text, button.SendClicked);
+                    var caption = button.Text ?? FileOf(button.ImageSource); // a button showing only an image is found by its file
+                    Add(items, button, $"[{caption}]" + (button.IsEnabled ? string.Empty : " (disabled)"), caption, button.SendClicked);
                     return;
                 case ImageButton imageButton:
                     var file = FileOf(imageButton.Source);

@@ -112,6 +112,8 @@ namespace ImaapServer
         public long Id { get; set; }
         public string Value { get; set; }
         public string Colour { get; set; }
+        /// <summary>The value's key in code (e.g. the vehicle-damage diagram's area names); default Value.</summary>
+        public string Internal { get; set; }
         public long? Parent { get; set; }
         public DateTime? ModifiedOn { get; set; }
     }
@@ -420,7 +422,7 @@ namespace ImaapServer
             {
                 x.v.Id, LookupMasterId = x.l.Id, LookupMasterName = x.l.InternalName, LookupKey = x.v.Value,
                 ValueShortCode = x.v.Value, Icon = (string)null, IconExtension = (string)null, ValueColorCode = x.v.Colour,
-                SortOrder = (int?)(x.i + 1), DependentLookupDetailId = x.v.Parent, LookupGroupId = (short?)null, InternalValue = x.v.Value,
+                SortOrder = (int?)(x.i + 1), DependentLookupDetailId = x.v.Parent, LookupGroupId = (short?)null, InternalValue = x.v.Internal ?? x.v.Value,
                 LookupDetailValues = new[] { new { x.v.Id, LookupDetailId = x.v.Id, LookupValue = x.v.Value, LanguageId = (short?)1 } },
                 LookupDescription = new object[0]
             }).ToList();

@@ -143,8 +143,9 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
             if(propertyName == ValueProperty.PropertyName)
             {
                 selectedVehicleParts.Clear();
-                var value = (string)Value;
-                // Splitting an empty string yields one empty entry, hence the empty check below.
+                var value = (string)Value ?? string.Empty;
+                // Splitting an empty string yields one empty entry, hence the empty check below;
+                // an empty field binds null, read as empty.
                 // The length still counts such entries in the MaxItemsDisplay tests.
                 var arrValues = value.Split(new[] { ',' });
                 inputAlias.Text = string.Empty;
