@@ -226,6 +226,9 @@ namespace Host
                     items.Add(new Item { Element = tool, Line = $"toolbar [{tool.Text}]", Text = tool.Text, Tap = ((IMenuItemController)tool).Activate });
             }
 
+            var titleView = NavigationPage.GetTitleView(page); // the navigation bar's own view
+            if (titleView != null)
+                Walk(titleView, items, null);
             Walk(page, items, null);
             return items;
         }

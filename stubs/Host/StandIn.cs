@@ -510,8 +510,7 @@ namespace Host
                 return new MemoryStream(await http.GetByteArrayAsync(uri));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() =>
-            throw new NotSupportedException("Only image renderers use it, and there are none here.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new NoCache();
 
         public void OpenUriAction(Uri uri) => StandIn.OpenedUris.Add(uri);
 
@@ -552,6 +551,22 @@ namespace Host
 
             return new SizeRequest(new Size(width, height));
         }
+    }
+
+    /// <summary>The image cache UriImageSource opens when first used: it keeps nothing (there are no image renderers here).</summary>
+    sealed class NoCache : IIsolatedStorageFile
+    {
+        public Task CreateDirectoryAsync(string path) => Task.CompletedTask;
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(true);
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(false);
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(DateTimeOffset.MinValue);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(new MemoryStream());
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new MemoryStream());
     }
 
     /// <summary>Runs animations to their end at once, in 16 ms steps.</summary>

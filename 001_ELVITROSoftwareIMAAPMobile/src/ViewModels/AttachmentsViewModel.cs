@@ -25,8 +25,9 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
     /// </summary>
     public class AttachmentsViewModel : BaseViewModel
     {
-        // The folder a file is copied into also tells the sections apart when the page is loaded
-        // again; sketches go to the folder CollisionSketchPage writes to.
+        // The folder a file is copied into also starts its name, which tells the sections apart when
+        // the page is loaded again, also for the server's copies (the server keeps no type); sketches
+        // go to the folder CollisionSketchPage writes to, named CollisionSketch<time>.png.
         private const string ClickedPhotos = "ClickedPhotos";
         private const string ClickedVideos = "ClickedVideos";
         private const string SelectedPhotos = "SelectedPhotos";
@@ -56,6 +57,12 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             GotoCollisionSketchingCommand = new Command(async () => await RootPage.GetRootPage().Navigation.PushAsync(new CollisionSketchPage(uiService, localDataProvider, crashId)), CanAddAttachment);
             _addCommands = new List<Command> { TakePhoto, TakeVideo, SelectPhotos, SelectVideos, GotoCollisionSketchingCommand };
 
+            // The last step of a new record: Save & View opens its preview, as the form pages' Save & View does; from
+            // the preview (previewMode) Back returns to it.
+            IsAddMode = !previewMode;
+            SaveViewCommand = new Command(async () => await RootPage.GetRootPage().Navigation.PushAsync(Store.Components.Contains(ComponentPrivilege.ReportIncidentForTO.ToString())
+                ? new IncidentPreviewPage(crashId) : (Page)new CrashPreviewPage(crashId)));
+
             OpenGallery = new Command<string>(async filePath => await OpenAttachment(filePath, false));
             ViewVideo = new Command<string>(async filePath => await OpenAttachment(filePath, true));
             DeletePhotoClicked = DeleteVideoClicked = DeletePhotoSelected = DeleteVideoSelected = DeleteSketchDrawn =
@@ -81,6 +88,10 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         public Command SelectVideos { get; }
 
         public Command GotoCollisionSketchingCommand { get; }
+
+        public bool IsAddMode { get; }
+
+        public Command SaveViewCommand { get; }
 
         public Command<string> OpenGallery { get; }
 
@@ -165,7 +176,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 using (var stream = await file.OpenReadAsync())
                 {
                     // The time prefix keeps two files of the same name apart.
-                    attachment.FilePath = DependencyService.Get<IFileService>().SavePicture(DateTimeOffset.UtcNow.ToUnixTimeSeconds() + "_" + file.FileName, stream, folder, false);
+                    attachment.FilePath = DependencyService.Get<IFileService>().SavePicture(folder + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + "_" + file.FileName, stream, folder, false);
                 }
 
                 attachment.FileName = attachment.FilePath.Split('/').LastOrDefault().ToLower();
@@ -234,13 +245,14 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             var attachments = _localDataProvider.GetAttachmentsOfCrash(_crashRecordId).Where(x => x.IsSynced != 2 && x.IsSaved && !x.IsDeleted).ToList();
             var sections = attachments.ToLookup(x =>
             {
-                var folder = Path.GetFileName(Path.GetDirectoryName(x.FilePath ?? string.Empty));
-                if (x.AttachmentType == (int)Enums.AttachmentType.CollisionSketch)
+                var name = x.FileName ?? string.Empty;
+                var folder = new[] { ClickedPhotos, ClickedVideos }.FirstOrDefault(f => name.StartsWith(f.ToLower()));
+                if (x.AttachmentType == (int)Enums.AttachmentType.CollisionSketch || name.StartsWith("collisionsketch"))
                 {
                     return Sketches;
                 }
 
-                if (folder == ClickedPhotos || folder == ClickedVideos)
+                if (folder != null)
                 {
                     return folder;
                 }
