@@ -1610,6 +1610,7 @@ namespace ELVITRO.Software.IMAAPMobile.Data
         /// </summary>
         public List<RouteRiskDataRecord> SaveAllRouteRiskRecords(List<RouteRiskData> routeRiskDatas)
         {
+            lock (_thisLock)
             try
             {
                 // Retrieve unsynced route risk records
