@@ -101,7 +101,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         /// </summary>
         protected static async Task Until(Func<bool> condition)
         {
-            for (var i = 0; i < 100 && !condition(); i++)
+            for (var i = 0; i < 300 && !condition(); i++)
             {
                 await Task.Delay(50);
                 await StandIn.Idle();

@@ -36,7 +36,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         public void Submit_adds_the_template_vehicle_and_notifies_the_managers_and_No_to_delete_keeps_the_incident() => StandIn.Run(async () =>
         {
             await ReportIncident();
-            await Do(() => Screen.Tap("Next"));
+            await Do(() => Screen.Tap("Save & View"));
             await Until(() => Screen.CurrentPage is IncidentPreviewPage && Screen.Describe().Contains("Lorry shed its load"));
 
             await Do(() => Screen.Tap("Cancel"));

@@ -60,7 +60,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             // The last step of a new record: Save & View opens its preview, as the form pages' Save & View does; from
             // the preview (previewMode) Back returns to it.
             IsAddMode = !previewMode;
-            SaveViewCommand = new Command(async () => await RootPage.GetRootPage().Navigation.PushAsync(Store.Components.Contains(ComponentPrivilege.ReportIncidentForTO.ToString())
+            SaveViewCommand = new Command(async () => await RootPage.GetCurrentNavigation().PushAsync(Store.Components.Contains(ComponentPrivilege.ReportIncidentForTO.ToString())
                 ? new IncidentPreviewPage(crashId) : (Page)new CrashPreviewPage(crashId)));
 
             OpenGallery = new Command<string>(async filePath => await OpenAttachment(filePath, false));

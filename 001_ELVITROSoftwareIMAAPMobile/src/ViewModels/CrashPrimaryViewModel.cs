@@ -858,7 +858,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             }
             else if (_isUserTO && IsEditMode)
             {
-                MobileNavigation.RunAnonymousMethod(async () => await MobileNavigation.GetCurrentNavigation(true).PushAsync(IncidentAttachmentsPage(crashRecord?.Id ?? 0)));
+                MobileNavigation.RunAnonymousMethod(async () => await MobileNavigation.GetCurrentNavigation(true).PushAsync(new AttachmentsPage(crashRecord?.Id ?? 0, false)));
             }
             else if (IsEditMode)
             {
@@ -875,7 +875,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     if (Store.Components.Contains(ComponentPrivilege.CrashDetailsPage.ToString()))
                         MobileNavigation.RunAnonymousMethod(async () => await MobileNavigation.GetCurrentNavigation(true).PushAsync(new CrashSecondaryPage(crashRecord?.Id ?? 0, false)));
                     else
-                        MobileNavigation.RunAnonymousMethod(async () => await MobileNavigation.GetCurrentNavigation(true).PushAsync(IncidentAttachmentsPage(crashRecord?.Id ?? 0)));
+                        MobileNavigation.RunAnonymousMethod(async () => await MobileNavigation.GetCurrentNavigation(true).PushAsync(new AttachmentsPage(crashRecord?.Id ?? 0, false)));
                 }
                 else
                 {
@@ -888,16 +888,6 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     });
                 }
             }
-        }
-
-        /// <summary>
-        /// The incident's attachments step; Next opens the incident's preview.
-        /// </summary>
-        private Page IncidentAttachmentsPage(long crashRecordId)
-        {
-            var page = new AttachmentsPage(crashRecordId, false);
-            page.ToolbarItems.Add(new ToolbarItem("Next", null, async () => await MobileNavigation.GetCurrentNavigation(true).PushAsync(new IncidentPreviewPage(crashRecordId))));
-            return page;
         }
 
         private async Task ResetCrashPrimaryData()
