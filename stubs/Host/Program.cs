@@ -6,13 +6,14 @@ using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using Xamarin.Forms;
 
 namespace Host
 {
     public static class Program
     {
         const string Help = "commands: tap <text> | type <field> = <text> | pick <field> = <value> | answer <button> | back"
-            + " | net off | net on | position <lat> <long> | media <file path> | show | quit";
+            + " | menu | resume | net off | net on | position <lat> <long> | media <file path> | show | quit";
 
         public static int Main()
         {
@@ -83,6 +84,8 @@ namespace Host
                 case "net" when rest == "off" || rest == "on": StandInDevice.SetNetwork(rest == "on"); return true;
                 case "media" when rest.Length > 0: StandInDevice.NextMediaFile = rest; return true;
                 case "show": return true;
+                case "resume": StandIn.App?.SendResume(); return true; // the user comes back to the app
+                case "menu" when StandIn.App?.MainPage is FlyoutPage flyout: flyout.IsPresented = true; return true; // the navigation bar's menu button
                 case "position":
                     var parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     if (parts.Length != 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
@@ -99,6 +102,13 @@ namespace Host
             if (!await StandIn.Idle(TimeSpan.FromSeconds(10)))
                 Console.WriteLine("(the app is still busy)");
             Console.Write(Screen.Describe());
+            lock (XF.Material.Forms.UI.Dialogs.MaterialDialog.Snackbars) // snackbars shown since the last look
+            {
+                for (; snackbarsSeen < XF.Material.Forms.UI.Dialogs.MaterialDialog.Snackbars.Count; snackbarsSeen++)
+                    Console.WriteLine($"(snackbar) {XF.Material.Forms.UI.Dialogs.MaterialDialog.Snackbars[snackbarsSeen]}");
+            }
         }
+
+        static int snackbarsSeen;
     }
 }

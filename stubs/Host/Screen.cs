@@ -226,6 +226,8 @@ namespace Host
                     items.Add(new Item { Element = tool, Line = $"toolbar [{tool.Text}]", Text = tool.Text, Tap = ((IMenuItemController)tool).Activate });
             }
 
+            if (NavigationPage.GetTitleView(page) is View title) // the navigation bar's own view
+                Walk(title, items, null);
             Walk(page, items, null);
             return items;
         }
@@ -307,9 +309,16 @@ namespace Host
                     return;
             }
 
-            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            var children = ((IElementController)element).LogicalChildren.ToList();
+            foreach (var child in children.Where(c => !(element is AbsoluteLayout) || !Covered(c, children)))
                 Walk(child, items, rowTap);
         }
+
+        /// <summary>An AbsoluteLayout child hidden under a later, opaque sibling laid out on the same bounds.</summary>
+        static bool Covered(Element child, List<Element> siblings) =>
+            siblings.Skip(siblings.IndexOf(child) + 1).OfType<View>().Any(s => s.IsVisible && s.BackgroundColor.A >= 1
+                && AbsoluteLayout.GetLayoutBounds(s) == AbsoluteLayout.GetLayoutBounds((View)child)
+                && AbsoluteLayout.GetLayoutFlags(s) == AbsoluteLayout.GetLayoutFlags((View)child));
 
         static void Rows(ListView list, List<Item> items)
         {

@@ -112,10 +112,13 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     ToDate = parameter?.EndDate
                 };
 
+                // Deletes still queued are read first: the server may list them until the sync,
+                // which runs alongside, has sent them.
+                var queuedDeletes = _localDataProvider.GetDeletedCrashRecords().Select(d => d.CrashId).ToList();
                 List<Crash> crashes = await _imaapMobilePersistence.SearchForCrashes(query);
                 if (connectivity.IsConnected)
                 {
-                    _localDataProvider.SaveAllCrashRecordsAsync(crashes);
+                    _localDataProvider.SaveAllCrashRecordsAsync(crashes?.Where(c => !queuedDeletes.Contains(c.Id)).ToList());
                     crashes = _localDataProvider.SearchForCrashes(query);
                 }
 
