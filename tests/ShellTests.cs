@@ -52,6 +52,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             StartServer(user);
             await SignIn();
 
+            await Until(() => Screen.Describe().Contains("Pothole")); // the server's route risks
             var screen = Screen.Describe();
             Assert.Contains("Recent Crashes", screen);
             Assert.Equal(incidentPanels, screen.Contains("Latest Incidents"));

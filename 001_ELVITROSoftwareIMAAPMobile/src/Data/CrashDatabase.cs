@@ -1610,6 +1610,8 @@ namespace ELVITRO.Software.IMAAPMobile.Data
         /// </summary>
         public List<RouteRiskDataRecord> SaveAllRouteRiskRecords(List<RouteRiskData> routeRiskDatas)
         {
+            // Under the lock the other writers take: their transactions share this connection.
+            lock (_thisLock)
             try
             {
                 // Retrieve unsynced route risk records
