@@ -7,14 +7,15 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using Xamarin.Forms;
 
 namespace Host
 {
     public static class Program
     {
         const string Help = "commands: tap <text> | type <field> = <text> | pick <field> = <value> | answer <button> | back"
-            + " | net off | net on | position <lat> <long> | media <file path> | map tap <lat> <long> | map marker <n>"
-            + " | map move <lat> <long> [zoom] | show | quit";
+            + " | menu | resume | net off | net on | position <lat> <long> | media <file path> | map tap <lat> <long>"
+            + " | map marker <n> | map move <lat> <long> [zoom] | show | quit";
 
         public static int Main()
         {
@@ -85,6 +86,8 @@ namespace Host
                 case "net" when rest == "off" || rest == "on": StandInDevice.SetNetwork(rest == "on"); return true;
                 case "media" when rest.Length > 0: StandInDevice.NextMediaFile = rest; return true;
                 case "show": return true;
+                case "resume": StandIn.App?.SendResume(); return true; // the user comes back to the app
+                case "menu" when StandIn.App?.MainPage is FlyoutPage flyout: flyout.IsPresented = true; return true; // the navigation bar's menu button
                 case "map" when rest.StartsWith("marker "): Screen.Map.TapMarker(rest.Substring(7).Trim()); return true;
                 case "map":
                     var words = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -112,6 +115,13 @@ namespace Host
             if (!await StandIn.Idle(TimeSpan.FromSeconds(10)))
                 Console.WriteLine("(the app is still busy)");
             Console.Write(Screen.Describe());
+            lock (XF.Material.Forms.UI.Dialogs.MaterialDialog.Snackbars) // snackbars shown since the last look
+            {
+                for (; snackbarsSeen < XF.Material.Forms.UI.Dialogs.MaterialDialog.Snackbars.Count; snackbarsSeen++)
+                    Console.WriteLine($"(snackbar) {XF.Material.Forms.UI.Dialogs.MaterialDialog.Snackbars[snackbarsSeen]}");
+            }
         }
+
+        static int snackbarsSeen;
     }
 }
