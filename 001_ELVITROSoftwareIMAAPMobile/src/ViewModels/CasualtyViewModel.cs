@@ -243,10 +243,9 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 {
                     List<FormFieldValueViewType> fields = FormFieldsMandatory.ToList();
                     fields.AddRange(FormFieldsNotMandatory);
-                    // The field is looked up by the plain "VehicleReferenceNumber" key. If no
-                    // field matches, FirstOrDefault returns null, reading Value throws, and the
-                    // catch below only logs it.
-                    string refNum = fields.FirstOrDefault(x => LookupsDictionary["VehicleReferenceNumber"] == x.FormFieldId).Value;
+                    // The casualty form's vehicle reference is keyed by the form id followed by
+                    // "VehicleReferenceNumber", as in SetAssociatedVehicle.
+                    string refNum = fields.FirstOrDefault(x => LookupsDictionary[((short)FormIds.Casualty).ToString() + "VehicleReferenceNumber"] == x.FormFieldId).Value;
                     // IndexOf gives -1 when no vehicle has that reference number.
                     SelectedVehicleIndex = AssociatedVehicles.IndexOf(AssociatedVehicles.FirstOrDefault(x => x.VehicleReferenceNumber == refNum));
                 }
