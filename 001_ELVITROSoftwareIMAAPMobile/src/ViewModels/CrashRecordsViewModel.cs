@@ -127,7 +127,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     crashes = crashes.Where(c => c.Status != _syncedStatus).ToList();
                 }
 
-                var incidents = crashes.Select(ToIncident).ToList();
+                var incidents = crashes.Select(crash => ToIncident(crash, _localDataProvider)).ToList();
                 uiService.RunAnonymousMethod(() =>
                 {
                     Crashes = new ObservableCollection<Crash>(crashes);
@@ -157,20 +157,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     _localDataProvider.SaveAllRouteRiskRecords((await _imaapMobilePersistence.GetAllRouteRiskData()).Data);
                 }
 
-                var routeRisks = _localDataProvider.GetRouteRiskDataRecords().Where(r => !r.IsRemoved).Select(record =>
-                {
-                    var master = Store.RouteRiskMasters.FirstOrDefault(m => m.RouteRiskFeatureId == record.MasterId);
-                    return new RouteRiskViewType
-                    {
-                        // The local key, which the preview and edit pages look the record up by.
-                        RouteRiskDataId = record.PrimaryKeyId,
-                        ReferenceNumber = record.Id.ToString(),
-                        RouteRiskFeatureName = master?.RouteRiskFeatureViewType?.RouteRiskFeatureNames?.FirstOrDefault()?.Name,
-                        AssignedRoad = record.Description,
-                        Icon = master?.Icon != null ? master.IconFileName : "pin.png",
-                        Status = record.Status
-                    };
-                }).ToList();
+                var routeRisks = _localDataProvider.GetRouteRiskDataRecords().Where(r => !r.IsRemoved).Select(ToRouteRisk).ToList();
                 uiService.RunAnonymousMethod(() =>
                 {
                     RouteRisks = new ObservableCollection<RouteRiskViewType>(routeRisks);
@@ -225,7 +212,28 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             uiService.RunAnonymousMethod(async () => await uiService.GetCurrentNavigation(true).PushAsync(page));
         }
 
-        private IncidentRecordViewType ToIncident(Crash crash)
+        /// <summary>
+        /// A listed route risk, with its feature's name and icon.
+        /// </summary>
+        internal static RouteRiskViewType ToRouteRisk(RouteRiskDataRecord record)
+        {
+            var master = Store.RouteRiskMasters.FirstOrDefault(m => m.RouteRiskFeatureId == record.MasterId);
+            return new RouteRiskViewType
+            {
+                // The local key, which the preview and edit pages look the record up by.
+                RouteRiskDataId = record.PrimaryKeyId,
+                ReferenceNumber = record.Id.ToString(),
+                RouteRiskFeatureName = master?.RouteRiskFeatureViewType?.RouteRiskFeatureNames?.FirstOrDefault(n => n.LanguageId == 1)?.Name,
+                AssignedRoad = record.Description,
+                Icon = master?.Icon != null ? master.IconFileName : "pin.png",
+                Status = record.Status
+            };
+        }
+
+        /// <summary>
+        /// A listed incident, with its severity's and test bed's names.
+        /// </summary>
+        internal static IncidentRecordViewType ToIncident(Crash crash, ILocalDataProvider localDataProvider)
         {
             return new IncidentRecordViewType
             {
@@ -235,10 +243,10 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 ReferenceNumber = crash.ReferenceNumber,
                 CrashDate = crash.CrashDate.FormatDateForApplication(),
                 CrashTime = ((long?)crash.CrashTime).FormatTimeForApplication(),
-                Severity = _localDataProvider.GetLookupDetailValuesByLookupId(crash.CrashSeverityId)?.LookupValue,
+                Severity = localDataProvider.GetLookupDetailValuesByLookupId(crash.CrashSeverityId)?.LookupValue,
                 CrashSeverityId = crash.CrashSeverityId,
                 ImageUrl = crash.ImageUrl,
-                Testbed = _localDataProvider.GetLookupDetailValuesByLookupId(crash.TestBedId)?.LookupValue,
+                Testbed = localDataProvider.GetLookupDetailValuesByLookupId(crash.TestBedId)?.LookupValue,
                 Status = (CrashRecordStatus)crash.Status,
                 RowVersion = crash.RowVersion
             };

@@ -148,20 +148,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             try
             {
                 var records = await _imaapPersistence.SearchForCrashes(new SearchCrashRequestType()) ?? new List<Crash>();
-                Incidents = records.OrderByDescending(c => c.CrashDate).Select(c => new IncidentRecordViewType
-                {
-                    Id = c.Id,
-                    CrashRecordId = c.CrashRecordId,
-                    NumberOfVehicles = c.NumberOfVehicles,
-                    ReferenceNumber = c.ReferenceNumber,
-                    CrashDate = c.CrashDate.FormatDateForApplication(),
-                    CrashTime = ((long?)c.CrashTime).FormatTimeForApplication(),
-                    CrashSeverityId = c.CrashSeverityId,
-                    Severity = _localDataProvider.GetLookupDetailValuesByLookupId(c.CrashSeverityId)?.LookupValue,
-                    ImageUrl = c.ImageUrl,
-                    Status = (CrashRecordStatus)c.Status,
-                    RowVersion = c.RowVersion
-                }).ToList();
+                Incidents = records.OrderByDescending(c => c.CrashDate).Select(c => CrashRecordsViewModel.ToIncident(c, _localDataProvider)).ToList();
             }
             finally
             {
@@ -181,19 +168,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 var records = connectivity.IsConnected && result?.Data != null
                     ? _localDataProvider.SaveAllRouteRiskRecords(result.Data)
                     : _localDataProvider.GetRouteRiskDataRecords();
-                RouteRisks = records.Where(r => !r.IsRemoved).Select(r =>
-                {
-                    var master = Store.RouteRiskMasters?.FirstOrDefault(m => m.RouteRiskFeatureId == r.MasterId);
-                    return new RouteRiskViewType
-                    {
-                        RouteRiskDataId = r.PrimaryKeyId,
-                        ReferenceNumber = r.Id.ToString(),
-                        RouteRiskFeatureName = master?.RouteRiskFeatureViewType?.RouteRiskFeatureNames?.FirstOrDefault(n => n.LanguageId == 1)?.Name,
-                        AssignedRoad = r.Description,
-                        Icon = string.IsNullOrEmpty(master?.IconFileName) ? "pin.png" : master.IconFileName,
-                        Status = r.Status
-                    };
-                }).ToList();
+                RouteRisks = records.Where(r => !r.IsRemoved).Select(CrashRecordsViewModel.ToRouteRisk).ToList();
             }
             finally
             {
