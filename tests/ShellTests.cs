@@ -75,5 +75,23 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
 
             await Until(() => Screen.Describe().Contains("2 record(s) pending sync"));
         });
+    
+        [Fact]
+        public void After_an_offline_sign_in_the_web_application_opens_without_a_token_once_online() => StandIn.Run(async () =>
+        {
+            StartServer("reporter");
+            await SignIn();
+            await App.AuthSvc.ClearToken();
+            Network(false);
+            var app = await Launch();
+            await Do(() => Screen.Tap("Go Offline"));
+            Network(true);
+
+            ((MainPage)app.MainPage).IsPresented = true;
+            await Do(() => Screen.Tap("iMAAP Web"));
+
+            Assert.Contains("web: " + Base + "web/?x-app-client-token=", Screen.Describe());
+            Assert.DoesNotContain("x-bif-private-token", Screen.Describe());
+        });
     }
 }

@@ -37,7 +37,7 @@ namespace ELVITRO.Software.IMAAPMobile.Views
             var headers = new Dictionary<string, string>
             {
                 { "x-app-client-token", "<APP_CLIENT_TOKEN>" },
-                { "x-bif-private-token", auth_response.AccessToken }
+                { "x-bif-private-token", auth_response?.AccessToken }
             };
 
             // RequestUrl.Create appends both values to the URL as query-string parameters, not as
