@@ -406,8 +406,11 @@ namespace ELVITRO.Software.IMAAPMobile.Data
 
         public void SaveApplicationSettingsAsync(List<ApplicationSetting> applicationSettings)
         {
-            database.DeleteAll<ApplicationSetting>();
-            database.InsertAll(applicationSettings, true);
+            lock (_thisLock)
+            {
+                database.DeleteAll<ApplicationSetting>();
+                database.InsertAll(applicationSettings, true);
+            }
         }
 
         /// <summary>
@@ -1235,8 +1238,11 @@ namespace ELVITRO.Software.IMAAPMobile.Data
                 var formFields = await _remoteService.GetAllAutoPopulateFormFieldDetails();
                 // Old rows are deleted only after the request returns, so a failed request keeps
                 // them.
-                database.DeleteAll<AutoPopulateArfValues>();
-                database.InsertAll(formFields.Data, true);
+                lock (_thisLock)
+                {
+                    database.DeleteAll<AutoPopulateArfValues>();
+                    database.InsertAll(formFields.Data, true);
+                }
 
             }
             catch (Exception ex)
@@ -1390,12 +1396,14 @@ namespace ELVITRO.Software.IMAAPMobile.Data
                     {
                         // UpdateAll matches rows by primary key, so delta rows that are not stored
                         // yet are not added.
-                        database.UpdateAll(applicationSettings, true);
+                        lock (_thisLock)
+                            database.UpdateAll(applicationSettings, true);
                     }
 
                     if (lookupDetails.Count > 0)
                     {
-                        database.UpdateAll(lookupDetails, true);
+                        lock (_thisLock)
+                            database.UpdateAll(lookupDetails, true);
                     }
                 }
             }
