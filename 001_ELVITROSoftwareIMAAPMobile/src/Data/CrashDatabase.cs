@@ -1464,12 +1464,15 @@ namespace ELVITRO.Software.IMAAPMobile.Data
         public void SaveTenantData(ConfigurationData configurationData)
         {
             // Only one configuration row is kept.
-            var existingTenantRegistrations = database.Table<ConfigurationData>().ToList();
-            if (existingTenantRegistrations != null)
+            lock (_thisLock)
             {
-                database.DeleteAll(existingTenantRegistrations);
+                var existingTenantRegistrations = database.Table<ConfigurationData>().ToList();
+                if (existingTenantRegistrations != null)
+                {
+                    database.DeleteAll(existingTenantRegistrations);
+                }
+                database.Insert(configurationData);
             }
-            database.Insert(configurationData);
         }
 
         public ConfigurationData GetTenantRegistrationData()
@@ -1671,8 +1674,11 @@ namespace ELVITRO.Software.IMAAPMobile.Data
         {
             try
             {
-                this.database.DeleteAll<StringConstants>();
-                this.database.InsertAll(keyValPairs.Select(x => new StringConstants { Key = x.Key, Value = x.Value}).ToList());
+                lock (_thisLock)
+                {
+                    this.database.DeleteAll<StringConstants>();
+                    this.database.InsertAll(keyValPairs.Select(x => new StringConstants { Key = x.Key, Value = x.Value}).ToList());
+                }
             }
             catch (Exception ex)
             {
