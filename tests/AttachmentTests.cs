@@ -36,7 +36,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             await Until(() => Screen.CurrentPage is DeclarationPage);
             await Do(() => Screen.Tap("Continue"));
             await Do(() => Screen.Tap("Next"));
-            await Until(() => Screen.Describe().Contains("Severity*"));
+            await Until(() => Screen.Describe().Contains("Severity*") && Bound());
             await Do(() => Screen.Pick("Severity*", "Slight"));
             if (casualty)
             {
@@ -45,7 +45,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             }
 
             await Do(() => Screen.Tap("Next"));
-            await Until(() => Screen.Describe().Contains("Vehicle type*"));
+            await Until(() => Screen.Describe().Contains("Vehicle type*") && Bound());
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             await Do(() => Screen.Tap("Next"));
             if (casualty)
             {
-                await Until(() => Screen.Describe().Contains("Casualty class*"));
+                await Until(() => Screen.Describe().Contains("Casualty class*") && Bound());
                 await Do(() => Screen.Pick("Casualty class*", "Pedestrian"));
                 await Do(() => Screen.Pick("Casualty severity*", "Slight"));
                 await Do(() => Screen.Tap("Next"));

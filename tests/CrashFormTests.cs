@@ -39,7 +39,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         protected async Task ToFirstVehicle(string severity, int vehicles = 1, int casualties = 0)
         {
             await Do(() => Screen.Tap("Next"));
-            await Eventually(() => Screen.CurrentPage is CrashSecondaryPage && Screen.Describe().Contains("Number of vehicles"));
+            await Eventually(() => Screen.CurrentPage is CrashSecondaryPage && Screen.Describe().Contains("Number of vehicles") && Bound());
             if (severity != null)
                 await Do(() => Screen.Pick("Severity", severity));
             await Do(() => Screen.Type("Number of vehicles", vehicles.ToString()));
@@ -51,7 +51,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
 
         protected async Task OnVehicle(int index) =>
             await Eventually(() => Screen.CurrentPage is VehiclePage page && ((VehicleViewModel)page.BindingContext).VehicleIndex == index
-                && Screen.Describe().Contains("Vehicle type"));
+                && Screen.Describe().Contains("Vehicle type") && Bound());
 
         /// <summary>
         /// Until with a longer limit: the app builds these pages and binds their fields on worker threads, which a
@@ -65,13 +65,13 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
                 await StandIn.Idle();
             }
 
-            Assert.True(condition());
+            Assert.True(condition(), Why());
         }
 
         /// <summary>Waits for the casualty page's fields; its vehicle picker is set just after them, in the background.</summary>
         protected async Task OnCasualty()
         {
-            await Eventually(() => Screen.CurrentPage is CasualtyPage && Screen.Describe().Contains("Casualty class"));
+            await Eventually(() => Screen.CurrentPage is CasualtyPage && Screen.Describe().Contains("Casualty class") && Bound());
             await Task.Delay(300);
             await StandIn.Idle();
         }
@@ -135,7 +135,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         {
             await OpenNewCrash();
             await Do(() => Screen.Tap("Next"));
-            await Eventually(() => Screen.Describe().Contains("Number of vehicles"));
+            await Eventually(() => Screen.Describe().Contains("Number of vehicles") && Bound());
             Assert.DoesNotContain("info_dialog.png", Screen.Describe());
 
             await Do(() => Screen.Tap("Next"));

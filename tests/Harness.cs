@@ -30,8 +30,16 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         /// </summary>
         protected readonly List<Page> Appeared = new List<Page>();
 
+        /// <summary>
+        /// What the app logged in this test, shown when a wait fails.
+        /// </summary>
+        private static readonly List<string> Logged = new List<string>();
+
         protected Harness()
         {
+            lock (Logged)
+                Logged.Clear();
+            Serilog.Log.Logger = new Serilog.LoggerConfiguration().WriteTo.Sink(new LogSink()).CreateLogger();
             StandIn.Init();
             Folder = TestData.NewFolder();
         }
@@ -107,7 +115,31 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
                 await StandIn.Idle();
             }
 
-            Assert.True(condition());
+            Assert.True(condition(), Why());
+        }
+
+        /// <summary>
+        /// The current page's view model has ended its work: a form page has bound its fields and taken their
+        /// values as the saved ones, so input given from now on counts as a change.
+        /// </summary>
+        protected static bool Bound() => Screen.CurrentPage?.BindingContext is SelviVik.Xamarin.ViewModels.BaseViewModel model && !model.IsBusy;
+
+        /// <summary>
+        /// The current screen and the app's log, for a wait that failed.
+        /// </summary>
+        protected static string Why()
+        {
+            lock (Logged)
+                return Screen.Describe() + "\n" + string.Join("\n", Logged);
+        }
+
+        private class LogSink : Serilog.Core.ILogEventSink
+        {
+            public void Emit(Serilog.Events.LogEvent logEvent)
+            {
+                lock (Logged)
+                    Logged.Add(logEvent.RenderMessage());
+            }
         }
 
         protected static async Task Do(Action action)

@@ -92,7 +92,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             await Eventually(() => Screen.CurrentPage is CrashPreviewPage page && ((CrashPreviewViewModel)page.BindingContext).CasualtiesDetails?.Count == 1);
             var preview = (CrashPreviewViewModel)Screen.CurrentPage.BindingContext; // its casualty rows are not reachable from the host
             await Do(() => preview.SelectCasualtyCommand.Execute(preview.CasualtiesDetails.Single()));
-            await Eventually(() => Screen.CurrentPage is CasualtyPage && Screen.Describe().Contains("[Cancel]"));
+            await Eventually(() => Screen.CurrentPage is CasualtyPage && Screen.Describe().Contains("[Cancel]") && Bound());
 
             await Do(() => Screen.Pick("Associated Vehicle Number", "Vehicle 1"));
             await Do(() => Screen.Tap("Cancel"));
