@@ -33,8 +33,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         {
             StandInDevice.Position = new Location(51.5, -0.12);
             await Do(() => Screen.Tap("create.png"));
-            await Until(() => Screen.CurrentPage is DeclarationPage);
-            await Do(() => Screen.Tap("Continue"));
+            await Declare();
             await Do(() => Screen.Tap("Next"));
             await Until(() => Screen.Describe().Contains("Severity*") && Bound());
             await Do(() => Screen.Pick("Severity*", "Slight"));

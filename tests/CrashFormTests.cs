@@ -27,11 +27,9 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             StartServer("reporter");
             Registered();
             var app = await Launch();
-            await Eventually(() => app.MainPage is MainPage);
+            await Until(() => app.MainPage is MainPage);
             await Do(() => Screen.Tap("create.png"));
-            await Eventually(() => Screen.CurrentPage is DeclarationPage);
-            await Do(() => Screen.Tap("Continue"));
-            await Eventually(() => Screen.CurrentPage is CrashPrimaryPage page && ((CrashPrimaryViewModel)page.BindingContext).NextCommand.CanExecute(null));
+            await Declare();
             return (CrashPrimaryPage)Screen.CurrentPage;
         }
 
@@ -39,7 +37,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         protected async Task ToFirstVehicle(string severity, int vehicles = 1, int casualties = 0)
         {
             await Do(() => Screen.Tap("Next"));
-            await Eventually(() => Screen.CurrentPage is CrashSecondaryPage && Screen.Describe().Contains("Number of vehicles") && Bound());
+            await Until(() => Screen.CurrentPage is CrashSecondaryPage && Screen.Describe().Contains("Number of vehicles") && Bound());
             if (severity != null)
                 await Do(() => Screen.Pick("Severity", severity));
             await Do(() => Screen.Type("Number of vehicles", vehicles.ToString()));
@@ -50,28 +48,13 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         }
 
         protected async Task OnVehicle(int index) =>
-            await Eventually(() => Screen.CurrentPage is VehiclePage page && ((VehicleViewModel)page.BindingContext).VehicleIndex == index
+            await Until(() => Screen.CurrentPage is VehiclePage page && ((VehicleViewModel)page.BindingContext).VehicleIndex == index
                 && Screen.Describe().Contains("Vehicle type") && Bound());
-
-        /// <summary>
-        /// Until with a longer limit: the app builds these pages and binds their fields on worker threads, which a
-        /// busy test run can hold up for seconds.
-        /// </summary>
-        protected static async Task Eventually(Func<bool> condition)
-        {
-            for (var i = 0; i < 300 && !condition(); i++)
-            {
-                await Task.Delay(50);
-                await StandIn.Idle();
-            }
-
-            Assert.True(condition(), Why());
-        }
 
         /// <summary>Waits for the casualty page's fields; its vehicle picker is set just after them, in the background.</summary>
         protected async Task OnCasualty()
         {
-            await Eventually(() => Screen.CurrentPage is CasualtyPage && Screen.Describe().Contains("Casualty class") && Bound());
+            await Until(() => Screen.CurrentPage is CasualtyPage && Screen.Describe().Contains("Casualty class") && Bound());
             await Task.Delay(300);
             await StandIn.Idle();
         }
@@ -100,7 +83,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             await ToFirstVehicle("Serious");
             await Do(() => Screen.Pick("Vehicle type", "Car"));
             await Do(() => Screen.Tap("Next"));
-            await Eventually(() => Screen.CurrentPage is AttachmentsPage);
+            await Until(() => Screen.CurrentPage is AttachmentsPage);
 
             var crash = ServerCrash(); // one crash for the saves of all three pages
             Assert.Equal("51.52", Value(crash.Crash, 104));
@@ -126,7 +109,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             Assert.Empty(ServerState<ServerState>().Crashes);
 
             Network(true);
-            await Eventually(() => App.Database.GetCrashRecords().Single().CrashId > 0);
+            await Until(() => App.Database.GetCrashRecords().Single().CrashId > 0);
             Assert.Equal("13", Value(ServerCrash().Crash, 106));
         });
 
@@ -135,13 +118,13 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         {
             await OpenNewCrash();
             await Do(() => Screen.Tap("Next"));
-            await Eventually(() => Screen.Describe().Contains("Number of vehicles") && Bound());
+            await Until(() => Screen.Describe().Contains("Number of vehicles") && Bound());
             Assert.DoesNotContain("info_dialog.png", Screen.Describe());
 
             await Do(() => Screen.Tap("Next"));
             await OnVehicle(1);
             await Do(() => Screen.Back());
-            await Eventually(() => Screen.CurrentPage is CrashSecondaryPage && Screen.Describe().Contains("info_dialog.png"));
+            await Until(() => Screen.CurrentPage is CrashSecondaryPage && Screen.Describe().Contains("info_dialog.png"));
 
             Assert.Contains("Severity is required", ((CrashSecondaryViewModel)Screen.CurrentPage.BindingContext).FormFieldsMandatory.Single(f => f.FormFieldId == 106).ValidationMessage);
             Assert.Equal((short)CrashRecordStatus.Incomplete, Assert.Single(App.Database.GetCrashRecords()).Status);

@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using ELVITRO.Software.IMAAPMobile.Data;
 using ELVITRO.Software.IMAAPMobile.Models;
+using ELVITRO.Software.IMAAPMobile.ViewModels;
 using Host;
 using IdentityModel.Client;
 using ImaapServer;
@@ -24,6 +25,8 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         protected const string Base = "http://127.0.0.1:5080/";
         protected readonly string Folder;
         private WebApplication server;
+        private int calls;
+        private DateTime lastCall;
 
         /// <summary>
         /// Every page that appeared since the app started, in order.
@@ -51,10 +54,29 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         {
             server?.StopAsync().GetAwaiter().GetResult();
             server = ServerHost.Create(new[] { "--urls", Base.TrimEnd('/'), "--user", user });
+            server.Use(async (context, next) =>
+            {
+                System.Threading.Interlocked.Increment(ref calls);
+                try
+                {
+                    await next();
+                }
+                finally
+                {
+                    lastCall = DateTime.UtcNow;
+                    System.Threading.Interlocked.Decrement(ref calls);
+                }
+            });
             server.StartAsync().GetAwaiter().GetResult();
         }
 
         protected T ServerState<T>() => (T)server.Services.GetService(typeof(T));
+
+        /// <summary>
+        /// Waits until the app has called the server for nothing for a second: the work its pages started in the
+        /// background is done, as when a user closes the app a while after using it.
+        /// </summary>
+        protected async Task Settled() => await Until(() => calls == 0 && DateTime.UtcNow - lastCall > TimeSpan.FromSeconds(1));
 
         /// <summary>
         /// Puts data on the device as an earlier run left it.
@@ -116,6 +138,18 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             }
 
             Assert.True(condition(), Why());
+        }
+
+        /// <summary>
+        /// Accepts the declaration of a new crash and waits until its primary page can go on. The primary page is
+        /// built on a worker thread and listens for the declaration's answer only after showing it, so the answer
+        /// waits until that page is on screen.
+        /// </summary>
+        protected static async Task Declare()
+        {
+            await Until(() => Screen.CurrentPage is DeclarationPage && Application.Current.MainPage is NavigationPage { CurrentPage: CrashPrimaryPage });
+            await Do(() => Screen.Tap("Continue"));
+            await Until(() => Screen.CurrentPage is CrashPrimaryPage page && ((CrashPrimaryViewModel)page.BindingContext).NextCommand.CanExecute(null));
         }
 
         /// <summary>

@@ -81,6 +81,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         {
             StartServer("reporter");
             await SignIn();
+            await Settled();
             await App.AuthSvc.ClearToken();
             Network(false);
             var app = await Launch();

@@ -46,6 +46,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             Registered();
             var app = await Launch();
             await Until(() => app.MainPage is MainPage);
+            await Settled();
             await App.AuthSvc.ClearToken();
             Network(false);
 

@@ -31,7 +31,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             await Do(() => Screen.Pick("Casualty class", "Passenger"));
             await Do(() => Screen.Pick("Casualty severity", "Slight"));
             await Do(() => Screen.Tap("Next"));
-            await Eventually(() => Screen.CurrentPage is AttachmentsPage);
+            await Until(() => Screen.CurrentPage is AttachmentsPage);
 
             var crash = ServerCrash();
             Assert.Equal(new[] { "51", "52" }, crash.Vehicles.Select(v => Value(v, 202)));
@@ -50,7 +50,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             await Do(() => Screen.Pick("Vehicle type", "Car"));
             await Do(() => Screen.Tap("Enter More Details"));
             await Do(() => Screen.Tap("multiselect_image.png"));
-            await Eventually(() => Screen.CurrentPage is VehicleDamageCIControl);
+            await Until(() => Screen.CurrentPage is VehicleDamageCIControl);
             var popup = (VehicleDamageCIControl)Screen.CurrentPage;
             var canvas = popup.FindByName<SKCanvasView>("skCanvas");
             var scale = (float)(canvas.Width / 960); // the diagram's pixels onto the canvas
@@ -62,17 +62,17 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
                     return drawn.GetPixel((int)point.X, (int)point.Y);
             }
 
-            await Eventually(() => canvas.LastSnapshot != null && At(roof).Alpha == 255); // the diagram is drawn
+            await Until(() => canvas.LastSnapshot != null && At(roof).Alpha == 255); // the diagram is drawn
             await Do(() => canvas.SendTouch(SKTouchAction.Pressed, roof));
             Assert.NotEqual(At(underside), At(roof)); // the roof is marked
             var outside = (AbsoluteLayout)((Grid)popup.Content).Children[0];
             await Do(() => outside.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(outside));
-            await Eventually(() => Screen.CurrentPage is VehiclePage && Screen.Describe().Contains("Roof"));
+            await Until(() => Screen.CurrentPage is VehiclePage && Screen.Describe().Contains("Roof"));
 
             await Do(() => Assert.True(Screen.Back()));
             Assert.Equal($"alert: {ImaapMobile.ArfExitAlertTitle} | {ImaapMobile.ArfExitMessage}", Assert.Single(StandIn.Dialogs));
             await Do(() => Screen.Tap("Next"));
-            await Eventually(() => Screen.CurrentPage is AttachmentsPage);
+            await Until(() => Screen.CurrentPage is AttachmentsPage);
             Assert.Equal("105", Value(ServerCrash().Vehicles.Single(), 206));
         });
 
@@ -89,10 +89,10 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             StandIn.AnswerAlert = a => true;
             await Do(() => Screen.Tap("Save & View"));
             await Do(() => Screen.Tap(ImaapMobile.IAgree));
-            await Eventually(() => Screen.CurrentPage is CrashPreviewPage page && ((CrashPreviewViewModel)page.BindingContext).CasualtiesDetails?.Count == 1);
+            await Until(() => Screen.CurrentPage is CrashPreviewPage page && ((CrashPreviewViewModel)page.BindingContext).CasualtiesDetails?.Count == 1);
             var preview = (CrashPreviewViewModel)Screen.CurrentPage.BindingContext; // its casualty rows are not reachable from the host
             await Do(() => preview.SelectCasualtyCommand.Execute(preview.CasualtiesDetails.Single()));
-            await Eventually(() => Screen.CurrentPage is CasualtyPage && Screen.Describe().Contains("[Cancel]") && Bound());
+            await Until(() => Screen.CurrentPage is CasualtyPage && Screen.Describe().Contains("[Cancel]") && Bound());
 
             await Do(() => Screen.Pick("Associated Vehicle Number", "Vehicle 1"));
             await Do(() => Screen.Tap("Cancel"));
