@@ -37,7 +37,8 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         {
             await ReportIncident();
             await Do(() => Screen.Tap("Save & View"));
-            await Until(() => Screen.CurrentPage is IncidentPreviewPage && Screen.Describe().Contains("Lorry shed its load"));
+            await Until(() => Screen.CurrentPage is IncidentPreviewPage && Screen.Describe().Contains("Lorry shed its load")
+                && Screen.Describe().Contains("[Cancel]"));
 
             await Do(() => Screen.Tap("Cancel"));
             Assert.Contains("alert: Confirm Delete | Are you sure you want to delete this record?", StandIn.Dialogs);
