@@ -274,53 +274,56 @@ namespace ELVITRO.Software.IMAAPMobile.Data
         /// </summary>
         public List<Crash> SaveAllCrashRecordsAsync(List<Crash> crashes)
         {
-            try
+            lock (_thisLock)
             {
-                short noneStatus = 4;
-                // Retrieve unsynced crash records
-                var unsyncedCrashIds = database.Table<CrashRecord>().Where(c => c.Status != noneStatus).AsEnumerable().Select(c => c.Id).ToList();                
-                var unsyncedRecords = database.Table<Crash>().Where(c => unsyncedCrashIds.Contains(c.CrashRecordId)).ToList();
-
-                if (crashes != null)
+                try
                 {
-                    foreach (var unsyncedRecord in unsyncedRecords)
+                    short noneStatus = 4;
+                    // Retrieve unsynced crash records
+                    var unsyncedCrashIds = database.Table<CrashRecord>().Where(c => c.Status != noneStatus).AsEnumerable().Select(c => c.Id).ToList();                
+                    var unsyncedRecords = database.Table<Crash>().Where(c => unsyncedCrashIds.Contains(c.CrashRecordId)).ToList();
+
+                    if (crashes != null)
                     {
-                        var crash = crashes.FirstOrDefault(f => f.Id == unsyncedRecord.Id);
-                        if (crash != null)
+                        foreach (var unsyncedRecord in unsyncedRecords)
                         {
-                            // Server severity and row version are copied onto unsynced rows. The
-                            // local reference number is kept unless it is empty.
-                            if (string.IsNullOrEmpty(unsyncedRecord.ReferenceNumber)) unsyncedRecord.ReferenceNumber = crash?.ReferenceNumber;
-                            unsyncedRecord.CrashSeverityId = crash.CrashSeverityId;
-                            unsyncedRecord.CreatedBy = SetCreatedBy(unsyncedRecord.CreatedBy);
-                            unsyncedRecord.RowVersion = crash.RowVersion;
+                            var crash = crashes.FirstOrDefault(f => f.Id == unsyncedRecord.Id);
+                            if (crash != null)
+                            {
+                                // Server severity and row version are copied onto unsynced rows. The
+                                // local reference number is kept unless it is empty.
+                                if (string.IsNullOrEmpty(unsyncedRecord.ReferenceNumber)) unsyncedRecord.ReferenceNumber = crash?.ReferenceNumber;
+                                unsyncedRecord.CrashSeverityId = crash.CrashSeverityId;
+                                unsyncedRecord.CreatedBy = SetCreatedBy(unsyncedRecord.CreatedBy);
+                                unsyncedRecord.RowVersion = crash.RowVersion;
+                            }
                         }
                     }
+                    // Truncate table
+                    database.DeleteAll<Crash>();
+
+                    // Save remaining unsynced crash records
+                    database.InsertAll(unsyncedRecords, true);
+
+                    if (crashes != null)
+                    {
+                        // Server rows whose Id matches an unsynced row are not inserted, so the local
+                        // copy wins.
+                        crashes.ForEach(x => x.CreatedBy = SetCreatedBy(x.CreatedBy));
+                        // Save latest crash records
+                        database.InsertAll(crashes.Where(c => !unsyncedRecords.Select(cr => cr.Id).Contains(c.Id)).ToList(), true);
+                    }
+
+                    // Return all crash records
+                    return database.Table<Crash>().ToList();
                 }
-                // Truncate table
-                database.DeleteAll<Crash>();
-
-                // Save remaining unsynced crash records
-                database.InsertAll(unsyncedRecords, true);
-
-                if (crashes != null)
+                catch (Exception ex)
                 {
-                    // Server rows whose Id matches an unsynced row are not inserted, so the local
-                    // copy wins.
-                    crashes.ForEach(x => x.CreatedBy = SetCreatedBy(x.CreatedBy));
-                    // Save latest crash records
-                    database.InsertAll(crashes.Where(c => !unsyncedRecords.Select(cr => cr.Id).Contains(c.Id)).ToList(), true);
+                    Log.Error("Message : " + ex.Message + " Stack Trace : " + ex.StackTrace);
+                    // A failure is logged and returned as an empty list, just as an empty table would
+                    // be.
+                    return new List<Crash>();
                 }
-
-                // Return all crash records
-                return database.Table<Crash>().ToList();
-            }
-            catch (Exception ex)
-            {
-                Log.Error("Message : " + ex.Message + " Stack Trace : " + ex.StackTrace);
-                // A failure is logged and returned as an empty list, just as an empty table would
-                // be.
-                return new List<Crash>();
             }
         }
 
