@@ -35,6 +35,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             await Do(() => Screen.Tap("Crash Records"));
             var records = (CrashRecordsViewModel)Screen.CurrentPage.BindingContext;
             await Until(() => records.Crashes.Count == 2);
+            await Settled(); // the page may load the list more than once as it appears
             return records;
         }
 
