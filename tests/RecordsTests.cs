@@ -35,7 +35,6 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             await Do(() => Screen.Tap("Crash Records"));
             var records = (CrashRecordsViewModel)Screen.CurrentPage.BindingContext;
             await Until(() => records.Crashes.Count == 2);
-            await Settled(); // the page may load the list more than once as it appears
             return records;
         }
 
@@ -50,6 +49,15 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
                 var arf = $"{{\"Crash\":{{\"FieldValues\":[{{\"FormFieldId\":101,\"Value\":\"{reference}\"}},{{\"FormFieldId\":102,\"Value\":\"{unixDate}\"}},{{\"FormFieldId\":106,\"Value\":\"12\"}}]}}}}";
                 (await http.PostAsync(Base + "crash/api/crashdetails", new StringContent(arf, Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
             }
+        }
+
+        /// <summary>
+        /// Opens the search popup and waits until it has put the saved search into its fields, which it does in the background.
+        /// </summary>
+        private static async Task OpenSearch(string icon)
+        {
+            await Do(() => Screen.Tap(icon));
+            await Until(() => (Screen.CurrentPage?.BindingContext as CrashSearchViewModel)?.SeverityPickerItems != null);
         }
 
         private static string[] Rows() => Screen.Describe().Split('\n').Where(line => line.StartsWith("- ")).ToArray();
@@ -71,7 +79,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         {
             var records = await RecordsWithTwoCrashes();
 
-            await Do(() => Screen.Tap("search.png"));
+            await OpenSearch("search.png");
             await Do(() => Screen.Type("Crash Ref. No.", "CR-NEW"));
             await Do(() => Screen.Tap("Apply"));
             await Until(() => records.Crashes.Count == 1);
@@ -81,14 +89,14 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             Assert.Equal("CR-NEW", App.Database.GetSearchCrashParameterAsync().ReferenceNumber);
 
             // A reference typed past the field's 15 characters keeps what fits, and matches nothing.
-            await Do(() => Screen.Tap("searched_mark.png"));
+            await OpenSearch("searched_mark.png");
             await Do(() => Screen.Type("Crash Ref. No.", "CR-NEW-AND-MORE-TEXT"));
             await Do(() => Screen.Tap("Apply"));
             await Until(() => records.Crashes.Count == 0);
             Assert.Equal("CR-NEW-AND-MORE", App.Database.GetSearchCrashParameterAsync().ReferenceNumber);
             Assert.Contains("No records available", Screen.Describe());
 
-            await Do(() => Screen.Tap("searched_mark.png"));
+            await OpenSearch("searched_mark.png");
             await Do(() => Screen.Tap("Clear"));
             await Until(() => records.Crashes.Count == 2);
             Assert.Null(App.Database.GetSearchCrashParameterAsync(true));
