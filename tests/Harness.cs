@@ -76,7 +76,9 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         /// Waits until the app has called the server for nothing for a second: the work its pages started in the
         /// background is done, as when a user closes the app a while after using it.
         /// </summary>
-        protected async Task Settled() => await Until(() => calls == 0 && DateTime.UtcNow - lastCall > TimeSpan.FromSeconds(1));
+        protected async Task Settled() => await Until(Quiet);
+
+        private bool Quiet() => calls == 0 && DateTime.UtcNow - lastCall > TimeSpan.FromSeconds(1);
 
         /// <summary>
         /// Puts data on the device as an earlier run left it.
@@ -184,8 +186,18 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
 
         protected static void Network(bool on) => StandInDevice.SetNetwork(on);
 
+        /// <summary>
+        /// Lets the app end the calls it still makes in the background before the server stops, so that none of its
+        /// work reaches the next test through the app's shared state.
+        /// </summary>
         public void Dispose()
         {
+            if (server != null)
+                StandIn.Run(async () =>
+                {
+                    for (var i = 0; i < 100 && !Quiet(); i++)
+                        await Task.Delay(50);
+                });
             server?.StopAsync().GetAwaiter().GetResult();
             server?.DisposeAsync().AsTask().GetAwaiter().GetResult();
         }
