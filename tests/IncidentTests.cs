@@ -90,7 +90,8 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             var app = await Launch();
             await Until(() => app.MainPage is MainPage);
             await Do(() => Screen.Tap("Report Incident"));
-            await Until(() => Screen.CurrentPage is ReportIncidentPage page && !((CrashPrimaryViewModel)page.BindingContext).IsBusy);
+            await Until(() => Screen.CurrentPage is ReportIncidentPage page && page.BindingContext is CrashPrimaryViewModel model
+                && !model.IsBusy && model.SeverityLevelItems != null && model.TestBedAreas != null); // the pickers fill in the background
         }
 
         /// <summary>
