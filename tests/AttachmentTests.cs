@@ -21,9 +21,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         protected async Task SignIn()
         {
             StartServer("reporter");
-            Registered();
-            var app = await Launch();
-            await Until(() => app.MainPage is MainPage);
+            await SignedIn();
         }
 
         /// <summary>

@@ -25,9 +25,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         protected async Task<CrashPrimaryPage> OpenNewCrash()
         {
             StartServer("reporter");
-            Registered();
-            var app = await Launch();
-            await Until(() => app.MainPage is MainPage);
+            await SignedIn();
             await Do(() => Screen.Tap("create.png"));
             await Declare();
             return (CrashPrimaryPage)Screen.CurrentPage;

@@ -106,6 +106,17 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         }));
 
         /// <summary>
+        /// Starts the app on a registered device and waits until the sign-in has opened the main page.
+        /// </summary>
+        protected async Task<App> SignedIn()
+        {
+            Registered();
+            var app = await Launch();
+            await Until(() => app.MainPage is MainPage);
+            return app;
+        }
+
+        /// <summary>
         /// A token from an earlier sign-in, expiring after the given time from now.
         /// </summary>
         protected static AuthorizeResponse Token(TimeSpan expiresIn)

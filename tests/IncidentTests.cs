@@ -86,9 +86,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         private async Task SignInAndOpenReport()
         {
             StartServer("officer");
-            Registered();
-            var app = await Launch();
-            await Until(() => app.MainPage is MainPage);
+            await SignedIn();
             await Do(() => Screen.Tap("Report Incident"));
             await Until(() => Screen.CurrentPage is ReportIncidentPage page && page.BindingContext is CrashPrimaryViewModel model
                 && !model.IsBusy && model.SeverityLevelItems != null && model.TestBedAreas != null); // the pickers fill in the background

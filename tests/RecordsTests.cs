@@ -25,9 +25,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         private async Task<CrashRecordsViewModel> RecordsWithTwoCrashes()
         {
             StartServer("reporter");
-            Registered();
-            var app = await Launch();
-            await Until(() => app.MainPage is MainPage);
+            var app = await SignedIn();
             await ServerCrash("CR-OLD", "1714521600");
             await ServerCrash("CR-NEW", "1714608000");
 

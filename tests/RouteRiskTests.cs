@@ -115,9 +115,8 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         private async Task SignIn()
         {
             StartServer("reporter");
-            Registered();
-            var app = await Launch();
-            await Until(() => app.MainPage is MainPage && Screen.Describe().Contains("Bend hidden by hedges"));
+            await SignedIn();
+            await Until(() => Screen.Describe().Contains("Bend hidden by hedges"));
         }
 
         /// <summary>

@@ -15,10 +15,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
     {
         private async Task<MainPage> SignIn()
         {
-            Registered();
-            var app = await Launch();
-            await Until(() => app.MainPage is MainPage);
-            return (MainPage)app.MainPage;
+            return (MainPage)(await SignedIn()).MainPage;
         }
 
         [Theory]

@@ -43,9 +43,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         public void Offline_the_dashboard_opens_from_an_earlier_sign_in() => StandIn.Run(async () =>
         {
             StartServer("reporter");
-            Registered();
-            var app = await Launch();
-            await Until(() => app.MainPage is MainPage);
+            var app = await SignedIn();
             await Settled();
             await App.AuthSvc.ClearToken();
             Network(false);
@@ -73,9 +71,7 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         public void Sign_out_ends_the_session_clears_the_token_and_asks_to_sign_in_again() => StandIn.Run(async () =>
         {
             StartServer();
-            Registered();
-            var app = await Launch();
-            await Until(() => app.MainPage is MainPage);
+            var app = await SignedIn();
 
             ((MainPage)app.MainPage).IsPresented = true;
             await Do(() => Screen.Tap("Logout"));
