@@ -3,6 +3,7 @@
 #nullable disable
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,8 +15,11 @@ namespace Host
     public static class Program
     {
         const string Help = "commands: tap <text> | type <field> = <text> | pick <field> = <value> | answer <button> | back"
-            + " | menu | resume | net off | net on | position <lat> <long> | media <file path> | map tap <lat> <long>"
-            + " | map marker <n> | map move <lat> <long> [zoom] | show | quit";
+            + " | menu | resume | net off | net on | position <lat> <long> | media <file path> | sketch <png file>"
+            + " | touch <x> <y> | map tap <lat> <long> | map marker <n> | map move <lat> <long> [zoom] | show | quit";
+
+        // Where the canvas on screen, if any, has its drawn image written after each command.
+        static readonly string CanvasFile = Path.Combine(Path.GetTempPath(), $"host-canvas-{Environment.ProcessId}.png");
 
         public static int Main()
         {
@@ -85,6 +89,10 @@ namespace Host
                     return true;
                 case "net" when rest == "off" || rest == "on": StandInDevice.SetNetwork(rest == "on"); return true;
                 case "media" when rest.Length > 0: StandInDevice.NextMediaFile = rest; return true;
+                case "sketch" when rest.Length > 0: // the drawing the user made in the sketch page's browser, which is not rebuilt here
+                    var drawing = "data:image/png;base64," + Convert.ToBase64String(File.Exists(rest) ? File.ReadAllBytes(rest) : throw new ScreenException($"No file {rest}."));
+                    StandIn.AnswerJavaScript = script => script == "ConvertToBase64()" ? drawing : null;
+                    return true;
                 case "show": return true;
                 case "resume": StandIn.App?.SendResume(); return true; // the user comes back to the app
                 case "menu" when StandIn.App?.MainPage is FlyoutPage flyout: flyout.IsPresented = true; return true; // the navigation bar's menu button
@@ -99,12 +107,16 @@ namespace Host
                     else
                         Screen.Map.MoveCamera(new Naxam.Mapbox.LatLng(numbers[0], numbers[1]), numbers.Count > 2 ? numbers[2] : (double?)null);
                     return true;
+                case "touch":
                 case "position":
                     var parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (parts.Length != 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
-                        || !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lon))
+                    if (parts.Length != 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var first)
+                        || !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var second))
                         return false;
-                    StandInDevice.Position = new Location(lat, lon);
+                    if (verb == "touch")
+                        Screen.Touch(new Point(first, second));
+                    else
+                        StandInDevice.Position = new Location(first, second);
                     return true;
                 default: return false;
             }
@@ -120,8 +132,17 @@ namespace Host
                 for (; snackbarsSeen < XF.Material.Forms.UI.Dialogs.MaterialDialog.Snackbars.Count; snackbarsSeen++)
                     Console.WriteLine($"(snackbar) {XF.Material.Forms.UI.Dialogs.MaterialDialog.Snackbars[snackbarsSeen]}");
             }
+
+            for (; viewerSeen < AttachmentViewer.Opened.Count; viewerSeen++) // files opened in the platform's viewer
+                Console.WriteLine($"(viewer) {AttachmentViewer.Opened[viewerSeen]}");
+            if (Screen.Canvas?.LastSnapshot is SkiaSharp.SKImage drawn)
+            {
+                using (var png = drawn.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100))
+                    File.WriteAllBytes(CanvasFile, png.ToArray());
+                Console.WriteLine($"(canvas) drawn image: {CanvasFile}");
+            }
         }
 
-        static int snackbarsSeen;
+        static int snackbarsSeen, viewerSeen;
     }
 }

@@ -8,6 +8,8 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -169,6 +171,43 @@ namespace Host
         public static Naxam.Controls.Forms.MapView Map =>
             AllItems().Select(i => i.Element).OfType<Naxam.Controls.Forms.MapView>().FirstOrDefault() ?? throw new ScreenException("No map is on screen.");
 
+        /// <summary>The drawing canvas on screen, or null.</summary>
+        public static SKCanvasView Canvas => AllItems().Select(i => i.Element).OfType<SKCanvasView>().FirstOrDefault();
+
+        /// <summary>A finger at this point of the screen: a canvas there takes it as a touch at that point of its own
+        /// (pressed, then released); elsewhere the tap gesture of what is there, or of the nearest view holding it.</summary>
+        public static void Touch(Point point)
+        {
+            var hit = HitTest(CurrentPage ?? throw new ScreenException("Nothing is on screen."), point);
+            if (hit is SKCanvasView canvas)
+            {
+                var location = new SKPoint((float)(point.X - OnScreen(canvas).X), (float)(point.Y - OnScreen(canvas).Y));
+                if (!canvas.SendTouch(SKTouchAction.Pressed, location))
+                    throw new ScreenException("The canvas takes no touch.");
+                canvas.SendTouch(SKTouchAction.Released, location);
+                return;
+            }
+
+            (TapOf(hit as View) ?? throw new ScreenException($"Nothing at {point.X}, {point.Y} takes a tap; tap things by their text."))();
+        }
+
+        /// <summary>The topmost visible element holding the point (later children lie over earlier ones).</summary>
+        static Element HitTest(Element element, Point point)
+        {
+            var child = ((IElementController)element).LogicalChildren.Reverse().OfType<View>()
+                .FirstOrDefault(v => v.IsVisible && new Rectangle(OnScreen(v), v.Bounds.Size).Contains(point));
+            return child == null ? element : HitTest(child, point);
+        }
+
+        /// <summary>Where a view's top left corner is on the screen.</summary>
+        static Point OnScreen(VisualElement view)
+        {
+            var at = view.Bounds.Location;
+            for (var parent = view.Parent as VisualElement; parent != null; parent = parent.Parent as VisualElement)
+                at = at.Offset(parent.X - ((parent as ScrollView)?.ScrollX ?? 0), parent.Y - ((parent as ScrollView)?.ScrollY ?? 0));
+            return at;
+        }
+
         /// <summary>The back button: closes a dialog or popup, else goes to the top page (modal pages are popped if it
         /// does not handle it). False when nothing handled it (on a phone the app would close).</summary>
         public static bool Back()
@@ -308,6 +347,10 @@ namespace Host
                     var markers = (map.Annotations ?? Enumerable.Empty<Naxam.Mapbox.Annotations.Annotation>()).OfType<Naxam.Mapbox.Annotations.SymbolAnnotation>()
                         .Select((m, i) => $"{i}: {m.IconImage} at {m.Coordinates}");
                     Add(items, map, $"map: centre {map.Center} zoom {map.ZoomLevel:0.#}; markers: {string.Join("; ", markers)}", "map", null);
+                    return;
+                case SKCanvasView canvas:
+                    var corner = OnScreen(canvas);
+                    Add(items, canvas, $"canvas {canvas.Width:0}x{canvas.Height:0} at {corner.X:0}, {corner.Y:0}", "canvas", null);
                     return;
                 case ListView list:
                     Rows(list, items);
