@@ -181,7 +181,8 @@ namespace Host
             var hit = HitTest(CurrentPage ?? throw new ScreenException("Nothing is on screen."), point);
             if (hit is SKCanvasView canvas)
             {
-                var location = new SKPoint((float)(point.X - OnScreen(canvas).X), (float)(point.Y - OnScreen(canvas).Y));
+                var corner = OnScreen(canvas);
+                var location = new SKPoint((float)(point.X - corner.X), (float)(point.Y - corner.Y));
                 if (!canvas.SendTouch(SKTouchAction.Pressed, location))
                     throw new ScreenException("The canvas takes no touch.");
                 canvas.SendTouch(SKTouchAction.Released, location);
