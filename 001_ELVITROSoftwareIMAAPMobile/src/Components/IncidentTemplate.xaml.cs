@@ -36,12 +36,12 @@ namespace ELVITRO.Software.IMAAPMobile.Components
 
             slideWidth = (BindingContext as CrashRecordsViewModel).SlideWidth;
 
-            Resources.Add(contextMenuWidthStatic, this.slideWidth);
-            Resources.Add(canDeleteStatic, (BindingContext as CrashRecordsViewModel).CanDelete);
-            Resources.Add(canEditStatic, (BindingContext as CrashRecordsViewModel).CanEdit);
+            Resources[contextMenuWidthStatic] = this.slideWidth;
+            Resources[canDeleteStatic] = (BindingContext as CrashRecordsViewModel).CanDelete;
+            Resources[canEditStatic] = (BindingContext as CrashRecordsViewModel).CanEdit;
             // The menu sits one slide width to the left of the row, hidden until the row is moved
             // right by slideWidth.
-            Resources.Add(contextMenuMarginStatic, new Thickness(-slideWidth, 0, 0, 0));
+            Resources[contextMenuMarginStatic] = new Thickness(-slideWidth, 0, 0, 0);
         }
 
         async void DisplayDeleteAlert (object sender, EventArgs e)
