@@ -107,6 +107,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 
         protected override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
+            base.OnPropertyChanged(propertyName);
             if (propertyName == ValueProperty.PropertyName)
             {
                 // Only string values reach the Entry; any other type leaves the Entry with null
