@@ -81,6 +81,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 
 		protected override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
 		{
+			base.OnPropertyChanged(propertyName);
 			if (propertyName == ValueProperty.PropertyName)
 			{
 				// Only string values reach the Editor; any other type shows as empty text.
