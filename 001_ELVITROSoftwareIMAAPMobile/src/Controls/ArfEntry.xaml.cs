@@ -85,6 +85,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 
 		protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
 		{
+			base.OnPropertyChanged(propertyName);
 			if (propertyName == ValueProperty.PropertyName)
 				input.Text = Value as string;
 			else if (propertyName == InputTypeProperty.PropertyName)
