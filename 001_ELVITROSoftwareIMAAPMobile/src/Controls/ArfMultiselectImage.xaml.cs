@@ -140,6 +140,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 
         protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
+            base.OnPropertyChanged(propertyName);
             if(propertyName == ValueProperty.PropertyName)
             {
                 selectedVehicleParts.Clear();
