@@ -51,10 +51,10 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
         }
 
         /// <summary>
-        /// This is static, so one value is shared by every ArfPicker. It holds the Id that was
-        /// current before the most recent change in any instance.
+        /// Each ArfPicker keeps its own value. It holds the Id that was current before the most
+        /// recent change in this instance, or the Id last sent when the field lost focus.
         /// </summary>
-        private static long lastSelectedItemId { get; set; } = 0;
+        private long lastSelectedItemId { get; set; } = 0;
 
         /// <summary>
         /// This is write-only and passes straight to the inner Picker, which decides the text in
@@ -189,6 +189,8 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
         /// </summary>
         protected override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
+            base.OnPropertyChanged(propertyName);
+
             if (propertyName == BackgroundShadeProperty.PropertyName)
             {
                 inputRow.BackgroundColor = BackgroundShade;
@@ -302,6 +304,8 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
                     // lists reload only if HasChildField is set.
                     MessagingCenter.Send<object, KeyValuePair<long, long>>(this, "EVENT_REBIND_CHILD_FORM_FIELD_LOOKUPDETAILS", new KeyValuePair<long, long>(this.FormFieldId, this.SelectedItem.Id));
                 }
+
+                lastSelectedItemId = this.SelectedItem.Id;
             }
         }
     }
