@@ -117,6 +117,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 
         protected override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
+            base.OnPropertyChanged(propertyName);
             if (propertyName == ValueProperty.PropertyName)
             {
                 // The picture selection is rebuilt from Value each time, so it holds at most one
