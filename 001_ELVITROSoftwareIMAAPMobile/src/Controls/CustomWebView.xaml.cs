@@ -16,18 +16,14 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
             typeof(UrlWebViewSource),
       typeof(CustomWebView),
             default(UrlWebViewSource),
-            BindingMode.TwoWay);
+            BindingMode.TwoWay,
+            propertyChanged: (bindable, oldValue, newValue) =>
+                ((CustomWebView)bindable).webView.Source = (UrlWebViewSource)newValue);
 
         public UrlWebViewSource Source
         {
             get { return (UrlWebViewSource)GetValue(SourceProperty); }
-            set
-            {
-                SetValue(SourceProperty, value);
-                // Only assignments through this setter reach the inner WebView; a binding or
-                // SetValue call changes the stored value without running it.
-                webView.Source = value;
-            }
+            set { SetValue(SourceProperty, value); }
         }
 
         public static readonly BindableProperty IsFullScreenProperty = BindableProperty.Create(
