@@ -74,6 +74,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 
         protected override void OnPropertyChanged(string propertyName = null)
         {
+            base.OnPropertyChanged(propertyName);
             // Only ActivePage changes redraw the tabs.
             if (propertyName == ActivePageProperty.PropertyName)
                 UpdateFooterTab();
