@@ -49,9 +49,9 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 
                 (Parent as StackLayout).Children[idx] = Tab1Content;
             }
-            else
+            else if (!header.Children.Contains(Tab1Header))
             {
-                // This runs on each binding context change, so the header and content views must
+                // This runs on the first binding context change, so the header and content views must
                 // be set before the context is assigned.
                 header.Children.Add(Tab1Header);
 
