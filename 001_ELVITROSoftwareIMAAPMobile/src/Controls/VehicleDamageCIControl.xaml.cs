@@ -242,6 +242,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 
             skBitmap.ScalePixels(newResizedImage, SKFilterQuality.High);
             canvas.DrawBitmap(newResizedImage, new SKPoint(0, 0));
+            newResizedImage.Dispose();
         }
 
         private void DrawPolygon(SKCanvas canvas)
