@@ -217,8 +217,8 @@ namespace ELVITRO.Software.IMAAPMobile
                 {
                     var error_numbers = error1 + error2 + error3 + error4 + error5 + error6;
                     // Concatenating six single-space defaults gives six spaces, not one. So this
-                    // test passes even when none of the six markers matched.
-                    if (error_numbers != " ")
+                    // test compares against six spaces to skip messages where none of the six markers matched.
+                    if (error_numbers != new string(' ', 6))
                     {
                         //Get letter value of row and retrieve text value of row
                         string row_number = Utils.GetText(split1[split1.Length - 1] + split2[split2.Length - 1] + split3[split3.Length - 1] + split4[split4.Length - 1] + split5[split5.Length - 1] + split6[split6.Length - 1]);
