@@ -52,9 +52,9 @@ namespace ELVITRO.Software.IMAAPMobile
                     CommandParameter = true
                 };
                 toolbarItem.SetBinding(ToolbarItem.CommandProperty, nameof(CrashPrimaryViewModel.ShowWarningOnBackCommand));
-                // Sets the item's context to the page's BindingContext as it is at this point, so
-                // a context assigned to the page later does not reach this item.
-                toolbarItem.BindingContext = BindingContext;
+                // Binds the item's context to the page's BindingContext, so a context assigned to
+                // the page later also reaches this item.
+                toolbarItem.SetBinding(BindableObject.BindingContextProperty, new Binding(nameof(BindingContext), source: this));
                 ToolbarItems.Add(toolbarItem);
             }
             catch (Exception ex)
