@@ -660,7 +660,7 @@ namespace ELVITRO.Software.IMAAPMobile.Data
                 // filter on that field. The reference test is a case-sensitive substring match.
                 crashes = crashes.Where(c => (fromdate == null || (c.CrashDate.Value >= fromdate)) &&
                                         (todate == null || (c.CrashDate.Value <= todate))
-                                        && (string.IsNullOrEmpty(query.CrashReferenceNumber) || c.ReferenceNumber.Contains(query.CrashReferenceNumber))
+                                        && (string.IsNullOrEmpty(query.CrashReferenceNumber) || (c.ReferenceNumber != null && c.ReferenceNumber.Contains(query.CrashReferenceNumber)))
                                         && (query.CrashSeverity == 0 || c.CrashSeverityId == query.CrashSeverity)
                                  ).ToList();
             }
@@ -1635,7 +1635,7 @@ namespace ELVITRO.Software.IMAAPMobile.Data
                 {
                     foreach (var unsyncedRecord in unsyncedRecords.Where(c => c.Id == 0))
                     {
-                        unsyncedRecord.Id = unsyncedRecord.RouteRiskDataId = routeRiskDatas.FirstOrDefault(f => f.Id == unsyncedRecord.Id).Id;
+                        unsyncedRecord.Id = unsyncedRecord.RouteRiskDataId = routeRiskDatas.FirstOrDefault(f => f.Id == unsyncedRecord.Id)?.Id ?? unsyncedRecord.Id;
                     }
                 }
                 database.DeleteAll<RouteRiskDataRecord>();
