@@ -25,7 +25,7 @@ namespace ELVITRO.Software.IMAAPMobile
             {
                 if (App.AuthSvc.IsValid)
                 {
-                    Logout();
+                    Device.BeginInvokeOnMainThread(Logout);
                 }
                 else
                 {
