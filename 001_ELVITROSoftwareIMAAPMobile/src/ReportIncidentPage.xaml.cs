@@ -103,6 +103,8 @@ namespace ELVITRO.Software.IMAAPMobile
         void TestBedAreaChanged(object sender, EventArgs e)
         {
             var selectedTestBedArea = ((Picker)sender).SelectedItem as LookupDetail;
+            if (selectedTestBedArea == null)
+                return;
             ((CrashPrimaryViewModel)BindingContext).PopulateDependentPicker(selectedTestBedArea.Id);
         }
 
