@@ -73,7 +73,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
         #region private 
         private static byte[] GetHash(string input, EncryptionAlgorithmExtensions.eHashType hash)
         {
-            byte[] data = Encoding.ASCII.GetBytes(input);
+            byte[] data = Encoding.UTF8.GetBytes(input);
 
             switch (hash)
             {
