@@ -159,28 +159,28 @@ namespace ELVITRO.Software.IMAAPMobile.Services
             return crashRecords;
         }
 
-        public Task<List<Crash>> SearchForCrashes(SearchCrashRequestType query)
+        public async Task<List<Crash>> SearchForCrashes(SearchCrashRequestType query)
         {
             try
             {
                 if (_connectivity.IsConnected)
                 {
-                    return _remotePersistance.SearchForCrashes(query);
+                    return await _remotePersistance.SearchForCrashes(query);
                 }
-                return _localPersistence.SearchForCrashes(query);
+                return await _localPersistence.SearchForCrashes(query);
             }
             catch
             {
                 try
                 {
-                    return _localPersistence.SearchForCrashes(query);
+                    return await _localPersistence.SearchForCrashes(query);
                 }
                 catch (Exception ex)
                 {
                     Log.Error("Error Message : " + ex.Message + " \nStack Trace : " + ex.StackTrace);
                 }
             }
-            return Task.FromResult(new List<Crash>());
+            return new List<Crash>();
         }
 
         public async Task<bool> DeleteAttachment(Attachment attachment, bool offline)
@@ -240,28 +240,28 @@ namespace ELVITRO.Software.IMAAPMobile.Services
             return savedRecord;
         }
 
-        public Task<ResponseDto<List<RouteRiskData>>> GetAllRouteRiskData()
+        public async Task<ResponseDto<List<RouteRiskData>>> GetAllRouteRiskData()
         {
             try
             {
                 if (_connectivity.IsConnected)
                 {
-                    return _remotePersistance.GetAllRouteRiskData();
+                    return await _remotePersistance.GetAllRouteRiskData();
                 }
-                return _localPersistence.GetAllRouteRiskData();
+                return await _localPersistence.GetAllRouteRiskData();
             }
             catch
             {
                 try
                 {
-                    return _localPersistence.GetAllRouteRiskData();
+                    return await _localPersistence.GetAllRouteRiskData();
                 }
                 catch (Exception ex)
                 {
                     Log.Error("Error Message : " + ex.Message + " \nStack Trace : " + ex.StackTrace);
                 }
             }
-            return Task.FromResult(new ResponseDto<List<RouteRiskData>>());
+            return new ResponseDto<List<RouteRiskData>>();
         }
 
         public Task<ResponseDto<bool>> SendNotificationsToStakeHolders(ArfType crashDetails)
