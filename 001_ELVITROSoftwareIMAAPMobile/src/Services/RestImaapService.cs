@@ -372,9 +372,8 @@ namespace ELVITRO.Software.IMAAPMobile.Services
                     cts?.Token.ThrowIfCancellationRequested();
                     var postData = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
 
-                    // Blocks the calling thread until the response arrives, even though the method
-                    // is async.
-                    var response = httpClient.PostAsync(url, postData).Result;
+                    // Awaited so the calling thread is not blocked until the response arrives.
+                    var response = await httpClient.PostAsync(url, postData);
 
                     _logger.Debug("HTTP Request Posted and Response Received -> " + response);
 
