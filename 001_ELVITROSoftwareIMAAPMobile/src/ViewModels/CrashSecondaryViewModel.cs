@@ -147,6 +147,8 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 catch (Exception ex)
                 {
                     _logger.Error("Error Message : " + ex.Message + "\n Stack Trace : " + ex.StackTrace);
+                    IsBusy = false;
+                    RefreshData = true;
                 }
             }
         }
@@ -166,45 +168,51 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             {
                 IsSaving = true;
             });
-            var crashTemplate = _localDataProvider.GetCrashRecordById(CrashRecordId);
-            if (crashTemplate != null)
+            try
             {
-                // Writes only for a record without a server CrashId, or when the form has unsaved
-                // changes since it was last bound.
-                if (crashTemplate.CrashId <= 0 || (ShowAlertOnExit && !string.IsNullOrEmpty(SavedFormFieldDetails)))
+                var crashTemplate = _localDataProvider.GetCrashRecordById(CrashRecordId);
+                if (crashTemplate != null)
                 {
-                    var arfTemplate = crashTemplate.CrashDetails;
-                    if (arfTemplate != null)
+                    // Writes only for a record without a server CrashId, or when the form has unsaved
+                    // changes since it was last bound.
+                    if (crashTemplate.CrashId <= 0 || (ShowAlertOnExit && !string.IsNullOrEmpty(SavedFormFieldDetails)))
                     {
-                        // Copies on-screen values into the stored template by FormFieldId; stored
-                        // fields with no matching screen field keep their value, so the page can
-                        // cover only part of the template.
-                        arfTemplate.Crash.FieldValues.ForEach(f => f.Value = crashFormFields.Any(ff => ff.FormFieldId == f.FormFieldId) ? crashFormFields.FirstOrDefault(ff => ff.FormFieldId == f.FormFieldId).Value : f.Value);
-                        SetDefaultVehicleCasualty(arfTemplate);
-                        // IsConfirmed is only ever set to true here, never cleared, so a confirmed
-                        // record stays confirmed on later saves.
-                        if (isConfirmed)
+                        var arfTemplate = crashTemplate.CrashDetails;
+                        if (arfTemplate != null)
                         {
-                            arfTemplate.IsConfirmed = isConfirmed;
-                        }
-                        crashTemplate.CrashDetailsJsonString = Newtonsoft.Json.JsonConvert.SerializeObject(arfTemplate);
-                        _localDataProvider.SaveCrashRecord(crashTemplate);
-                        // The static CrashRecordId is updated after the local save so later pages
-                        // and the preview open the record that was just stored.
-                        ArfBaseViewModel.CrashRecordId = crashTemplate.Id;
+                            // Copies on-screen values into the stored template by FormFieldId; stored
+                            // fields with no matching screen field keep their value, so the page can
+                            // cover only part of the template.
+                            arfTemplate.Crash.FieldValues.ForEach(f => f.Value = crashFormFields.Any(ff => ff.FormFieldId == f.FormFieldId) ? crashFormFields.FirstOrDefault(ff => ff.FormFieldId == f.FormFieldId).Value : f.Value);
+                            SetDefaultVehicleCasualty(arfTemplate);
+                            // IsConfirmed is only ever set to true here, never cleared, so a confirmed
+                            // record stays confirmed on later saves.
+                            if (isConfirmed)
+                            {
+                                arfTemplate.IsConfirmed = isConfirmed;
+                            }
+                            crashTemplate.CrashDetailsJsonString = Newtonsoft.Json.JsonConvert.SerializeObject(arfTemplate);
+                            _localDataProvider.SaveCrashRecord(crashTemplate);
+                            // The static CrashRecordId is updated after the local save so later pages
+                            // and the preview open the record that was just stored.
+                            ArfBaseViewModel.CrashRecordId = crashTemplate.Id;
 
-                        //Saving serverity, vehicle no, casualty no for the search record
-                        SaveCrashForListing(crashTemplate);
-                        // SavedRecord is only assigned inside this branch; when nothing is written
-                        // it keeps the result of an earlier save, which callers then inspect.
-                        SavedRecord = await _imaapMobilePersistence.SaveRecord(crashTemplate, false);
+                            //Saving serverity, vehicle no, casualty no for the search record
+                            SaveCrashForListing(crashTemplate);
+                            // SavedRecord is only assigned inside this branch; when nothing is written
+                            // it keeps the result of an earlier save, which callers then inspect.
+                            SavedRecord = await _imaapMobilePersistence.SaveRecord(crashTemplate, false);
+                        }
                     }
                 }
             }
-            Device.BeginInvokeOnMainThread(() =>
+            finally
             {
-                IsSaving = false;
-            });
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    IsSaving = false;
+                });
+            }
         }
 
         /// <summary>
