@@ -282,6 +282,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         {
             try
             {
+                var token = cts.Token;
                 IsBusy = true;
                 if (!visibleBounds.HasValue)
                 {
@@ -290,7 +291,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
 
                 // Checked before and after the remote call, because a newer request may have
                 // replaced the token during the await.
-                cts.Token.ThrowIfCancellationRequested();
+                token.ThrowIfCancellationRequested();
                 var data = await _remoteService.GetRouteRiskDataByFeatureAndVisibleBounds(new RouteRiskDataSearchViewType()
                 {
                     MasterId = routeRiskFeatureId,
@@ -299,7 +300,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     SouthWestLat = visibleBounds.Value.SouthWest.Lat,
                     SouthWestLong = visibleBounds.Value.SouthWest.Long
                 });
-                cts.Token.ThrowIfCancellationRequested();
+                token.ThrowIfCancellationRequested();
                 // Replacing the list means later marker taps index into this new result.
                 routeRisks = data.Data.Select(x => new RouteRiskDataRecord(x) { RouteRiskDataId = x.Id }).ToList();
 
@@ -310,9 +311,12 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
 
                 _Logger.Error("Message : " + ex.Message);
             }
-            // This also runs after the early return for missing bounds and after caught errors, so
-            // the busy flag never sticks.
-            IsBusy = false;
+            finally
+            {
+                // This also runs after the early return for missing bounds and after caught errors, so
+                // the busy flag never sticks.
+                IsBusy = false;
+            }
 
         }
 
