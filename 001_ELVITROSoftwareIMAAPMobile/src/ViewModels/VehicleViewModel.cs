@@ -254,6 +254,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 catch (Exception ex)
                 {
                     _logger.Error("Error Message : " + ex.Message + "\n Stack Trace : " + ex.StackTrace);
+                    IsBusy = false;
                 }
             }
         }
@@ -351,7 +352,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                             await SaveVehicleFormFields(GetBindedFormFields(), true);
                             if (SavedRecord.Status == ResponseStatus.Success)
                             {
-                                List<FormFieldValueViewType> formFields = await BindVehicleFormFields().ConfigureAwait(false);
+                                List<FormFieldValueViewType> formFields = await BindVehicleFormFields();
                                 BindFormFields(formFields, true);
                             }
                             else if (SavedRecord.Status == ResponseStatus.Error)
@@ -363,7 +364,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                                 // Any other status after confirming is treated as a new server id,
                                 // which is mapped to the local record id.
                                 CrashRecordId = await _localDataProvider.SetCrashRecordId(SavedRecord.Data.CrashId);
-                                List<FormFieldValueViewType> formFields = await BindVehicleFormFields().ConfigureAwait(false);
+                                List<FormFieldValueViewType> formFields = await BindVehicleFormFields();
                                 BindFormFields(formFields, true);
                             }
 
@@ -601,6 +602,8 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                         fieldValues = BindVehicleReferenceNumber(crashRecord);
 
                         ArfType arfTemplate = crashRecord.CrashDetails;
+                        if (arfTemplate.Vehicles == null)
+                            arfTemplate.Vehicles = new List<DataViewType>();
 
                         var primaryFormFields = _localDataProvider.GetFieldIds(new List<string> { "NumberOfVehicles" });
                         arfTemplate.Vehicles.Add(new DataViewType { FieldValues = fieldValues });
