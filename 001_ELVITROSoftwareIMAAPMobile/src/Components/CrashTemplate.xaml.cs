@@ -35,12 +35,12 @@ namespace ELVITRO.Software.IMAAPMobile.Components
             slideWidth = (BindingContext as CrashRecordsViewModel).SlideWidth;
             // BindingContext must be a CrashRecordsViewModel here, since each cast result is
             // dereferenced without a check.
-            this.Resources.Add(contextMenuWidthStatic, slideWidth);
-            this.Resources.Add(canDeleteStatic, (BindingContext as CrashRecordsViewModel).CanDelete);
-            this.Resources.Add(canEditStatic, (BindingContext as CrashRecordsViewModel).CanEdit);
+            this.Resources[contextMenuWidthStatic] = slideWidth;
+            this.Resources[canDeleteStatic] = (BindingContext as CrashRecordsViewModel).CanDelete;
+            this.Resources[canEditStatic] = (BindingContext as CrashRecordsViewModel).CanEdit;
             // The negative left margin hides the option buttons off screen; with slideWidth 120
             // the margin is (-120, 0, 0, 0).
-            this.Resources.Add(contextMenuMarginStatic, new Thickness(-slideWidth, 0, 0, 0));
+            this.Resources[contextMenuMarginStatic] = new Thickness(-slideWidth, 0, 0, 0);
         }
         public bool Show
         {
