@@ -33,15 +33,14 @@ namespace ELVITRO.Software.IMAAPMobile.Components
             base.OnBindingContextChanged();
             slideWidth = (BindingContext as CrashRecordsViewModel).SlideWidth;
             // The item template reads these four keys through StaticResource, so they must be
-            // added before the list builds its cells. Add is used rather than replace, so the
-            // binding context is expected to be set only once.
-            Resources.Add(contextMenuWidthStatic, slideWidth);   
-            Resources.Add(canDeleteStatic, (BindingContext as CrashRecordsViewModel).CanDelete);
-            Resources.Add(canEditStatic, (BindingContext as CrashRecordsViewModel).CanEdit);
+            // added before the list builds its cells.
+            Resources[contextMenuWidthStatic] = slideWidth;
+            Resources[canDeleteStatic] = (BindingContext as CrashRecordsViewModel).CanDelete;
+            Resources[canEditStatic] = (BindingContext as CrashRecordsViewModel).CanEdit;
             // Shifts each row left by the menu width so the edit and delete buttons start hidden.
             // With a SlideWidth of 172, the row starts 172 units to the left and the record fills
             // the visible area.
-            Resources.Add(contextMenuMarginStatic, new Thickness(-slideWidth, 0, 0, 0));
+            Resources[contextMenuMarginStatic] = new Thickness(-slideWidth, 0, 0, 0);
         }
         #endregion Overridden Methods
 
