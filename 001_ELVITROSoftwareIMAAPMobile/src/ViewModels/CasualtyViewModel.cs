@@ -314,6 +314,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 catch (Exception e)
                 {
                     _logger.Error("Error at OnAppearing.\n Message : " + e.Message + ".\n Stack Trace : " + e.StackTrace);
+                    IsBusy = false;
                 }
             }
         }
@@ -498,7 +499,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                             await SaveCasualtyFormFields(GetBindedFormFields(), true);
                             if (SavedRecord.Status == ResponseStatus.Success)
                             {
-                                List<FormFieldValueViewType> formFields = await BindCasualtyFormFields().ConfigureAwait(false);
+                                List<FormFieldValueViewType> formFields = await BindCasualtyFormFields();
                                 BindFormFields(formFields, true);
                             }
                             else if (SavedRecord.Status == ResponseStatus.Error)
@@ -512,7 +513,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                                 // from the returned crash id.
                                 CrashRecordId = await _localDataProvider.SetCrashRecordId(SavedRecord.Data.CrashId);
 
-                                List<FormFieldValueViewType> formFields = await BindCasualtyFormFields().ConfigureAwait(false);
+                                List<FormFieldValueViewType> formFields = await BindCasualtyFormFields();
                                 BindFormFields(formFields, true);
                             }
                         }
@@ -580,55 +581,61 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             CrashRecord crashRecord = _localDataProvider.GetCrashRecordById(CrashRecordId);
             if (crashRecord != null)
             {
-                #region Vehicles
-
-                ArfType arfTemplate = crashRecord.CrashDetails;
-                if (arfTemplate != null)
+                try
                 {
-                    SetCasualtyReferenceNumber(formFields, crashRecord, arfTemplate);
+                    #region Vehicles
 
-                    var primaryFormFields = _localDataProvider.GetFieldIds(new List<string>()
-                {
-                    "NumberOfCasualties"
-                });
-
-                    arfTemplate.Crash.FieldValues.ForEach(x =>
+                    ArfType arfTemplate = crashRecord.CrashDetails;
+                    if (arfTemplate != null)
                     {
-                        if (x.FormFieldId == primaryFormFields["NumberOfCasualties"])
-                        {
-                            // NumberOfCasualties always counts only the casualties that are not
-                            // removed.
-                            x.Value = arfTemplate.Casualties.Count(v => !v.IsRemoved).ToString();
-                        }
+                        SetCasualtyReferenceNumber(formFields, crashRecord, arfTemplate);
+
+                        var primaryFormFields = _localDataProvider.GetFieldIds(new List<string>()
+                    {
+                        "NumberOfCasualties"
                     });
-                    if (isConfirmed)
-                    {
-                        // IsConfirmed is only ever set to true here; a call without confirmation
-                        // leaves any earlier value in place.
-                        arfTemplate.IsConfirmed = isConfirmed;
-                    }
 
-                    crashRecord.CrashDetailsJsonString = JsonConvert.SerializeObject(arfTemplate);
-                    // The record is saved locally before the server call, so the local copy holds
-                    // the edits even if the server call fails.
-                    _localDataProvider.SaveCrashRecord(crashRecord);
-                    CrashRecordId = crashRecord.Id;
+                        arfTemplate.Crash.FieldValues.ForEach(x =>
+                        {
+                            if (x.FormFieldId == primaryFormFields["NumberOfCasualties"])
+                            {
+                                // NumberOfCasualties always counts only the casualties that are not
+                                // removed.
+                                x.Value = arfTemplate.Casualties.Count(v => !v.IsRemoved).ToString();
+                            }
+                        });
+                        if (isConfirmed)
+                        {
+                            // IsConfirmed is only ever set to true here; a call without confirmation
+                            // leaves any earlier value in place.
+                            arfTemplate.IsConfirmed = isConfirmed;
+                        }
 
-                    SaveCrashForListingFromCasualty(crashRecord);
-                    SavedRecord = await _imaapMobilePersistence.SaveRecord(crashRecord);
-                    // When editing and the server asks a question, the copy from before the save
-                    // is stored back as Completed. This overwrites the local edits that were just
-                    // saved.
-                    if (SavedRecord.Status == ResponseStatus.Question && IsEditMode)
-                    {
-                        crashRecordBeforeSave.Status = (int)CrashRecordStatus.Completed;
-                        _localDataProvider.SaveCrashRecord(crashRecordBeforeSave);
+                        crashRecord.CrashDetailsJsonString = JsonConvert.SerializeObject(arfTemplate);
+                        // The record is saved locally before the server call, so the local copy holds
+                        // the edits even if the server call fails.
+                        _localDataProvider.SaveCrashRecord(crashRecord);
+                        CrashRecordId = crashRecord.Id;
+
+                        SaveCrashForListingFromCasualty(crashRecord);
+                        SavedRecord = await _imaapMobilePersistence.SaveRecord(crashRecord);
+                        // When editing and the server asks a question, the copy from before the save
+                        // is stored back as Completed. This overwrites the local edits that were just
+                        // saved.
+                        if (SavedRecord.Status == ResponseStatus.Question && IsEditMode)
+                        {
+                            crashRecordBeforeSave.Status = (int)CrashRecordStatus.Completed;
+                            _localDataProvider.SaveCrashRecord(crashRecordBeforeSave);
+                        }
                     }
+                    #endregion
                 }
-                #endregion
-                // If the record is missing or an exception is thrown, this line is not reached, so
-                // IsSavingCasualty stays true and the save command stays disabled.
-                IsSavingCasualty = false;
+                finally
+                {
+                    // A missing record never gets here, so IsSavingCasualty then stays true and the save
+                    // command stays disabled.
+                    IsSavingCasualty = false;
+                }
             }
         }
 
