@@ -436,33 +436,38 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
 
             if (crashRecord != null)
             {
-                if (crashRecord.CrashDetails is ArfType arfTemplate)
+                try
                 {
-                    SetVehicleReferenceNumber(formFields, crashRecord, arfTemplate);
+                    if (crashRecord.CrashDetails is ArfType arfTemplate)
+                    {
+                        SetVehicleReferenceNumber(formFields, crashRecord, arfTemplate);
 
-                    var primaryFormFields = _localDataProvider.GetFieldIds(new List<string> { "NumberOfVehicles" });
-                    // NumberOfVehicles is recomputed from the live vehicles on every save, so a
-                    // removed vehicle stops counting as soon as the report is saved again.
-                    arfTemplate.Crash.FieldValues.ForEach(x => { if (x.FormFieldId == primaryFormFields["NumberOfVehicles"]) x.Value = arfTemplate.Vehicles?.Count(v => v.IsRemoved == false).ToString(); });
+                        var primaryFormFields = _localDataProvider.GetFieldIds(new List<string> { "NumberOfVehicles" });
+                        // NumberOfVehicles is recomputed from the live vehicles on every save, so a
+                        // removed vehicle stops counting as soon as the report is saved again.
+                        arfTemplate.Crash.FieldValues.ForEach(x => { if (x.FormFieldId == primaryFormFields["NumberOfVehicles"]) x.Value = arfTemplate.Vehicles?.Count(v => v.IsRemoved == false).ToString(); });
 
-                    if (isConfirmed)
-                        arfTemplate.IsConfirmed = isConfirmed;
+                        if (isConfirmed)
+                            arfTemplate.IsConfirmed = isConfirmed;
 
-                    // The template is serialised back into the record before the local save, so
-                    // the stored JSON carries the vehicle edits and the new count.
-                    crashRecord.CrashDetailsJsonString = Newtonsoft.Json.JsonConvert.SerializeObject(arfTemplate);
+                        // The template is serialised back into the record before the local save, so
+                        // the stored JSON carries the vehicle edits and the new count.
+                        crashRecord.CrashDetailsJsonString = Newtonsoft.Json.JsonConvert.SerializeObject(arfTemplate);
 
-                    _localDataProvider.SaveCrashRecord(crashRecord);
-                    CrashRecordId = crashRecord.Id;
+                        _localDataProvider.SaveCrashRecord(crashRecord);
+                        CrashRecordId = crashRecord.Id;
 
-                    SaveCrashForListing(crashRecord);
+                        SaveCrashForListing(crashRecord);
 
-                    // The server result is kept in SavedRecord. The caller reads its Status
-                    // afterwards to decide whether to ask, alert or move on.
-                    SavedRecord = await _imaapMobilePersistence.SaveRecord(crashRecord, false);
+                        // The server result is kept in SavedRecord. The caller reads its Status
+                        // afterwards to decide whether to ask, alert or move on.
+                        SavedRecord = await _imaapMobilePersistence.SaveRecord(crashRecord, false);
+                    }
                 }
-
-                IsSavingVehicle = false;
+                finally
+                {
+                    IsSavingVehicle = false;
+                }
             }
 
             return crashRecord;
