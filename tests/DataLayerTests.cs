@@ -64,6 +64,16 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         }
 
         [Fact]
+        public async Task A_risk_saved_offline_stays_beside_the_servers_risks_when_the_list_is_refreshed()
+        {
+            await new ImaapLocalPersistence(App.Database, null).SaveRouteRiskData(new RouteRiskDataRecord { Description = "Depot Lane", MasterId = 13 });
+
+            var stored = App.Database.SaveAllRouteRiskRecords(new List<RouteRiskData> { new RouteRiskData { Id = 7, Description = "Station Road", MasterId = 11 } });
+
+            Assert.Equal(new[] { "Depot Lane", "Station Road" }, stored.Select(r => r.Description).OrderBy(d => d));
+        }
+
+        [Fact]
         public async Task Deleting_a_sent_crash_offline_queues_a_delete_request_and_a_never_sent_one_does_not()
         {
             var persistence = new ImaapLocalPersistence(App.Database, null);

@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using ELVITRO.Software.IMAAPMobile.Models;
 using ELVITRO.Software.IMAAPMobile.ViewModels;
 using Host;
+using Microsoft.AspNetCore.Hosting.Server;
 using Xamarin.Forms;
 using Xunit;
 using Server = ImaapServer.ServerState;
@@ -76,6 +78,10 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         public void A_search_narrows_the_list_and_is_kept_until_cleared() => StandIn.Run(async () =>
         {
             var records = await RecordsWithTwoCrashes();
+            // A crash begun on the device has no reference number until the server has it.
+            var draft = new CrashRecord { Status = (short)CrashRecordStatus.Incomplete, CreatedBy = "reporter" };
+            App.Database.SaveCrashRecord(draft);
+            App.Database.SaveCrash(new Crash { CrashRecordId = draft.Id, CrashDate = DateTime.Today, Status = draft.Status });
 
             await OpenSearch("search.png");
             await Do(() => Screen.Type("Crash Ref. No.", "CR-NEW"));
@@ -96,8 +102,15 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
 
             await OpenSearch("searched_mark.png");
             await Do(() => Screen.Tap("Clear"));
-            await Until(() => records.Crashes.Count == 2);
+            await Until(() => records.Crashes.Count == 3);
             Assert.Null(App.Database.GetSearchCrashParameterAsync(true));
+
+            // With the server out of reach the search runs on the records kept on the device.
+            await ServerState<IServer>().StopAsync(CancellationToken.None);
+            await Do(() => Screen.Type("Crash Ref. No.", "CR-OLD"));
+            await Do(() => Screen.Tap("Apply"));
+            await Until(() => records.Crashes.Count == 1);
+            Assert.Contains("CR-OLD", Assert.Single(Rows()));
         });
 
         [Fact]
