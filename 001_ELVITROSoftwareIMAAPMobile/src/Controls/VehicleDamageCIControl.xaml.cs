@@ -154,23 +154,23 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
                 // When areas overlap, the first match in mapping order wins.
                 if (vehiclePolygonProp.Any(x => x.Value.Path.Contains(e.Location.X, e.Location.Y)))
                 {
-                    AreaMap selectedTrailer = vehiclePolygonProp.FirstOrDefault(x => x.Value.Path.Contains(e.Location.X, e.Location.Y)).Value;
-                    if (selectedTrailer != null)
+                    AreaMap selectedArea = vehiclePolygonProp.FirstOrDefault(x => x.Value.Path.Contains(e.Location.X, e.Location.Y)).Value;
+                    if (selectedArea != null)
                     {
                         // In single-select mode, tapping the selected area again leaves it
                         // selected. Multiselect toggles it instead.
                         if (!this.IsMultiselect)
                         {
-                            foreach (AreaMap trailer in vehiclePolygonProp.Values)
+                            foreach (AreaMap area in vehiclePolygonProp.Values)
                             {
-                                trailer.IsSelected = false;
+                                area.IsSelected = false;
                             }
-                            selectedTrailer.IsSelected = true;
+                            selectedArea.IsSelected = true;
                         }
                         else
                         {
 
-                            selectedTrailer.IsSelected = !selectedTrailer.IsSelected;
+                            selectedArea.IsSelected = !selectedArea.IsSelected;
                         }
                         skCanvas.InvalidateSurface();
                     }
@@ -283,13 +283,13 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
             String[] splitString = pointStr.Split(',');
             // Values must come in pairs. A trailing odd value would index past the array, and a
             // non-integer throws FormatException.
-            SKPoint[] point3 = new SKPoint[splitString.Length / 2];
+            SKPoint[] points = new SKPoint[splitString.Length / 2];
             for (int i = 0; i < splitString.Length; i += 2)
             {
-                point3[i / 2] = new SKPoint(int.Parse(splitString[i]) * scale.X,
+                points[i / 2] = new SKPoint(int.Parse(splitString[i]) * scale.X,
                                     int.Parse(splitString[i + 1]) * scale.Y);
             }
-            return point3;
+            return points;
         }
 
         /// <summary>
