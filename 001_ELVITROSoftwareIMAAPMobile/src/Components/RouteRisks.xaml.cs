@@ -62,8 +62,8 @@ namespace ELVITRO.Software.IMAAPMobile.Components
 
         private async void DisplayDeleteAlert(object sender, EventArgs e)
         {
-            var sender2 = ((sender as View).BindingContext as RouteRiskViewType);
-            string serverId = sender2.ReferenceNumber;
+            var routeRisk = ((sender as View).BindingContext as RouteRiskViewType);
+            string referenceNumber = routeRisk.ReferenceNumber;
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace ELVITRO.Software.IMAAPMobile.Components
 
         void OnCrashRecordClick(object sender, EventArgs e)
         {
-            var sender2 = (sender as View).Parent as StackLayout;
+            var layout = (sender as View).Parent as StackLayout;
             App.ClickAnimationEffect(sender as View);
             SlideLeft(App.SwipedLayout);
             App.SwipedLayout = null;

@@ -136,11 +136,11 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 
             // BindingContext must be a FormFieldValueViewType and Value must be a string or null,
             // or these casts throw.
-            FormFieldValueViewType type = (FormFieldValueViewType)BindingContext;
+            FormFieldValueViewType formField = (FormFieldValueViewType)BindingContext;
             // Dependent form fields listen for this message and refill themselves from the field
             // id and new value.
             MessagingCenter.Send<object, KeyValuePair<long, string>>(this, "EVENT_AUTOPOPULATE_CHILD_FORM_FIELD",
-                            new KeyValuePair<long, string>(type.FormFieldId, (string)Value));
+                            new KeyValuePair<long, string>(formField.FormFieldId, (string)Value));
         }
 
         private void OnTimePickerPropertyChanged(object sender, PropertyChangedEventArgs e)
