@@ -225,8 +225,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
             // ignored.
             if (e.PropertyName == "SelectedItem")
             {
-                string dependentLookupIds = ItemSource.SelectedItems.ConvertBackLookupsToIds();
-                Value = (BindingContext as FormFieldValueViewType).Value = dependentLookupIds;
+                Value = (BindingContext as FormFieldValueViewType).Value = ItemSource.SelectedItems.ConvertBackLookupsToIds();
             }
         }
     }

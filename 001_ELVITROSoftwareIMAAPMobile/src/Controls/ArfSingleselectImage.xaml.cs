@@ -135,8 +135,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
                     inputAlias.Text = vehiclePartLookups.FirstOrDefault(x => x.Id.ToString() == partId).LookupDetailValues.FirstOrDefault(x => x.LanguageId == 1).LookupValue;
 
                 }
-                // ItemSource must hold SelectableItem<LookupDetail> elements for this loop to run.
-                foreach (var item in (ItemSource as IEnumerable<SelectableItem<LookupDetail>>))
+                foreach (var item in ItemSource)
                 {
                     // Only the row whose Id text equals Value stays ticked, so an empty Value
                     // clears every tick.
@@ -151,7 +150,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
             }
             else if (propertyName == ItemSourceProperty.PropertyName)
             {
-                lvFormFields.ItemsSource = ItemSource as IEnumerable<SelectableItem<LookupDetail>>;
+                lvFormFields.ItemsSource = ItemSource;
                 return;
             }
             else if (propertyName == IsReadOnlyProperty.PropertyName)
@@ -217,8 +216,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
         {
             if (e.PropertyName == "SelectedItem")
             {
-                var list = ItemSource.SelectedItems.ConvertBackLookupsToIds();
-                Value = (BindingContext as FormFieldValueViewType).Value = list;
+                Value = (BindingContext as FormFieldValueViewType).Value = ItemSource.SelectedItems.ConvertBackLookupsToIds();
             }
         }
 
@@ -229,7 +227,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
             // choice single.
             if ((e.SelectedItem as SelectableItem<LookupDetail>)?.Data is LookupDetail lookup)
             {
-                foreach (var item in (ItemSource as IEnumerable<SelectableItem<LookupDetail>>))
+                foreach (var item in ItemSource)
                 {
                     if (item.Data.Id == lookup.Id)
                     {

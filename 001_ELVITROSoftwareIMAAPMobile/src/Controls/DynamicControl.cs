@@ -77,7 +77,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 
         public object Value
         {
-            get { return (object)GetValue(ValueProperty); }
+            get { return GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
         }
 
