@@ -77,7 +77,7 @@ namespace ELVITRO.Software.IMAAPMobile.Components
             // Delete is requested only when the user answers "Yes".
             if (await OnPage.DisplayAlert(title, message, "Yes", "No"))
             {
-                List<CrashDeleteRequest> parameters = new List<CrashDeleteRequest>() {new CrashDeleteRequest(){CrashId= Convert.ToInt64(crashId), RowVersion = Convert.ToInt64(rowVersion) } };
+                List<CrashDeleteRequest> parameters = new List<CrashDeleteRequest>() {new CrashDeleteRequest(){CrashId= crashId, RowVersion = rowVersion } };
                 (BindingContext as CrashRecordsViewModel).DeleteRequestParams = parameters;
                 (BindingContext as CrashRecordsViewModel).DeleteCommand.Execute(null);
             }

@@ -64,7 +64,7 @@ namespace ELVITRO.Software.IMAAPMobile.Components
 
             if (await OnPage.DisplayAlert(title, message, "Yes", "No"))
             {
-                var deleteRequestParams = new List<CrashDeleteRequest>() { new CrashDeleteRequest() { CrashId = System.Convert.ToInt64(id), RowVersion = System.Convert.ToInt64(rowversion) } };
+                var deleteRequestParams = new List<CrashDeleteRequest>() { new CrashDeleteRequest() { CrashId = id, RowVersion = rowversion } };
                 (BindingContext as CrashRecordsViewModel).DeleteRequestParams = deleteRequestParams;
                 (BindingContext as CrashRecordsViewModel).DeleteCommand.Execute(null);
             }

@@ -1568,8 +1568,8 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     {
                         new CrashDeleteRequest()
                         {
-                            CrashId = Convert.ToInt64(crash.Id),
-                            RowVersion = Convert.ToInt64(rowversion)
+                            CrashId = crash.Id,
+                            RowVersion = rowversion
                         }
                     };
                     // Navigation happens whatever this call returns. Only an exception keeps the
