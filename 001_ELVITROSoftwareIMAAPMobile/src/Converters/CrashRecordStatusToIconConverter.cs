@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using ELVITRO.Software.IMAAPMobile.Models;
 using Xamarin.Forms;
 
 namespace ELVITRO.Software.IMAAPMobile.Converters
@@ -14,11 +15,11 @@ namespace ELVITRO.Software.IMAAPMobile.Converters
         {
             switch (System.Convert.ToInt16(value ?? 0))
             {
-                case 1:
+                case (short)CrashRecordStatus.Incomplete:
                     return ImageSource.FromFile("status_incomplete.png");
-                case 2:
+                case (short)CrashRecordStatus.Rejected:
                     return ImageSource.FromFile("status_rejected.png");
-                case 3:
+                case (short)CrashRecordStatus.Pending:
                     return ImageSource.FromFile("status_pending.png");
                 default:
                     return null;

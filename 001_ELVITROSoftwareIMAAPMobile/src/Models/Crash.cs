@@ -15,6 +15,6 @@ namespace ELVITRO.Software.IMAAPMobile.Models
         /// <summary>
         /// New rows start with status 4.
         /// </summary>
-        public short Status { get; set; } = 4;
+        public short Status { get; set; } = (short)CrashRecordStatus.Completed;
     }
 }

@@ -36,7 +36,7 @@ namespace ELVITRO.Software.IMAAPMobile.Models
         /// <summary>
         /// Gets or sets the status of the crash.
         /// </summary>
-        public short Status { get; set; } = 4;
+        public short Status { get; set; } = (short)CrashRecordStatus.Completed;
 
         /// <summary>
         /// The raw JSON is the only crash-detail state that SQLite stores. crashDetails is an
