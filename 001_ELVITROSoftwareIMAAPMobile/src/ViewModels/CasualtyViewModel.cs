@@ -642,10 +642,10 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         /// <summary>
         /// Sets the Casualty Reference Number.
         /// </summary>
-        /// <param name="structFormFields"></param>
+        /// <param name="formFields"></param>
         /// <param name="crashRecord"></param>
         /// <param name="arfTemplate"></param>
-        private void SetCasualtyReferenceNumber(List<FormFieldValueViewType> structFormFields, CrashRecord crashRecord, ArfType arfTemplate)
+        private void SetCasualtyReferenceNumber(List<FormFieldValueViewType> formFields, CrashRecord crashRecord, ArfType arfTemplate)
         {
             List<FormField> referenceNumberFormFields = _localDataProvider.GetVehicleCasualtyReferenceNumberFieldIds();
             long casualtyReferenceNumberFieldId = referenceNumberFormFields.FirstOrDefault(f => f.PropertyName == "CasualtyReferenceNumber" && f.FormId == (long)FormIds.Casualty).Id;
@@ -677,8 +677,8 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             {
                 // Only fields that exist on the stored casualty are updated; bound fields with no
                 // match are ignored.
-                f.Value = structFormFields.Any(ff => ff.FormFieldId == f.FormFieldId) ?
-                    structFormFields.FirstOrDefault(ff => ff.FormFieldId == f.FormFieldId).Value : f.Value;
+                f.Value = formFields.Any(ff => ff.FormFieldId == f.FormFieldId) ?
+                    formFields.FirstOrDefault(ff => ff.FormFieldId == f.FormFieldId).Value : f.Value;
             });
 
             if (!string.IsNullOrEmpty(casualtyReferenceNumber))

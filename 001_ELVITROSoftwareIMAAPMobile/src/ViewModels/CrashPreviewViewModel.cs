@@ -695,45 +695,45 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             CasualtiesDetails.Add(casualties);
         }
 
-        private void SetCrashDetails(CrashRecord crashRecord, IDictionary<string, long> casualtyDetailsFields, string dateFormat, string timeFormat, List<FormFieldValueViewType> crashFields)
+        private void SetCrashDetails(CrashRecord crashRecord, IDictionary<string, long> crashDetailsFields, string dateFormat, string timeFormat, List<FormFieldValueViewType> crashFields)
         {
             if (Store.Components.Contains(ComponentPrivilege.IncidentTemplate.ToString()))
             {
                 // The incident field-id dictionary may lack the area id, so it is fetched and
                 // added here before it is looked up. The dictionary passed in is modified.
-                if (!casualtyDetailsFields.ContainsKey("TestBedAreaId"))
+                if (!crashDetailsFields.ContainsKey("TestBedAreaId"))
                 {
-                    casualtyDetailsFields.Add(_localDataProvider.GetFieldIds(new List<string>() { "TestBedAreaId" }, FormIds.All).First());
+                    crashDetailsFields.Add(_localDataProvider.GetFieldIds(new List<string>() { "TestBedAreaId" }, FormIds.All).First());
                 }
                 // SingleOrDefault throws if two values share the area field id. A missing or
                 // non-numeric value leaves TestBedArea as it was.
-                if (long.TryParse(crashFields.SingleOrDefault(x => x.FormFieldId == casualtyDetailsFields["TestBedAreaId"])?.Value, out var areaId))
+                if (long.TryParse(crashFields.SingleOrDefault(x => x.FormFieldId == crashDetailsFields["TestBedAreaId"])?.Value, out var areaId))
                 {
                     CrashDetails.TestBedArea = _localDataProvider.GetLookupDetailValuesByLookupId(areaId)?.LookupValue ?? ImaapMobile.TestBed;
                 }
             }
-            var crashDate = crashFields.FirstOrDefault(f => f.FormFieldId == casualtyDetailsFields["CrashDate"])?.Value;
+            var crashDate = crashFields.FirstOrDefault(f => f.FormFieldId == crashDetailsFields["CrashDate"])?.Value;
             // The stored crash date is Unix seconds. An empty value is passed through unchanged,
             // not formatted.
             CrashDetails.CrashDate = string.IsNullOrEmpty(crashDate) ? crashDate : Convert.ToInt64(crashDate).UnixTimeStampToDateTime().ToDateStringFormat(dateFormat);
-            var crashTime = crashFields.FirstOrDefault(f => f.FormFieldId == casualtyDetailsFields["CrashTime"])?.Value;
+            var crashTime = crashFields.FirstOrDefault(f => f.FormFieldId == crashDetailsFields["CrashTime"])?.Value;
             // The stored crash time is a count of minutes. It is rebuilt as a TimeSpan and then
             // turned back into minutes before being formatted with the app time format.
             CrashDetails.CrashTime = string.IsNullOrEmpty(crashTime) ?
                 crashTime :
                 ConvertToMinutes(TimeSpan.FromMinutes(Convert.ToInt64(crashTime))).ToMinuteString(timeFormat);
 
-            CrashDetails.CrashDescription = crashFields.FirstOrDefault(f => f.FormFieldId == casualtyDetailsFields["CrashDescription"])?.Value;
+            CrashDetails.CrashDescription = crashFields.FirstOrDefault(f => f.FormFieldId == crashDetailsFields["CrashDescription"])?.Value;
             IsDescriptionAvailable = !string.IsNullOrEmpty(CrashDetails.CrashDescription);
-            var refNumber = crashFields.FirstOrDefault(f => f.FormFieldId == casualtyDetailsFields["ReferenceNumber"])?.Value;
+            var refNumber = crashFields.FirstOrDefault(f => f.FormFieldId == crashDetailsFields["ReferenceNumber"])?.Value;
             // An empty reference number is shown with the unassigned label, not left blank.
             CrashDetails.CrashRefNumber = string.IsNullOrEmpty(refNumber) ? ImaapMobile.ReferenceNumberUnassigned : refNumber;
             // Latitude is read from the northing field and longitude from the easting field. The
             // map pin is built from these two strings.
-            CrashDetails.Latitude = crashFields.FirstOrDefault(f => f.FormFieldId == casualtyDetailsFields["LocationNorthing"])?.Value;
-            CrashDetails.Longitude = crashFields.FirstOrDefault(f => f.FormFieldId == casualtyDetailsFields["LocationEasting"])?.Value;
+            CrashDetails.Latitude = crashFields.FirstOrDefault(f => f.FormFieldId == crashDetailsFields["LocationNorthing"])?.Value;
+            CrashDetails.Longitude = crashFields.FirstOrDefault(f => f.FormFieldId == crashDetailsFields["LocationEasting"])?.Value;
 
-            var crashSeverityId = crashFields.FirstOrDefault(f => f.FormFieldId == casualtyDetailsFields["CrashSeverityId"])?.Value;
+            var crashSeverityId = crashFields.FirstOrDefault(f => f.FormFieldId == crashDetailsFields["CrashSeverityId"])?.Value;
             CrashDetails.CrashSeverity = string.IsNullOrEmpty(crashSeverityId) ? string.Empty : GetSeverityById(Convert.ToInt64(crashSeverityId));
             IsSeverityAvailable = !string.IsNullOrEmpty(crashSeverityId);
             // The attachment count is reset to 0 here. The callers recompute it afterwards from
@@ -814,28 +814,28 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 CrashRecord crashRecord = _localDataProvider.GetCrashRecordById(VehicleDeleteRequestParams.ParentRecordId);
                 if (crashRecord != null)
                 {
-                    ArfType rordsDetails = crashRecord.CrashDetails;
-                    List<DataViewType> vehicleDetails = rordsDetails.Vehicles?.Where(x => !x.IsRemoved)?.ToList();
+                    ArfType arfTemplate = crashRecord.CrashDetails;
+                    List<DataViewType> vehicleDetails = arfTemplate.Vehicles?.Where(x => !x.IsRemoved)?.ToList();
                     // Deletion needs at least two active vehicles and a ChildIndex inside the
                     // active range. Otherwise the failure event is sent with false.
-                    if (rordsDetails != null && vehicleDetails != null && vehicleDetails.Count > 1 && (VehicleDeleteRequestParams.ChildIndex + 1) <= vehicleDetails.Count)
+                    if (arfTemplate != null && vehicleDetails != null && vehicleDetails.Count > 1 && (VehicleDeleteRequestParams.ChildIndex + 1) <= vehicleDetails.Count)
                     {
                         //Updating vehicle details
                         long? vehicleReferenceNumberFieldIdInVehicle = _refenceNumberIds.FirstOrDefault(f => f.PropertyName == "VehicleReferenceNumber" && f.FormId == (long)FormIds.Vehicle)?.Id;
                         long? vehicleReferenceNumberFieldIdInCasualty = _refenceNumberIds.FirstOrDefault(f => f.PropertyName == "VehicleReferenceNumber" && f.FormId == (long)FormIds.Casualty)?.Id;
                         // Vehicles are soft-deleted by reference number, not by index, so every
                         // vehicle sharing that reference is marked removed.
-                        rordsDetails.Vehicles.Where(x => x.FieldValues.FirstOrDefault(f => f.FormFieldId == vehicleReferenceNumberFieldIdInVehicle)?.Value == VehicleDeleteRequestParams.VehicleReferenceNumber).ToList().ForEach(i => i.IsRemoved = true);
-                        if (rordsDetails.Casualties != null)
+                        arfTemplate.Vehicles.Where(x => x.FieldValues.FirstOrDefault(f => f.FormFieldId == vehicleReferenceNumberFieldIdInVehicle)?.Value == VehicleDeleteRequestParams.VehicleReferenceNumber).ToList().ForEach(i => i.IsRemoved = true);
+                        if (arfTemplate.Casualties != null)
                         {
                             // Casualties linked to the deleted vehicle's reference number are
                             // removed along with it. This is why the casualty list is rebound too
                             // after a successful vehicle delete.
-                            rordsDetails.Casualties.Where(x => x.FieldValues.FirstOrDefault(f => f.FormFieldId == vehicleReferenceNumberFieldIdInCasualty)?.Value == VehicleDeleteRequestParams.VehicleReferenceNumber).ToList().ForEach(i => i.IsRemoved = true);
+                            arfTemplate.Casualties.Where(x => x.FieldValues.FirstOrDefault(f => f.FormFieldId == vehicleReferenceNumberFieldIdInCasualty)?.Value == VehicleDeleteRequestParams.VehicleReferenceNumber).ToList().ForEach(i => i.IsRemoved = true);
                         }
                         // The JSON string is what gets persisted, so it must be regenerated after
                         // the IsRemoved flags change and before SaveRecord.
-                        crashRecord.CrashDetailsJsonString = JsonConvert.SerializeObject(rordsDetails);
+                        crashRecord.CrashDetailsJsonString = JsonConvert.SerializeObject(arfTemplate);
                         var result = await _imaapMobilePersistence.SaveRecord(crashRecord, true);
                         bool isDeleted = result.Status == ResponseStatus.Success;
                         if (isDeleted)
@@ -872,15 +872,15 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 CrashRecord crashRecord = _localDataProvider.GetCrashRecordById(CasualtyDeleteRequestParams.ParentRecordId);
                 if (crashRecord != null)
                 {
-                    ArfType rordsDetails = crashRecord.CrashDetails;
-                    var casualtyDetails = rordsDetails.Casualties?.Where(x => !x.IsRemoved)?.ToList();
+                    ArfType arfTemplate = crashRecord.CrashDetails;
+                    var casualtyDetails = arfTemplate.Casualties?.Where(x => !x.IsRemoved)?.ToList();
                     // Unlike vehicles, a casualty can be deleted even when it is the only one
                     // left.
-                    if (rordsDetails != null && casualtyDetails != null && (CasualtyDeleteRequestParams.ChildIndex + 1) <= casualtyDetails.Count)
+                    if (arfTemplate != null && casualtyDetails != null && (CasualtyDeleteRequestParams.ChildIndex + 1) <= casualtyDetails.Count)
                     {
                         long? CasualtyReferenceNumberFieldId = _refenceNumberIds.FirstOrDefault(f => f.PropertyName == "CasualtyReferenceNumber" && f.FormId == (long)FormIds.Casualty)?.Id;
-                        rordsDetails.Casualties.Where(x => x.FieldValues.FirstOrDefault(f => f.FormFieldId == CasualtyReferenceNumberFieldId)?.Value == CasualtyDeleteRequestParams.CasualtyReferenceNumber).ToList().ForEach(i => i.IsRemoved = true);
-                        crashRecord.CrashDetailsJsonString = JsonConvert.SerializeObject(rordsDetails);
+                        arfTemplate.Casualties.Where(x => x.FieldValues.FirstOrDefault(f => f.FormFieldId == CasualtyReferenceNumberFieldId)?.Value == CasualtyDeleteRequestParams.CasualtyReferenceNumber).ToList().ForEach(i => i.IsRemoved = true);
+                        crashRecord.CrashDetailsJsonString = JsonConvert.SerializeObject(arfTemplate);
                         var result = await _imaapMobilePersistence.SaveRecord(crashRecord, true);
                         bool isDeleted = result.Status == ResponseStatus.Success;
                         if (isDeleted)

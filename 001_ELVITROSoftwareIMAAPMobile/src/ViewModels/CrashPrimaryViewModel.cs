@@ -976,8 +976,8 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         {
             // Finds the child field registered under the test bed area, then gives it only the
             // lookups that depend on the chosen area.
-            var parentFormFieldId = ParentChildPairs.FirstOrDefault(y => y.Key == _primaryFields["TestBedAreaId"]).Value;
-            _crashFormFields.Where(x => x.FormFieldId == parentFormFieldId).ForEach(x => x.LookupDetails = lookupDetails.Where(y => y.DependentLookupDetailId == lookupDetailId).ToList());
+            var childFormFieldId = ParentChildPairs.FirstOrDefault(y => y.Key == _primaryFields["TestBedAreaId"]).Value;
+            _crashFormFields.Where(x => x.FormFieldId == childFormFieldId).ForEach(x => x.LookupDetails = lookupDetails.Where(y => y.DependentLookupDetailId == lookupDetailId).ToList());
             List<LookupDetail> dependentPicker = _crashFormFields.FirstOrDefault(x => x.FormFieldId == _primaryFields["TestBedSubAreaId"]).LookupDetails;
 
             TestBedSubAreas = new ObservableCollection<LookupDetail>(dependentPicker);

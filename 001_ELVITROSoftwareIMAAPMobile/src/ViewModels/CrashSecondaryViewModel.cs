@@ -223,10 +223,10 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         {
             CrashRecord crashDefaultTemplate = _localDataProvider.GetCrashRecordById(0);
             var numberOfVehicleCasulatiesIds = _localDataProvider.GetNumberOfVehiclesCasualtiesFieldIds();
-            var surveyRecordRefNumberIds = _localDataProvider.GetVehicleCasualtyReferenceNumberFieldIds();
+            var referenceNumberFields = _localDataProvider.GetVehicleCasualtyReferenceNumberFieldIds();
             long.TryParse(arfTemplate.Crash.FieldValues.FirstOrDefault(f => f.FormFieldId == numberOfVehicleCasulatiesIds["NumberOfVehicles"]).Value, out long numberOfVehicles);
             long.TryParse(arfTemplate.Crash.FieldValues.FirstOrDefault(f => f.FormFieldId == numberOfVehicleCasulatiesIds["NumberOfCasualties"]).Value, out long numberOfCasualties);
-            long vehicleReferenceNumberFieldId = surveyRecordRefNumberIds.FirstOrDefault(f => f.PropertyName == "VehicleReferenceNumber" && f.FormId == 2).Id;
+            long vehicleReferenceNumberFieldId = referenceNumberFields.FirstOrDefault(f => f.PropertyName == "VehicleReferenceNumber" && f.FormId == 2).Id;
             // A missing, empty or non-numeric vehicle count parses to 0 and is forced to 1, both
             // in the local count and in the stored field value, so a crash always has at least one
             // vehicle.
@@ -269,7 +269,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             if(numberOfVehicles > 0 && numberOfCasualties > 0)
             {
                 PopulateCasualtyReferenceNumber(arfTemplate, crashDefaultTemplate, 
-                    surveyRecordRefNumberIds, numberOfCasualties, vehicleReferenceNumberFieldId);
+                    referenceNumberFields, numberOfCasualties, vehicleReferenceNumberFieldId);
             }
         }
 

@@ -170,7 +170,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
 
         public void PlotRouteRisks(bool resetZoomLevel = true)
         {
-            var master = Store.RouteRiskMasters;
+            var masters = Store.RouteRiskMasters;
             List<SymbolAnnotation> annotations = new List<SymbolAnnotation>();
             // With no records, nothing is plotted and the existing annotations stay as they are.
             if (routeRisks == null)
@@ -181,11 +181,11 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             {
                 // SingleOrDefault throws if two masters share a feature id. If none matches, the
                 // null result makes the next line throw.
-                var troubleshootMaster = master.SingleOrDefault(y => y.RouteRiskFeatureId == x.MasterId);
+                var routeRiskMaster = masters.SingleOrDefault(y => y.RouteRiskFeatureId == x.MasterId);
                 ImageSource source;
-                if (troubleshootMaster.Icon != null && !string.IsNullOrEmpty(troubleshootMaster.IconFileName))
+                if (routeRiskMaster.Icon != null && !string.IsNullOrEmpty(routeRiskMaster.IconFileName))
                 {
-                    source = troubleshootMaster.IconFileName;
+                    source = routeRiskMaster.IconFileName;
                 }
                 else
                 {

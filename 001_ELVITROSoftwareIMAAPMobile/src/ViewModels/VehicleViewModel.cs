@@ -494,7 +494,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             {
                 // Record id 0 is read as the blank template, and its first vehicle is copied in as
                 // the new entry.
-                CrashRecord newVehicle = _localDataProvider.GetCrashRecordById(0);
+                CrashRecord templateRecord = _localDataProvider.GetCrashRecordById(0);
                 if (arfTemplate.Vehicles == null)
                 {
                     arfTemplate.Vehicles = new List<DataViewType>();
@@ -509,7 +509,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     long.TryParse(arfTemplate.Vehicles[arfTemplate.Vehicles.Count - 1].FieldValues.FirstOrDefault(f => f.FormFieldId == vehicleReferenceNumberFieldId)?.Value, out long existingReferenceNumber);
                     vehicleReferenceNumber = (++existingReferenceNumber).ToString();
                 }
-                arfTemplate.Vehicles.Add(newVehicle.CrashDetails?.Vehicles?[0]);
+                arfTemplate.Vehicles.Add(templateRecord.CrashDetails?.Vehicles?[0]);
             }
 
             // VehicleIndex is 1-based and counts only vehicles not marked removed, so index 3 is
