@@ -7,7 +7,7 @@ namespace ELVITRO.Software.IMAAPMobile
 {
     public partial class CrashPreviewPage : ContentPage
     {
-        private sealed partial class ap
+        private sealed partial class AttachmentCellTemplate
         {
             internal CrashPreviewPage root;
 

@@ -37,7 +37,7 @@ namespace ELVITRO.Software.IMAAPMobile
             Resources.Add(contextMenuMarginStatic, new Thickness(-1 * slideWidth, 0, 0, 0));
             vehicleList.ItemTemplate = new DataTemplate(() => new VehicleCellTemplate { root = this }.LoadDataTemplate());
             casualtyList.ItemTemplate = new DataTemplate(() => new ContextMenuCell { root = this }.LoadDataTemplate());
-            attachmentList.ItemTemplate = new DataTemplate(() => new ap { root = this }.LoadDataTemplate());
+            attachmentList.ItemTemplate = new DataTemplate(() => new AttachmentCellTemplate { root = this }.LoadDataTemplate());
 
             _logger = Log.Logger;
 

@@ -115,9 +115,9 @@ namespace ELVITRO.Software.IMAAPMobile
 
                     // LoadPrivilegesAsync returns two tasks; both are added so WhenAll waits for
                     // every launch load before MainPage is shown.
-                    var (t1, t2) = App.Database.LoadPrivilegesAsync();
-                    tasks.Add(t1);
-                    tasks.Add(t2);
+                    var (formFieldTask, crashTemplateTask) = App.Database.LoadPrivilegesAsync();
+                    tasks.Add(formFieldTask);
+                    tasks.Add(crashTemplateTask);
 
                     await Task.WhenAll(tasks.ToArray());
 
@@ -241,21 +241,21 @@ namespace ELVITRO.Software.IMAAPMobile
         {
             // The JWT payload is the second dot-separated segment; a token without a dot throws
             // here, which the caller's catch logs.
-            var IdToken = token.Split('.')[1];
+            var payload = token.Split('.')[1];
             // JWT segments use base64url; map '-' and '_' back to standard base64 characters so
             // Convert.FromBase64String accepts them.
-            IdToken = IdToken.Replace('-', '+').Replace('_', '/');
+            payload = payload.Replace('-', '+').Replace('_', '/');
             // Restore the padding base64url drops, e.g. a 22-character segment (22 % 4 == 2) gets
             // "==" to reach 24. A remainder of 1 cannot come from valid base64 and is left to fail
             // in decoding.
-            switch (IdToken.Length % 4)
+            switch (payload.Length % 4)
             {
-                case 2: IdToken += "=="; break;
-                case 3: IdToken += "="; break;
+                case 2: payload += "=="; break;
+                case 3: payload += "="; break;
                 case 0: break;
                 case 1: break;
             }
-            var data = Convert.FromBase64String(IdToken);
+            var data = Convert.FromBase64String(payload);
             return JObject.Parse(Encoding.UTF8.GetString(data, 0, data.Count())).ToString();
         }
 
@@ -319,9 +319,9 @@ namespace ELVITRO.Software.IMAAPMobile
 
                 if (await ValidateUserPrivileges())
                 {
-                    var t = App.Database.GetUserInformation();
-                    var t1 = App.Database.GetUserDataSecuritySetting();
-                    await Task.WhenAll(t, t1);
+                    var userInformationTask = App.Database.GetUserInformation();
+                    var securitySettingTask = App.Database.GetUserDataSecuritySetting();
+                    await Task.WhenAll(userInformationTask, securitySettingTask);
                 }
 
                 loader.IsVisible = false;

@@ -181,7 +181,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
             }
         }
 
-        private static string TdesDecryption(string password)
+        private static string TdesDecryption(string input)
         {
             byte[] bytes;
             UTF8Encoding utf8 = new UTF8Encoding();
@@ -202,7 +202,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
             des.Mode = CipherMode.CBC;
             des.Padding = PaddingMode.PKCS7;
 
-            byte[] data = Convert.FromBase64String(password);
+            byte[] data = Convert.FromBase64String(input);
             try
             {
                 bytes = des.CreateDecryptor().TransformFinalBlock(data, 0, data.Length);

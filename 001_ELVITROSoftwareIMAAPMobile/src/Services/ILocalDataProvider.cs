@@ -182,7 +182,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
         /// This Function loads the user Privilege details of the person in application from the remote service and stores in the database
         /// </summary>
         /// <returns></returns>
-        (Task prevTask, Task loadPrivTask) LoadPrivilegesAsync();
+        (Task formFieldTask, Task crashTemplateTask) LoadPrivilegesAsync();
 
         /// <summary>
         /// This function gets all the lookup details in the system with their child records along with it
