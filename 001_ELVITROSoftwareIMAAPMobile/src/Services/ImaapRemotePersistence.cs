@@ -17,8 +17,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
         }
         public async Task<ResponseDto<ArfSaveResultType>> SaveRecord(CrashRecord crashData, bool isDelete)
         {
-            var result = await _client.ProcessPostRequest<ResponseDto<ArfSaveResultType>>(Store.Config.CrashApiUrl + "/api/crashdetails", crashData.CrashDetails);
-            return result;
+            return await _client.ProcessPostRequest<ResponseDto<ArfSaveResultType>>(Store.Config.CrashApiUrl + "/api/crashdetails", crashData.CrashDetails);
         }
 
         public List<CrashViewType> GetRecentCrashes()
@@ -60,14 +59,12 @@ namespace ELVITRO.Software.IMAAPMobile.Services
                 routeRiskData
             };
 
-            var result = await _client.ProcessPostRequest<ResponseDto<List<RouteRiskSaveResultType>>>(Store.Config.CrashApiUrl + "/api/routerisk/data", routeRiskRecords);
-            return result;
+            return await _client.ProcessPostRequest<ResponseDto<List<RouteRiskSaveResultType>>>(Store.Config.CrashApiUrl + "/api/routerisk/data", routeRiskRecords);
         }
 
         public async Task<ResponseDto<List<RouteRiskData>>> GetAllRouteRiskData()
         {
-            var result = await _client.ProcessGetRequest<ResponseDto<List<RouteRiskData>>>(Store.Config.CrashApiUrl + "/api/routerisk/data");
-            return result;
+            return await _client.ProcessGetRequest<ResponseDto<List<RouteRiskData>>>(Store.Config.CrashApiUrl + "/api/routerisk/data");
         }
 
         public Task<ResponseDto<bool>> SendNotificationsToStakeHolders(ArfType crashDetails)

@@ -279,8 +279,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         /// </summary>
         private void PopulateRouteRiskFeatures()
         {
-            var riskFeatures = Store.RouteRiskMasters;
-            RouteRiskFeatures = new ObservableCollection<RouteRiskMaster>(riskFeatures);
+            RouteRiskFeatures = new ObservableCollection<RouteRiskMaster>(Store.RouteRiskMasters);
         }
 
         /// <summary>
@@ -493,10 +492,9 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         {
             try
             {
-                var lastLocation = await GetLastLocation();
                 // The accuracy requests run only when location permission is granted.
                 // GetLastLocation returns true even when no last-known fix exists.
-                if (lastLocation)
+                if (await GetLastLocation())
                 {
                     // Four requests of rising accuracy run in parallel, each with a 2-second
                     // timeout. Every returned fix moves the pin, so coarse fixes show first and

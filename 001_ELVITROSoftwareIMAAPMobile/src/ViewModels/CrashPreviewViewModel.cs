@@ -1559,9 +1559,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 {
                     crash.Id = crash.CrashRecordId;
                 }
-                string deleteConfirmationTitle = ImaapMobile.DeleteConfirmationTitle;
-                string deleteConfirmationMessage = ImaapMobile.DeleteConfirmationMessage;
-                var userAction = await RootPage.GetRootPage().DisplayAlert(deleteConfirmationTitle, deleteConfirmationMessage, "Yes", "No");
+                var userAction = await RootPage.GetRootPage().DisplayAlert(ImaapMobile.DeleteConfirmationTitle, ImaapMobile.DeleteConfirmationMessage, "Yes", "No");
                 if (userAction)
                 {
                     List<CrashDeleteRequest> crashes = new List<CrashDeleteRequest>()

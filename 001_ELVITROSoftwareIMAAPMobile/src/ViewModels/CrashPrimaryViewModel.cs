@@ -417,9 +417,9 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 // This is the spherical law of cosines with an earth radius of 6371 km. 57.2958
                 // converts degrees to radians. The result c is the arc distance between the two
                 // extent values used.
-                var c = 6371 * Math.Acos(Math.Sin((double)extent.XMin / 57.2958) * Math.Sin((double)extent.XMax / 57.2958)
-                + Math.Cos((double)extent.XMin / 57.2958) * Math.Cos((double)extent.XMax / 57.2958) * Math.Cos((double)extent.YMax / 57.2958
-                - (double)extent.YMin / 57.2958));
+                var c = 6371 * Math.Acos(Math.Sin(extent.XMin / 57.2958) * Math.Sin(extent.XMax / 57.2958)
+                + Math.Cos(extent.XMin / 57.2958) * Math.Cos(extent.XMax / 57.2958) * Math.Cos(extent.YMax / 57.2958
+                - extent.YMin / 57.2958));
                 var dist = 1.6446 * c;
                 // k grows with the extent's size, and the zoom drops one step each time k doubles.
                 // For example, k = 1 gives zoom 8 and k = 4 gives zoom 6.
@@ -503,8 +503,8 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                         {
                             // An empty stored coordinate becomes "0". SetLatLong then skips
                             // centring, and SaveCrashDetails writes null for "0".
-                            Latitude = string.IsNullOrEmpty(crashFields.FirstOrDefault(f => f.FormFieldId == _primaryFields["LocationNorthing"]).Value) ? "0" : Convert.ToString(crashFields.FirstOrDefault(f => f.FormFieldId == _primaryFields["LocationNorthing"]).Value);
-                            Longitude = string.IsNullOrEmpty(crashFields.FirstOrDefault(f => f.FormFieldId == _primaryFields["LocationEasting"]).Value) ? "0" : Convert.ToString(crashFields.FirstOrDefault(f => f.FormFieldId == _primaryFields["LocationEasting"]).Value);
+                            Latitude = string.IsNullOrEmpty(crashFields.FirstOrDefault(f => f.FormFieldId == _primaryFields["LocationNorthing"]).Value) ? "0" : crashFields.FirstOrDefault(f => f.FormFieldId == _primaryFields["LocationNorthing"]).Value;
+                            Longitude = string.IsNullOrEmpty(crashFields.FirstOrDefault(f => f.FormFieldId == _primaryFields["LocationEasting"]).Value) ? "0" : crashFields.FirstOrDefault(f => f.FormFieldId == _primaryFields["LocationEasting"]).Value;
 
                             // The date is stored as a Unix timestamp. The time is stored as
                             // minutes since midnight, for example 545 for 09:05.

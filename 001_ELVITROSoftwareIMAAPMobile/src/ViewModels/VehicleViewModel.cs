@@ -670,7 +670,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
 
                     // This is reached only when the record exists but no vehicle fields were
                     // found. The page is popped, and the caller gets an empty list.
-                    await ((NavigableElement)uiService.GetRootPage()).Navigation.PopAsync();
+                    await uiService.GetRootPage().Navigation.PopAsync();
                 }
             }
             catch (Exception ex)
