@@ -278,7 +278,7 @@ namespace ELVITRO.Software.IMAAPMobile.Data
             {
                 try
                 {
-                    short noneStatus = 4;
+                    short noneStatus = (short)CrashRecordStatus.Completed;
                     // Retrieve unsynced crash records
                     var unsyncedCrashIds = database.Table<CrashRecord>().Where(c => c.Status != noneStatus).AsEnumerable().Select(c => c.Id).ToList();                
                     var unsyncedRecords = database.Table<Crash>().Where(c => unsyncedCrashIds.Contains(c.CrashRecordId)).ToList();
@@ -636,7 +636,7 @@ namespace ELVITRO.Software.IMAAPMobile.Data
         /// </summary>
         public List<CrashRecord> GetPendingCrashRecords()
         {
-            return database.Table<CrashRecord>().Where(c => c.Status == 3 || c.Status == 1).ToList();
+            return database.Table<CrashRecord>().Where(c => c.Status == (short)CrashRecordStatus.Pending || c.Status == (short)CrashRecordStatus.Incomplete).ToList();
         }
 
         public List<Crash> SearchForCrashes(SearchCrashRequestType query)
@@ -678,7 +678,7 @@ namespace ELVITRO.Software.IMAAPMobile.Data
                 foreach (var s in database.Table<CrashRecord>().ToList())
                 {
                     // Deletes by primary key each record with status 4.
-                    if (s.Status == 4)
+                    if (s.Status == (short)CrashRecordStatus.Completed)
                         database.Delete<CrashRecord>(s.Id);
                 }
             }
@@ -710,7 +710,7 @@ namespace ELVITRO.Software.IMAAPMobile.Data
                 // The template must already be loaded.
                 CrashRecord defaultTemplate = new CrashRecord();
                 var template = database.Table<CrashTemplate>().FirstOrDefault();
-                defaultTemplate.Status = 3;
+                defaultTemplate.Status = (short)CrashRecordStatus.InProgress;
                 defaultTemplate.CrashDetailsJsonString = template.CrashDetailsJsonString;
                 return defaultTemplate;
             }
@@ -1261,7 +1261,7 @@ namespace ELVITRO.Software.IMAAPMobile.Data
 
         public int GetPendingCrashRecordCount()
         {
-            return database.Table<CrashRecord>().Count(c => c.Status != 4);
+            return database.Table<CrashRecord>().Count(c => c.Status != (short)CrashRecordStatus.Completed);
         }
 
         #region Attachments 

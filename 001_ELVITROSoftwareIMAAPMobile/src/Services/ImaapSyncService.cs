@@ -185,7 +185,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
                                 // A crash is written only when it is not stored locally or has
                                 // status 4, the status SaveCrash sets after a complete upload.
                                 // Local records with other statuses keep their offline edits.
-                                if (updatedCrashRecord == null || updatedCrashRecord.Status == 4)
+                                if (updatedCrashRecord == null || updatedCrashRecord.Status == (short)CrashRecordStatus.Completed)
                                 {
                                     if (crashDetail?.Crash != null)
                                     {
@@ -386,7 +386,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
             if (!this.IsMandatoryFieldsFilled(crashDetails))
             {
                 response.Data = new ArfSaveResultType { CrashDetails = crashDetails.CrashDetails, CrashId = crashDetails.CrashDetails?.Crash?.Id ?? 0 };
-                crashDetails.Status = 1;
+                crashDetails.Status = (short)CrashRecordStatus.Incomplete;
             }
 
             // Records without vehicles are not posted, but they are still saved locally below with
@@ -404,7 +404,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
 
                     if (this.IsMandatoryFieldsFilled(crashDetails))
                     {
-                        crashDetails.Status = 4;
+                        crashDetails.Status = (short)CrashRecordStatus.Completed;
                     }
 
                     // On success the local copy takes the server's version of the details, id and
@@ -427,7 +427,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
                     // can still be stored.
                     var validation = response.Data?.CrashRecordValidationDetails;
                     response.Data = new ArfSaveResultType { CrashDetails = crashDetails.CrashDetails, CrashId = crashDetails.CrashDetails?.Crash?.Id ?? 0 };
-                    crashDetails.Status = 2;
+                    crashDetails.Status = (short)CrashRecordStatus.Rejected;
                     if (validation != null)
                     {
                         crashDetails.ValidationAsJsonString = JsonConvert.SerializeObject(validation);

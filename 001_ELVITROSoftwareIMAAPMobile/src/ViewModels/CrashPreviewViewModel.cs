@@ -1320,11 +1320,11 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             // mandatory value is enough to give the whole record status 1.
             if (CrashDetails.IsValidationVisible || CrashDetails.IsValidationVisibleForCasualties || CrashDetails.IsValidationVisibleForVehicles)
             {
-                _localDataProvider.SetCrashRecordStatus(_crashRecordId, 1);
+                _localDataProvider.SetCrashRecordStatus(_crashRecordId, (short)CrashRecordStatus.Incomplete);
             }
             else
             {
-                _localDataProvider.SetCrashRecordStatus(_crashRecordId, 4);
+                _localDataProvider.SetCrashRecordStatus(_crashRecordId, (short)CrashRecordStatus.Completed);
             }
         }
 
@@ -1436,7 +1436,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 // Only records with status 2 are checked against the server. If another user has
                 // updated the record and the user accepts, _crashRecordId is switched to the
                 // downloaded copy before binding continues.
-                if (crashRecord.Status == 2)
+                if (crashRecord.Status == (short)CrashRecordStatus.Rejected)
                 {
                     IsBusy = true;
                     var result = await _imaapMobilePersistence.SaveRecord(crashRecord, false);

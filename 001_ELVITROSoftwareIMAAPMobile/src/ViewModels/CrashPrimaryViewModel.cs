@@ -904,7 +904,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 listingCrash = _localDataProvider.GetCrashByCrashRecordId(crashRecordId);
 
             if (listingCrash == null)
-                listingCrash = new Crash { CrashRecordId = crashRecordId, NumberOfCasualties = 0, NumberOfVehicles = 0, Status = 1 };
+                listingCrash = new Crash { CrashRecordId = crashRecordId, NumberOfCasualties = 0, NumberOfVehicles = 0, Status = (short)CrashRecordStatus.Incomplete };
 
             listingCrash.CrashDate = CrashDate?.Date;
             listingCrash.CrashTime = ConvertToMinutes(CrashTime).Value;

@@ -24,7 +24,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
     public class CrashRecordsViewModel : BaseViewModel
     {
         private const double _cellWidth = 86;
-        private const short _syncedStatus = 4;
+        private const short _syncedStatus = (short)CrashRecordStatus.Completed;
         private readonly IImaapPersistence _imaapMobilePersistence;
         private readonly ILocalDataProvider _localDataProvider;
         private readonly bool _isUnsynced;
