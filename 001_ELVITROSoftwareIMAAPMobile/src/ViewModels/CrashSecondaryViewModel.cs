@@ -226,7 +226,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             var referenceNumberFields = _localDataProvider.GetVehicleCasualtyReferenceNumberFieldIds();
             long.TryParse(arfTemplate.Crash.FieldValues.FirstOrDefault(f => f.FormFieldId == numberOfVehicleCasulatiesIds["NumberOfVehicles"]).Value, out long numberOfVehicles);
             long.TryParse(arfTemplate.Crash.FieldValues.FirstOrDefault(f => f.FormFieldId == numberOfVehicleCasulatiesIds["NumberOfCasualties"]).Value, out long numberOfCasualties);
-            long vehicleReferenceNumberFieldId = referenceNumberFields.FirstOrDefault(f => f.PropertyName == "VehicleReferenceNumber" && f.FormId == 2).Id;
+            long vehicleReferenceNumberFieldId = referenceNumberFields.FirstOrDefault(f => f.PropertyName == "VehicleReferenceNumber" && f.FormId == (long)FormIds.Vehicle).Id;
             // A missing, empty or non-numeric vehicle count parses to 0 and is forced to 1, both
             // in the local count and in the stored field value, so a crash always has at least one
             // vehicle.
@@ -290,8 +290,8 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             // Every new casualty is linked to the first vehicle's reference number, not to any
             // particular vehicle.
             var vehicleReferenceNumberValue = arfTemplate.Vehicles[0].FieldValues.FirstOrDefault(f=>f.FormFieldId == vehicleReferenceNumberFieldId).Value;
-            var casualtyReferenceNumberFieldId = refenceNumberIds.FirstOrDefault(f => f.PropertyName == "CasualtyReferenceNumber" && f.FormId == 3).Id;
-            var casualtyVehicleReferenceNumberFieldId = refenceNumberIds.FirstOrDefault(f => f.PropertyName == "VehicleReferenceNumber" && f.FormId == 3).Id;
+            var casualtyReferenceNumberFieldId = refenceNumberIds.FirstOrDefault(f => f.PropertyName == "CasualtyReferenceNumber" && f.FormId == (long)FormIds.Casualty).Id;
+            var casualtyVehicleReferenceNumberFieldId = refenceNumberIds.FirstOrDefault(f => f.PropertyName == "VehicleReferenceNumber" && f.FormId == (long)FormIds.Casualty).Id;
             // Like vehicles, casualties are only appended up to NumberOfCasualties and existing
             // ones are never removed, even when the count is lowered.
             for (int i = arfTemplate.Casualties.Count; i < noOfCasualties; i++)
@@ -441,7 +441,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                         if (await RootPage.GetRootPage().DisplayAlert("", SavedRecord.ResponseMessages.FirstOrDefault().MessageText, ImaapMobile.ConfirmationText, ImaapMobile.No))
                         {
                             await SaveCrashFormFields(GetBindedFormFields(),true);
-                            if (SavedRecord.Status == default(ResponseStatus))
+                            if (SavedRecord.Status == ResponseStatus.Success)
                             {
                                 BindFormFields(BindCrashFormFields(), true);
                             }

@@ -483,7 +483,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         {
             List<FormField> fieldDetails = _localDataProvider.GetVehicleCasualtyReferenceNumberFieldIds();
 
-            long vehicleReferenceNumberFieldId = fieldDetails.FirstOrDefault(f => f.PropertyName == "VehicleReferenceNumber" && f.FormId == 2).Id;
+            long vehicleReferenceNumberFieldId = fieldDetails.FirstOrDefault(f => f.PropertyName == "VehicleReferenceNumber" && f.FormId == (long)FormIds.Vehicle).Id;
 
             string vehicleReferenceNumber = string.Empty;
 
@@ -696,7 +696,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
 
             List<FormField> fieldDetails = _localDataProvider.GetVehicleCasualtyReferenceNumberFieldIds();
 
-            long vehicleReferenceNumberFieldId = fieldDetails.FirstOrDefault(f => f.PropertyName == "VehicleReferenceNumber" && f.FormId == 2).Id;
+            long vehicleReferenceNumberFieldId = fieldDetails.FirstOrDefault(f => f.PropertyName == "VehicleReferenceNumber" && f.FormId == (long)FormIds.Vehicle).Id;
 
             // A null vehicle list gives reference number "1". An empty list leaves the number
             // blank, so the template value is kept.
