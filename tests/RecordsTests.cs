@@ -75,6 +75,17 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         });
 
         [Fact]
+        public void The_dashboards_recent_crashes_are_kept_on_the_device_also_without_a_casualty_count() => StandIn.Run(async () =>
+        {
+            StartServer("reporter");
+            await ServerCrash("CR-OLD", "1714521600"); // its fields hold no number of casualties
+            await SignedIn();
+
+            var id = ServerState<Server>().Crashes.Keys.Single();
+            await Until(() => App.Database.GetCrashRecords().Any(r => r.CrashId == id));
+        });
+
+        [Fact]
         public void A_search_narrows_the_list_and_is_kept_until_cleared() => StandIn.Run(async () =>
         {
             var records = await RecordsWithTwoCrashes();

@@ -192,7 +192,7 @@ namespace ELVITRO.Software.IMAAPMobile.Services
                                         IDictionary<string, long> fieldIds = this._dataProvider.GetSearchResultFieldIds();
                                         // A missing or non-numeric casualty count parses to 0, so
                                         // the casualty list is dropped in that case as well.
-                                        int.TryParse(crashDetail.Crash.FieldValues.FirstOrDefault(f => f.FormFieldId == fieldIds["NumberOfCasualties"]).Value, out int casualityCount);
+                                        int.TryParse(crashDetail.Crash.FieldValues.FirstOrDefault(f => f.FormFieldId == fieldIds["NumberOfCasualties"])?.Value, out int casualityCount);
                                         if (casualityCount <= 0)
                                         {
                                             crashDetail.Casualties = null;
