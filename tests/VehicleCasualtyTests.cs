@@ -4,6 +4,7 @@ using ELVITRO.Software.IMAAPMobile.Resources;
 using ELVITRO.Software.IMAAPMobile.ViewModels;
 using ELVITRO.Software.IMAAPMobile.Views;
 using Host;
+using ImaapServer;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
@@ -40,6 +41,30 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
             var stored = Assert.Single(App.Database.GetCrashRecords()).CrashDetails;
             Assert.Equal(crash.Vehicles.Select(v => v.Id), stored.Vehicles.Select(v => v.Id));
             Assert.Equal("2", Value(stored.Casualties.Single(), 302));
+        });
+
+        [Fact]
+        public void Adding_a_vehicle_or_casualty_that_the_server_refuses_shows_why_and_stays_on_the_page() => StandIn.Run(async () =>
+        {
+            await OpenNewCrash();
+            await ToFirstVehicle("Serious", vehicles: 1, casualties: 1);
+            var reporter = ServerState<ServerState>().Data.Users.Single(u => u.Login == "reporter");
+            reporter.CanSaveCrash = false;
+            const string refused = "alert:  | You are not allowed to save crash records.";
+
+            await Do(() => Screen.Tap("add_more.png"));
+            await Until(() => StandIn.Dialogs.Contains(refused));
+            await OnVehicle(1);
+
+            reporter.CanSaveCrash = true;
+            await Do(() => Screen.Tap("Next"));
+            await OnCasualty();
+            reporter.CanSaveCrash = false;
+            StandIn.Dialogs.Clear();
+            await Do(() => Screen.Tap("add_more.png"));
+            await Until(() => StandIn.Dialogs.Contains(refused));
+            await Settled();
+            Assert.True(Screen.CurrentPage is CasualtyPage page && ((CasualtyViewModel)page.BindingContext).CasualtyIndex == 1);
         });
 
         [Fact]

@@ -1020,6 +1020,21 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         {
             RefreshData = true;
             await SaveCasualtyFormFields(GetBindedFormFields());
+            // A server warning is asked about and the save repeated once it is accepted; an error
+            // is shown. Either keeps this casualty open.
+            if (SavedRecord?.Status == ResponseStatus.Question)
+            {
+                if (!await App.GetRootPage().DisplayAlert(string.Empty, SavedRecord.ResponseMessages.FirstOrDefault().MessageText, Resources.ImaapMobile.ConfirmationText, Resources.ImaapMobile.No))
+                {
+                    return;
+                }
+                await SaveCasualtyFormFields(GetBindedFormFields(), true);
+            }
+            if (SavedRecord?.Status == ResponseStatus.Error)
+            {
+                App.ShowNormalAlert(string.Empty, SavedRecord.ResponseMessages.FirstOrDefault().MessageText, App.GetRootPage());
+                return;
+            }
             if (_isNavigationFromPreview)
             {
                 // Passing the preview flag keeps the next page in edit mode with its add button,

@@ -312,6 +312,19 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             // The current vehicle is saved before the next page opens. That page's index is
             // VehicleIndex + 1 and depends on this vehicle already being stored.
             await SaveVehicleFormFields(GetBindedFormFields(), false);
+            // A server warning is asked about and the save repeated once it is accepted; an error
+            // is shown. Either keeps this vehicle open.
+            if (SavedRecord?.Status == ResponseStatus.Question)
+            {
+                if (!await uiService.GetRootPage().DisplayAlert("", SavedRecord.ResponseMessages.FirstOrDefault().MessageText, ImaapMobile.ConfirmationText, ImaapMobile.No))
+                    return;
+                await SaveVehicleFormFields(GetBindedFormFields(), true);
+            }
+            if (SavedRecord?.Status == ResponseStatus.Error)
+            {
+                uiService.ShowNormalAlert("", SavedRecord.ResponseMessages.FirstOrDefault().MessageText, uiService.GetRootPage());
+                return;
+            }
             if (_isNavigationFromPreview)
                 await uiService.GetRootPage().Navigation.PushAsync(new VehiclePage(CrashRecordId, VehicleIndex + 1, false, _isNavigationFromPreview));
             else
