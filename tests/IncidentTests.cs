@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ELVITRO.Software.IMAAPMobile.Models;
+using ELVITRO.Software.IMAAPMobile.Resources;
 using ELVITRO.Software.IMAAPMobile.ViewModels;
 using ELVITRO.Software.IMAAPMobile.Views;
 using Host;
@@ -57,6 +58,23 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
                 Assert.Equal(stored.Id, state.Notices[0].CrashId);
                 Assert.Equal("officer", state.Notices[0].User);
             }
+        });
+
+        [Fact]
+        public void A_bound_form_enables_Add_Attachments_and_after_a_refused_Next_back_still_warns_of_unsaved_changes() => StandIn.Run(async () =>
+        {
+            await SignInAndOpenReport();
+            await Until(() => !Screen.Describe().Contains("[Next] (disabled)"));
+            Assert.Contains("[Add Attachments]\n", Screen.Describe());
+
+            await Do(() => Screen.Map.TapMap(new LatLng(51.5401, -0.1502)));
+            await Do(() => Screen.Pick("Incident Severity Level", "Serious"));
+            await Do(() => Screen.Tap("Next"));
+            Assert.Equal($"alert: {ImaapMobile.AlertTitle} | {ImaapMobile.Message_FillAllFields}", Assert.Single(StandIn.Dialogs));
+            await Do(() => Screen.Tap("back_arrow.png"));
+
+            Assert.Equal($"alert: {ImaapMobile.ArfExitAlertTitle} | {ImaapMobile.ArfExitMessage}", StandIn.Dialogs.Last());
+            Assert.IsType<ReportIncidentPage>(Screen.CurrentPage);
         });
 
         [Fact]

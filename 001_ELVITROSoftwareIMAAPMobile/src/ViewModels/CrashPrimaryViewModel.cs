@@ -175,8 +175,8 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
         }
 
         /// <summary>
-        /// NextCommand's CanExecute reads this flag. The button is only re-queried when the value
-        /// actually changes, and that happens on the UI thread.
+        /// NextCommand's and AddAttachmentsCommand's CanExecute read this flag. The buttons are only
+        /// re-queried when the value actually changes, and that happens on the UI thread.
         /// </summary>
         public bool IsValid
         {
@@ -186,7 +186,11 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 if (value != _isValid)
                 {
                     _isValid = value;
-                    MobileNavigation.RunAnonymousMethod(() => (NextCommand as Xamarin.Forms.Command).ChangeCanExecute());
+                    MobileNavigation.RunAnonymousMethod(() =>
+                    {
+                        (NextCommand as Xamarin.Forms.Command).ChangeCanExecute();
+                        (AddAttachmentsCommand as Xamarin.Forms.Command).ChangeCanExecute();
+                    });
                 }
             }
         }
@@ -824,17 +828,16 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
 
                 crashRecord.CrashDetailsJsonString = JsonConvert.SerializeObject(crashRecord.CrashDetails);
 
-                // The snapshot is refreshed to the saved values, so leaving right after a save
-                // gives no warning.
-                SavedFormFieldDetails = !_isUserTO
-                    ? JsonConvert.SerializeObject(Latitude + Longitude + CrashDate.ToString() + CrashTime.ToString())
-                    : JsonConvert.SerializeObject(Latitude + Longitude + CrashDate.ToString() + CrashTime.ToString() + SelectedSeverityLevel?.ToString() +
-                                                  SeverityRationale + SelectedTestBedSubArea?.ToString() + SelectedTestBedArea?.ToString());
-
                 // The record is only written and navigation only happens once validation has
                 // passed.
                 if (_areAllFieldsFilled)
                 {
+                    // The snapshot is refreshed to the saved values, so leaving right after a save
+                    // gives no warning.
+                    SavedFormFieldDetails = !_isUserTO
+                        ? JsonConvert.SerializeObject(Latitude + Longitude + CrashDate.ToString() + CrashTime.ToString())
+                        : JsonConvert.SerializeObject(Latitude + Longitude + CrashDate.ToString() + CrashTime.ToString() + SelectedSeverityLevel?.ToString() +
+                                                      SeverityRationale + SelectedTestBedSubArea?.ToString() + SelectedTestBedArea?.ToString());
                     _localDataProvider.SaveCrashRecord(crashRecord);
                     // Updates the listing row as well, so the list shows the new date, time,
                     // severity and area.
