@@ -61,6 +61,19 @@ namespace ELVITRO.Software.IMAAPMobile.Tests
         });
 
         [Fact]
+        public void Edit_from_the_preview_leaves_only_the_preview_under_the_form() => StandIn.Run(async () =>
+        {
+            await ReportIncident();
+            await Do(() => Screen.Tap("Save & View"));
+            await Until(() => Screen.CurrentPage is IncidentPreviewPage && Screen.Describe().Contains("edit.png"));
+
+            await Do(() => Screen.Tap("edit.png"));
+            await Until(() => Screen.CurrentPage is ReportIncidentPage);
+            Assert.Equal(new[] { typeof(IncidentPreviewPage), typeof(ReportIncidentPage) },
+                App.GetCurrentNavigation().NavigationStack.Skip(1).Select(page => page.GetType()));
+        });
+
+        [Fact]
         public void A_bound_form_enables_Add_Attachments_and_after_a_refused_Next_back_still_warns_of_unsaved_changes() => StandIn.Run(async () =>
         {
             await SignInAndOpenReport();

@@ -1037,7 +1037,7 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
             var nav = RootPage.GetCurrentNavigation(true);
             // This removes every page between the root and the current top, so pushing the edit
             // page leaves a root, preview, edit stack.
-            for (int idx = 1; idx < nav.NavigationStack.Count - 1; idx++)
+            for (int idx = nav.NavigationStack.Count - 2; idx >= 1; idx--)
             {
                 nav.RemovePage(nav.NavigationStack[idx]);
             }
