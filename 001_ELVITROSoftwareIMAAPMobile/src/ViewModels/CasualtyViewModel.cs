@@ -454,13 +454,15 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 {
                     await NavigateToPage();
                 }
-                // This line is skipped when an exception is thrown, so isAddMoreBusy stays true
-                // and the add command stays disabled.
-                ChangeAddMoreCasualtyBusyState();
             }
             catch (Exception e)
             {
                 _logger.Error("Error at AddNewCasualty.\n Message : " + e.Message + ".\n Stack Trace : " + e.StackTrace);
+            }
+            finally
+            {
+                // Also after an exception, so the add command is enabled again.
+                ChangeAddMoreCasualtyBusyState();
             }
             IsBusy = false;
         }

@@ -288,14 +288,15 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                     await NavigateToPage();
                 }
 
-                // The Add command is re-enabled only on the normal path. If an exception is
-                // thrown, it stays disabled.
-                ChangeAddMoreVehicleBusyState();
-
             }
             catch (Exception ex)
             {
                 _logger.Error("Error at AddNewVehicle.\n Message : " + ex.Message + ".\n Stack Trace : " + ex.StackTrace);
+            }
+            finally
+            {
+                // Also after an exception, so the Add command is enabled again.
+                ChangeAddMoreVehicleBusyState();
             }
             IsBusy = false;
         }
