@@ -531,8 +531,9 @@ namespace ELVITRO.Software.IMAAPMobile.ViewModels
                 }
                 if (IsEditMode)
                 {
-                    // SavedRecord may be null here if no save has happened in this view model.
-                    if (SavedRecord.Status == ResponseStatus.Success)
+                    // Without a successful save in this view model (nothing changed), the user
+                    // stays on the page.
+                    if (SavedRecord?.Status == ResponseStatus.Success)
                     {
                         SavedFormFieldDetails = JsonConvert.SerializeObject(GetBindedFormFields().OrderBy(x => x.Order));
                         App.RunAnonymousMethod(async () =>
