@@ -28,10 +28,11 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
                 nameof(SelectedItems),
                 typeof(List<LookupDetail>),
                 typeof(MultiSelectControl),
-                new List<LookupDetail>(), BindingMode.TwoWay, propertyChanged: OnSelectedItemsChanged);
+                null, BindingMode.TwoWay, propertyChanged: OnSelectedItemsChanged, defaultValueCreator: bindable => new List<LookupDetail>());
 
         public static readonly BindableProperty TitleProperty =
-            BindableProperty.Create(nameof(Title), typeof(string), typeof(MultiSelectControl), String.Empty, BindingMode.OneTime);
+            BindableProperty.Create(nameof(Title), typeof(string), typeof(MultiSelectControl), String.Empty, BindingMode.OneTime,
+                propertyChanged: (bindable, oldValue, newValue) => ((MultiSelectControl)bindable).title.Text = (string)newValue);
 
         public static readonly BindableProperty DescriptionProperty =
             BindableProperty.Create(nameof(Description), typeof(string), typeof(MultiSelectControl), String.Empty, BindingMode.OneTime);
@@ -41,6 +42,9 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
 
         private static void OnItemSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {
+            // to support databinding after the selected item has been loaded
+            var control = (MultiSelectControl)bindable;
+            control.RefreshDatasInRow(((MultiSelectObservableCollection<LookupDetail>)newValue).SelectedItems.ToList(), control.dropdown);
         }
 
         private static void OnSelectedItemsChanged(BindableObject bindable, object oldValue, object newValue)
@@ -59,10 +63,8 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
         {
             set
             {
-                // value must not be null, since its SelectedItems are read right after.
+                // value must not be null, since its SelectedItems are read when it changes.
                 SetValue(ItemSourceProperty, value);
-                // to support databinding after the selected item has been loaded
-                RefreshDatasInRow(value.SelectedItems.ToList(), dropdown);
             }
             get { return (MultiSelectObservableCollection<LookupDetail>)GetValue(ItemSourceProperty); }
         }
@@ -72,7 +74,6 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
             set
             {
                 SetValue(TitleProperty, value);
-                title.Text = value;
             }
             get { return (string)GetValue(TitleProperty); }
         }
@@ -122,7 +123,7 @@ namespace ELVITRO.Software.IMAAPMobile.Controls
                 }
                 else
                 {
-                    SelectedItems.Remove(selectedItem);
+                    SelectedItems.RemoveAll(x => x.Id == selectedItem.Id);
                 }
                 // Assigning a new list rather than the mutated one matters: SetValue skips change
                 // notification when it gets the same instance, so the two-way binding would not
