@@ -109,7 +109,9 @@ namespace ELVITRO.Software.IMAAPMobile.Services
             {
                 _logger.Information("ExampleCall");
 
-                var response = await _authService.GetNewHttpClient().GetAsync(ApiServerUrl + "api/getImaapDummyModel");
+                // The address is read now, not when the service was built: App builds it before a
+                // registered start loads the tenant's addresses.
+                var response = await _authService.GetNewHttpClient().GetAsync(Store.Config.CommonApiUrl + "api/getImaapDummyModel");
 
                 // Stays empty when there is no content, so a success with no body deserializes to
                 // null.
