@@ -60,6 +60,16 @@ namespace ELVITRO.Software.IMAAPMobile.Views
             nonMandatoryFields.SetBinding(BindableLayout.ItemsSourceProperty, nameof(CrashSecondaryViewModel.FormFieldsNotMandatory));
             slMoreDetails.Children.Add(nonMandatoryFields);
 
+            // Each field is shown through its field control; the rows read these page resources.
+            Resources.Add("verticalMargin", new Thickness(0, 14));
+            Resources.Add("fieldShade", Color.FromRgb(24, 26, 43));
+            BindableLayout.SetItemTemplate(mandatoryFieldsRepeater, CreateMandatoryFieldTemplate());
+            var nonMandatoryFieldLoader = new NonMandatoryFieldItemTemplate();
+            var nonMandatoryFieldTemplate = new DataTemplate(nonMandatoryFieldLoader.LoadDataTemplate);
+            nonMandatoryFieldLoader.parentValues = new object[] { nonMandatoryFieldTemplate, nonMandatoryFields, slMoreDetails, this };
+            nonMandatoryFieldLoader.root = this;
+            BindableLayout.SetItemTemplate(nonMandatoryFields, nonMandatoryFieldTemplate);
+
             var saveViewButton = new Button { Text = "Edit" };
             saveViewButton.SetBinding(Button.CommandProperty, nameof(CrashSecondaryViewModel.SaveViewCommand));
             saveViewButton.Triggers.Add(CreateDataTrigger(typeof(Button), nameof(CrashSecondaryViewModel.IsEditMode), true, IsVisibleProperty, false));
